@@ -1,0 +1,70 @@
+using System;
+using System.Data;
+using System.ComponentModel;
+using System.Web;
+using System.Web.Services;
+
+using cDB;
+
+namespace eMis
+{
+	[WebService(Namespace = "http://www.torlezo.com/")]
+	public class wsDB : WebService
+	{
+		public wsDB()
+		{
+			InitializeComponent();
+		}
+		
+		private IContainer components = null;
+		private void InitializeComponent()
+		{
+		}
+
+		protected override void Dispose( bool disposing )
+		{
+			if( disposing && components != null )
+				components.Dispose();
+			base.Dispose( disposing );
+		}
+
+		[WebMethod()]
+		public DataSet Dataset(String strSQL)
+		{
+			cDB.cDB odb = new cDB.cDB();
+			odb.ConnectDatabase(SQLConnectionString());
+			DataSet ds = odb.DataSet(strSQL);
+			odb.CloseDatabase();
+
+			return ds;
+		}
+
+		[WebMethod()]
+		public String ExecuteScalar(String strSQL)
+		{
+			cDB.cDB odb = new cDB.cDB();
+			odb.ConnectDatabase(SQLConnectionString());
+			String strScalar = odb.ExecuteScalar(strSQL);
+			odb.CloseDatabase();
+
+			return strScalar;
+		}
+		
+		[WebMethod()]
+		public void ExecuteNonQuery(String strSQL)
+		{
+			cDB.cDB odb = new cDB.cDB();
+			odb.ConnectDatabase(SQLConnectionString());
+			odb.ExecuteNonQuery(strSQL);
+			odb.CloseDatabase();
+		}
+
+		private String SQLConnectionString()
+		{
+			String strPath     = Server.MapPath("") + "\\database\\torlezo.mdb";
+			String strProvider = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strPath + ";User ID=" + "Admin" + ";Password=;";
+
+			return strProvider;
+		}
+	}
+}
