@@ -2,14 +2,13 @@ using System;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.OleDb;
-using cDB;
 
 namespace eMis
 {
 	public class fTableSurveyQuestion : System.Web.UI.Page
 	{
-		private cDB.cDB oDB=new cDB.cDB();
-		private cDB.cLanguage oLG=new cDB.cLanguage();
+		private cDB oDB=new cDB();
+		private cLanguage oLG=new cLanguage();
 		protected System.Web.UI.WebControls.Literal liTitle;
 		protected System.Web.UI.WebControls.Label Label1;
 		protected System.Web.UI.WebControls.DropDownList ddlSurvey;

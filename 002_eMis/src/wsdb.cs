@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Web;
 using System.Web.Services;
 
-using cDB;
 
 namespace eMis
 {
@@ -31,7 +30,7 @@ namespace eMis
 		[WebMethod()]
 		public DataSet Dataset(String strSQL)
 		{
-			cDB.cDB odb = new cDB.cDB();
+			cDB odb = new cDB();
 			odb.ConnectDatabase(SQLConnectionString());
 			DataSet ds = odb.DataSet(strSQL);
 			odb.CloseDatabase();
@@ -42,7 +41,7 @@ namespace eMis
 		[WebMethod()]
 		public String ExecuteScalar(String strSQL)
 		{
-			cDB.cDB odb = new cDB.cDB();
+			cDB odb = new cDB();
 			odb.ConnectDatabase(SQLConnectionString());
 			String strScalar = odb.ExecuteScalar(strSQL);
 			odb.CloseDatabase();
@@ -53,7 +52,7 @@ namespace eMis
 		[WebMethod()]
 		public void ExecuteNonQuery(String strSQL)
 		{
-			cDB.cDB odb = new cDB.cDB();
+			cDB odb = new cDB();
 			odb.ConnectDatabase(SQLConnectionString());
 			odb.ExecuteNonQuery(strSQL);
 			odb.CloseDatabase();

@@ -8,10 +8,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
-using cDB;
-using cLanguage;
-
-using Microsoft.Web.UI.WebControls;
 
 namespace eMis
 {
@@ -27,8 +23,8 @@ namespace eMis
 		protected System.Web.UI.WebControls.Button cmdSelectAll;
 		protected System.Web.UI.WebControls.Button cmdUnselectAll;
 
-		cDB.cDB oDB = new cDB.cDB();
-		cLanguage.cLanguage oLG = new cLanguage.cLanguage();
+		cDB oDB = new cDB();
+		cLanguage oLG = new cLanguage();
 		String strDB;
 
 		private void Page_Load(object sender, System.EventArgs e)
