@@ -43,7 +43,7 @@ namespace System.Data.OleDb
         private static int Next(List<string> tokens, int i, int step)
         {
             for (i += step; i >= 0 && i < tokens.Count; i += step)
-                if (!char.IsWhiteSpace(tokens[i][0])) return i;
+                if (tokens[i].Trim() != "") return i;
             return -1;
         }
 
@@ -60,6 +60,7 @@ namespace System.Data.OleDb
             {
                 string token = tokens[i].ToLowerInvariant();
                 int prev = Next(tokens, i, -1), next = Next(tokens, i, 1);
+                if (token == "") continue;
                 if (token[0] == '#' && token.Length > 1)
                     tokens[i] = "'" + JetFunctions.CDate(tokens[i].Trim('#')) + "'";
                 else if (token == "values" && At(tokens, next) != "(")
