@@ -115,7 +115,7 @@ public class Browser
         {
             if (ex.Response == null) throw;
             Read((HttpWebResponse)ex.Response);
-            throw new Exception(((HttpWebResponse)ex.Response).StatusCode + ": " + Html);
+            throw new Exception(((HttpWebResponse)ex.Response).StatusCode + ": " + Regex.Replace(Regex.Replace(Regex.Replace(Html, "<style.*?</style>", "", RegexOptions.Singleline), "<[^>]+>", " "), @"\s+", " "));
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -45,5 +46,170 @@ public class SiteTests
         Assert.Contains("fTable.aspx", b.Location);
         Assert.Contains("pear", b.Html);
         Assert.DoesNotContain("apple", b.Html);
+    }
+
+    // Chooses a column (its auto-postback), then adds the filter and queries, as a person does.
+    public static void Filter(Browser b, string column, string formula, string value)
+    {
+        b.Post("ddlFColumn", column, "__EVENTTARGET", "ddlFColumn");
+        b.Post("ddlFormula", formula, "txtFValue", value, "cmdAddFilter", "add filter");
+        b.Post("cmdQuery", "query");
+    }
+
+    public static string HeaderLink(Browser b, string header)
+    {
+        return Regex.Match(b.Html, @"__doPostBack\(&#39;(dgData\$ctl01\$ctl\d+)&#39;,&#39;&#39;\)"">" + header + "</a>").Groups[1].Value;
+    }
+
+    private static void InOrder(string html, params string[] texts)
+    {
+        for (int i = 1; i < texts.Length; i++)
+            Assert.True(html.IndexOf(">" + texts[i - 1] + "<") < html.IndexOf(">" + texts[i] + "<"), texts[i - 1] + " before " + texts[i]);
+    }
+
+    [Fact]
+    public void RoleListsTheTablesTheUserMayRead()
+    {
+        Browser b = new Browser(site);
+        b.Login("ACME", "bob", "pw");
+        b.Get("fRole.aspx");
+        Assert.Contains("<a href='fTable.aspx?db=eb111&table=store_stock' target='center' title='store stock'>store_stock</a>", b.Html);
+        Browser visitor = new Browser(site);
+        visitor.Get("fRole.aspx");
+        Assert.Contains("table=product_trade'", visitor.Html);
+        Assert.DoesNotContain("table=store_stock'", visitor.Html);
+    }
+
+    [Fact]
+    public void BrowseShowsTheCompanysRowsNewestFirstAndSorts()
+    {
+        Browser b = new Browser(site);
+        b.Login("ACME", "bob", "pw");
+        b.Get("fTable.aspx?table=store_stock");
+        Assert.Contains("<h3>eb111-store_stock-store stock</h3>", b.Html);
+        Assert.Contains("Welcome2ACME bob", b.Html);
+        Assert.DoesNotContain("plum", b.Html);
+        InOrder(b.Html, "2024-03-15 00:00:00", "2024-02-10 00:00:00", "2024-01-05 00:00:00");
+        b.Post("__EVENTTARGET", HeaderLink(b, "quantity"));
+        InOrder(b.Html, "5", "7", "11");
+        b.Post("__EVENTTARGET", HeaderLink(b, "quantity"));
+        InOrder(b.Html, "11", "7", "5");
+        string box = Regex.Match(b.Html, @"name=""(clstVColumn\$\d+)""[^>]*value=""price""").Groups[1].Value;
+        b.Post(box, null, "cmdQuery", "query");
+        Assert.DoesNotContain(">price</a>", b.Html);
+        Assert.Contains(">quantity</a>", b.Html);
+        Browser visitor = new Browser(site);
+        visitor.Get("fTable.aspx?table=product_trade");
+        Assert.Contains(">shown<", visitor.Html);
+        Assert.DoesNotContain(">hidden<", visitor.Html);
+        Assert.Contains(">login</a>", visitor.Html);
+    }
+
+    [Fact]
+    public void PagesAndMaximumRecordsLimitTheGrid()
+    {
+        for (int i = 1; i <= 12; i++) site.Sql("insert into store_stock(s,c,store,quantity) values('approved','PAGECO','p" + i + "'," + i + ")");
+        site.Sql("insert into user_pwd(s,c,e,pwd) values('approved','PAGECO','pat','pw')");
+        site.Sql("insert into user_group(s,c,e,d) values('approved','PAGECO','pat','administrators')");
+        Browser b = new Browser(site);
+        b.Login("PAGECO", "pat", "pw");
+        b.Get("fTable.aspx?table=store_stock");
+        Assert.Contains(">p12<", b.Html);
+        Assert.DoesNotContain(">p2<", b.Html);
+        b.Post("__EVENTTARGET", Regex.Match(b.Html, @"__doPostBack\(&#39;(dgData\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)"">&gt;</a>").Groups[1].Value);
+        Assert.Contains(">p2<", b.Html);
+        Assert.DoesNotContain(">p12<", b.Html);
+        b.Post("ddlPageSize", "20", "__EVENTTARGET", "ddlPageSize");
+        b.Post("cmdQuery", "query");
+        Assert.Contains(">p12<", b.Html);
+        Assert.Contains(">p1<", b.Html);
+    }
+
+    [Fact]
+    public void FiltersSelectTheMatchingRows()
+    {
+        Browser b = new Browser(site);
+        b.Login("ACME", "bob", "pw");
+        b.Get("fTable.aspx?table=store_stock");
+        Filter(b, "product", "like", "ppl");
+        Assert.Contains(">apple<", b.Html);
+        Assert.DoesNotContain(">pear<", b.Html);
+        b.Post("lstFilter", "product like ppl", "cmdDeleteFilter", "delete filter");
+        b.Post("cmdQuery", "query");
+        Assert.Contains(">pear<", b.Html);
+        string[][] cases = {
+            new[] { "product", "prefix-like", "pe", "pear" }, new[] { "code", "=", "b2", "pear" }, new[] { "code", "in", "b2,zz", "pear" },
+            new[] { "code", "<>", "a1", "pear" }, new[] { "quantity", ">", "6", "pear,11" }, new[] { "quantity", ">=", "7", "pear,11" },
+            new[] { "quantity", "<", "7", "apple" }, new[] { "quantity", "<=", "5", "apple" },
+            new[] { "ddate", ">", "2024-02-01", "pear,11" }, new[] { "ddate", "<", "2024-02-01", "apple" } };
+        foreach (string[] c in cases)
+        {
+            b.Get("fTable.aspx?table=store_stock");
+            Filter(b, c[0], c[1], c[2]);
+            string rows = string.Join(",", Regex.Matches(b.Html, @"<td>(apple|pear)</td><td>(\d+)</td>").Cast<Match>().Select(m => m.Groups[1].Value == "pear" ? "pear" : m.Groups[2].Value == "5" ? "apple" : m.Groups[2].Value).OrderBy(x => x));
+            Assert.Equal(c[0] + " " + c[1] + " " + c[2] + ": " + string.Join(",", c[3].Split(',').OrderBy(x => x)), c[0] + " " + c[1] + " " + c[2] + ": " + rows);
+        }
+        site.Sql("insert into zz_table_value(tablename,columnname,values) values('store_stock','store','north,south,east')");
+        b.Get("fTable.aspx?table=store_stock");
+        b.Post("ddlFColumn", "store", "__EVENTTARGET", "ddlFColumn");
+        Assert.Contains("<option value=\"east\">east</option>", b.Html);
+        b.Post("ddlFColumn", "code", "__EVENTTARGET", "ddlFColumn");
+        b.Post("ddlFMode", "select", "__EVENTTARGET", "ddlFMode");
+        Assert.Contains("<option value=\"b2\">b2</option>", b.Html);
+        Assert.DoesNotContain("<option value=\"z9\">", b.Html);
+    }
+
+    [Fact]
+    public void SummaryGroupsAndSums()
+    {
+        Browser b = new Browser(site);
+        b.Login("ACME", "bob", "pw");
+        b.Get("fTable.aspx?table=store_stock");
+        b.Post("cmdSummary", "summary");
+        Assert.Contains("fTableSum.aspx", b.Location);
+        Assert.Matches("<td>north</td><td>a1</td><td>5</td>", b.Html);
+        Assert.Matches("<td>south</td><td>a1</td><td>11</td>", b.Html);
+        Assert.DoesNotContain("west", b.Html);
+        string box = Regex.Match(b.Html, @"name=""(clstVColumn\$\d+)""[^>]*value=""code""").Groups[1].Value;
+        b.Post(box, null, "cmdQuery", "query");
+        Assert.Contains("<td>north</td><td>12</td>", b.Html);
+        b.Post("ddlFColumn", "code", "__EVENTTARGET", "ddlFColumn");
+        b.Post("ddlFormula", "=", "txtFValue", "a1", "cmdAddFilter", "add filter");
+        b.Post("cmdQuery", "query");
+        Assert.Contains("<td>north</td><td>5</td>", b.Html);
+        Exception ex = Assert.Throws<Exception>(() => b.Get("fTableSum.aspx?table=store_stock&filter=nosuch = 1"));
+        Assert.Contains("invalid filter", ex.Message);
+    }
+
+    [Fact]
+    public void ChartDrawsAGifOfTheBars()
+    {
+        Browser b = new Browser(site);
+        b.Get("fImage.aspx?caption=a,b,c&value=1,2,1");
+        Assert.StartsWith("GIF8", b.Html);
+        b.Get("fImage.aspx?caption=a,b&value=1,2,1");
+        Assert.DoesNotContain("GIF8", b.Html);
+    }
+
+    [Fact]
+    public void LanguageShowsAliasesAndFiltersThroughThem()
+    {
+        string db = site.Db.Replace("eb111.mdb", "lang.mdb");
+        System.IO.File.Copy(site.Db, db);
+        cDB oDB = TestDb.Open(db);
+        oDB.ExecuteNonQuery("alter table zz_language add Deutsch text");
+        oDB.ExecuteNonQuery("insert into zz_language(name,Deutsch) values('query','Suchen'),('product','Produkt'),('apple','Apfel'),('like','wie')");
+        oDB.ExecuteNonQuery("update zz_option set vvalue='Deutsch' where parameter='language'");
+        oDB.CloseDatabase();
+        Browser b = new Browser(site);
+        b.Get("fLogin.aspx?db=lang");
+        b.Post("txtC", "ACME", "txtE", "bob", "txtPWD", "pw", "cmdLogin", "login");
+        b.Get("fTable.aspx?db=lang&table=store_stock");
+        Assert.Contains("value=\"Suchen\"", b.Html);
+        Assert.Contains(">Produkt</a>", b.Html);
+        Assert.Contains(">Apfel<", b.Html);
+        Filter(b, "Produkt", "wie", "Apfel");
+        Assert.Contains(">Apfel<", b.Html);
+        Assert.DoesNotContain(">pear<", b.Html);
     }
 }

@@ -60,3 +60,5 @@ insert into zz_table (tablename, description, enable, rank) values
  ('product_trade', 'product trade', 'y', 22), ('store_in', 'store in', 'y', 23), ('store_out', 'store out', 'y', 24), ('store_stock', 'store stock', 'y', 25),
  ('user_address', 'addresses', 'y', 26), ('user_group', 'user groups', 'y', 27), ('user_profession', 'professions', 'y', 28), ('user_pwd', 'users', 'y', 29);
 insert into access (s, c, cd, tablename, permission) select 'approved', '%c%', 'administrators', tablename, 'read;insert;update;delete' from zz_table;
+insert into zz_table_sum (tablename, columnsum, columngroup) values ('store_stock', 'sum(quantity) as quantity', 'store,code');
+insert into zz_language (name, English) values ('prefix like', 'prefix-like');
