@@ -62,3 +62,14 @@ insert into zz_table (tablename, description, enable, rank) values
 insert into access (s, c, cd, tablename, permission) select 'approved', '%c%', 'administrators', tablename, 'read;insert;update;delete' from zz_table;
 insert into zz_table_sum (tablename, columnsum, columngroup) values ('store_stock', 'sum(quantity) as quantity', 'store,code');
 insert into zz_language (name, English) values ('prefix like', 'prefix-like');
+insert into application (application, parameterlist, valuelist, library, class, method) values
+ ('depreciation', '', '', 'eMisApplication.dll', 'eMis.Depreciation', 'Build'),
+ ('forecast', 'type', 'yy;qq;mm', 'eMisApplication.dll', 'eMis.Forecast', 'Build'),
+ ('payroll', 'yy,mm', ',', 'eMisApplication.dll', 'eMis.Payroll', 'BuildPayroll'),
+ ('initialise plan', 'type,byy,bmm,bdd,eyy,emm,edd', 'yy;qq;mm;dd,,,,,,', 'eMisApplication.dll', 'eMis.Planning', 'InitPlan'),
+ ('build plan', 'type,byy,bmm,bdd,eyy,emm,edd,pgroup,objective', 'yy;qq;mm;dd,,,,,,,,product;facility', 'eMisApplication.dll', 'eMis.Planning', 'BuildPlan'),
+ ('product groups', '', '', 'eMisApplication.dll', 'eMis.ProductGroup', 'Build'),
+ ('product tree', '', '', 'eMisApplication.dll', 'eMis.ProductTree', 'Build'),
+ ('sale', 'type,yy,mm,dd', 'yy;qq;mm;dd,,,', 'eMisApplication.dll', 'eMis.Sale', 'Build');
+insert into zz_table (tablename, description, enable, rank) values ('application', 'applications', 'y', 30);
+insert into access (s, c, cd, tablename, permission) values ('approved', null, 'administrators', 'application', 'read');

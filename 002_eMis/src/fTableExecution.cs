@@ -269,6 +269,7 @@ namespace eMis
 		/// </summary>
 		private void InitializeComponent()
 		{    
+			this.Unload += new System.EventHandler(this.Page_Unload);
 			this.Load += new System.EventHandler(this.Page_Load);
 		}
 		#endregion
