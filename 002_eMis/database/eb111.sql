@@ -31,6 +31,12 @@ create table user_address (id integer primary key, s text, c text, e text, addre
 create table user_group (id integer primary key, s text, c text, e text, d text, sd text);
 create table user_profession (id integer primary key, s text, c text, e text, bdate text);
 create table user_pwd (id integer primary key, s text, c text, e text, pwd text);
+create table room (id integer primary key, s text, c text, e text, room text, description text);
+create table room_booking (id integer primary key, s text, c text, e text, cc text, ce text, room text, bdate text, edate text, ir text, description text);
+create table document (id integer primary key, s text, c text, e text, title text, class text, file text, description text);
+create table weblink (id integer primary key, s text, c text, e text, title text, url text, description text);
+create table survey_question (id integer primary key, s text, c text, e text, survey text, question text, answer text, mode text, classifiable text, description text);
+create table survey_result (id integer primary key, s text, c text, e text, cc text, ce text, survey text, question text, answer text, class0 text, class1 text, class2 text, class3 text, class4 text, class5 text, class6 text, class7 text, class8 text, class9 text);
 create table zz_language (id integer primary key, name text, English text);
 create table zz_option (id integer primary key, parameter text, vvalue text);
 create table zz_table (id integer primary key, tablename text, description text, enable text, rank int);
@@ -58,6 +64,8 @@ insert into zz_table (tablename, description, enable, rank) values
  ('pl_product', 'products', 'y', 16), ('pl_product_assembly', 'product assembly', 'y', 17), ('pl_product_assembly_tree', 'product assembly tree', 'y', 18),
  ('pl_product_demand', 'product demand', 'y', 19), ('pl_product_output', 'product output', 'y', 20), ('pl_product_production', 'product production', 'y', 21),
  ('product_trade', 'product trade', 'y', 22), ('store_in', 'store in', 'y', 23), ('store_out', 'store out', 'y', 24), ('store_stock', 'store stock', 'y', 25),
+ ('room', 'rooms', 'y', 31), ('room_booking', 'room bookings', 'y', 32), ('document', 'documents', 'y', 33), ('weblink', 'links', 'y', 34),
+ ('survey_question', 'survey questions', 'y', 35), ('survey_result', 'survey results', 'y', 36),
  ('user_address', 'addresses', 'y', 26), ('user_group', 'user groups', 'y', 27), ('user_profession', 'professions', 'y', 28), ('user_pwd', 'users', 'y', 29);
 insert into access (s, c, cd, tablename, permission) select 'approved', '%c%', 'administrators', tablename, 'read;insert;update;delete' from zz_table;
 insert into zz_table_sum (tablename, columnsum, columngroup) values ('store_stock', 'sum(quantity) as quantity', 'store,code');
@@ -73,3 +81,10 @@ insert into application (application, parameterlist, valuelist, library, class, 
  ('sale', 'type,yy,mm,dd', 'yy;qq;mm;dd,,,', 'eMisApplication.dll', 'eMis.Sale', 'Build');
 insert into zz_table (tablename, description, enable, rank) values ('application', 'applications', 'y', 30);
 insert into access (s, c, cd, tablename, permission) values ('approved', null, 'administrators', 'application', 'read');
+insert into zz_table_book (tablename, rtablename, columnname, bcolumnname, ecolumnname, bhh, bmi, ehh, emi, iinterval) values ('room', 'room_booking', 'room', 'bdate', 'edate', 8, 0, 18, 0, 60);
+insert into zz_table_apply (tablename, rtablename, columnlist, valuelist) values ('room', 'room_booking', 's,c,e,cc,ce,room', '''approved'',c,e,''%c%'',''%e%'',room');
+insert into zz_table_file (tablename, columnname, columntitle) values ('document', 'title,class,description', 'title');
+insert into zz_table_class (tablename, columnname) values ('document', 'class');
+insert into zz_table_link (tablename, columnname, columnurl) values ('weblink', 'title,url,description', 'url');
+insert into zz_table_survey (tablename, rtablename) values ('survey_question', 'survey_result');
+insert into zz_table_tree (tablename, columnname) values ('pl_product_assembly_tree', 'pasid');
