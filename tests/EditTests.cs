@@ -53,22 +53,21 @@ public class EditTests
     [Fact]
     public void EditAndUpdateManyKeepToTheUpdateFilter()
     {
-        site.Sql("insert into zz_table_update(tablename,filter) values('store_out','e')");
-        site.Sql("insert into store_out(s,c,e,store,code,quantity,cost) values('approved','ACME','bob','x','locked',1,1),('pending','ACME','bob','x','open',1,1),('pending','ACME','bob','x','open2',1,1)");
-        Browser b = Open("store_out", "store = x");
+        site.Sql("insert into zz_table_update(tablename,filter) values('user_address','e')");
+        site.Sql("insert into user_address(s,c,e,address) values('approved','ACME','upd','locked'),('pending','ACME','upd','open'),('pending','ACME','upd','open2')");
+        Browser b = Open("user_address", "e = upd");
         Assert.Equal(2, Regex.Matches(b.Html, ">edit</a>").Count);
         Assert.Equal(2, Regex.Matches(b.Html, ">delete</a>").Count);
         b.Post("__EVENTTARGET", Link(b, "edit", 0));
-        string[] f = Names(b, @"ctl\d+");
-        b.Post(f[6], "99", "__EVENTTARGET", Link(b, "update", 0));
-        Assert.Equal("99", site.Sql("select quantity from store_out where code='open2'"));
+        b.Post(Names(b, @"ctl\d+")[4], "99", "__EVENTTARGET", Link(b, "update", 0));
+        Assert.Equal("99", site.Sql("select phone from user_address where address='open2'"));
         string[] boxes = Names(b, "cbSelect");
-        b.Post("ddlUColumn", "product", "__EVENTTARGET", "ddlUColumn");
-        b.Post(boxes[0], "on", boxes[1], "on", boxes[2], "on", "txtUValue", "nut", "cmdUpdate", "update");
-        Assert.Equal("nut,nut,", string.Join(",", new[] { "open2", "open", "locked" }.Select(c => site.Sql("select product from store_out where code='" + c + "'"))));
+        b.Post("ddlUColumn", "phone", "__EVENTTARGET", "ddlUColumn");
+        b.Post(boxes[0], "on", boxes[1], "on", boxes[2], "on", "txtUValue", "555", "cmdUpdate", "update");
+        Assert.Equal("555;555;", Column("select phone from user_address where address='?'", "open2", "open", "locked"));
         b.Post("ddlUColumn", "s", "__EVENTTARGET", "ddlUColumn");
         b.Post(boxes[0], "on", "txtUValue", "approved", "cmdUpdate", "update");
-        Assert.Equal("pending", site.Sql("select s from store_out where code='open2'"));
+        Assert.Equal("pending", site.Sql("select s from user_address where address='open2'"));
     }
 
     [Fact]
@@ -112,5 +111,105 @@ public class EditTests
         b.Post("__EVENTTARGET", Link(b, "delete file", 0));
         Assert.Equal("", site.Sql("select file from document where title='contract'"));
         Assert.False(System.IO.File.Exists(System.IO.Path.Combine(site.Root, "file", "document", "note.txt")));
+    }
+    [Fact]
+    public void ApplyCopiesTickedRowsWithBackReferences()
+    {
+        site.Sql("insert into zz_table_apply(tablename,rtablename,columnlist,valuelist,filter) values('fn_asset','fn_asset_depreciation','s,c,e,ass,fund','''pending'',''%c%'',''%e%'',ass,bfund','type=''month line''')");
+        site.Sql("insert into zz_table_name(tablename,columnkey,columnvalue,rtablename,rcolumnkey,rcolumnvalue) values('fn_asset_depreciation','ass','d','fn_asset','ass','d')");
+        site.Sql("insert into fn_asset(s,c,e,d,ass,type,bfund) values('pending','ACME','bob','ops','press','month line',50),('pending','ACME','bob','ops','lathe','year line',70)");
+        Browser b = Open("fn_asset", "d = ops");
+        string[] boxes = Names(b, "cbSelect");
+        b.Post(boxes[0], "on", boxes[1], "on", "ddlRTable", "fn_asset_depreciation", "cmdApply", "apply");
+        string id = site.Sql("select id from fn_asset where ass='press'");
+        Assert.Equal("pending|ACME|bob|50.0|ops", site.Sql("select s||'|'||c||'|'||e||'|'||fund||'|'||d from fn_asset_depreciation where ir='fn_asset;" + id + "'"));
+        Assert.Equal("", site.Sql("select id from fn_asset_depreciation where ass='lathe'"));
+        Assert.Contains("table=fn_asset_depreciation", b.Location);
+        Assert.Contains(">press<", b.Html);
+        Assert.Contains("fTable.aspx?db=eb111&amp;table=fn_asset&amp;filter=id = " + id + "\">refer</a>", b.Html);
+        b.Get("fTable.aspx?table=fn_asset&filter=d = ops");
+        Assert.Contains("&table=fn_asset_depreciation&filter=ir = fn_asset;" + id + "'>fn_asset_depreciation</a>", b.Html);
+    }
+
+    [Fact]
+    public void ClassFunctionAndContactLinks()
+    {
+        site.Sql("insert into zz_table_class(tablename,columnname) values('store_stock','store')");
+        site.Sql("insert into user_address(s,c,e,address) values('approved','ACME','bob','1 Main Street')");
+        site.Sql("insert into document(s,c,e,title,class) values('approved','ACME','bob','memo','notes')");
+        Browser b = Open("store_stock");
+        Assert.Contains("<a href='fTable.aspx?db=eb111&table=store_stock&filter=store = north&MaxRecords=100&PageSize=10' target='center'>north</a>", b.Html);
+        Assert.DoesNotContain("name=\"cmdFunction\"", b.Html);
+        string contact = Regex.Match(b.Html, "href=\"(fTable.aspx\\?db=eb111&amp;table=user_address[^\"]*)\">contact").Groups[1].Value;
+        b.Get(System.Web.HttpUtility.HtmlDecode(contact));
+        Assert.Contains("1 Main Street", b.Html);
+        b = Open("document");
+        Assert.Contains("name=\"cmdFunction\" value=\"document\"", b.Html);
+        b.Post("cmdFunction", "document");
+        Assert.Contains("fTableFile.aspx?db=eb111&table=document", Uri.UnescapeDataString(b.Location));
+    }
+
+    [Fact]
+    public void LoginAndExit()
+    {
+        Browser b = new Browser(site);
+        b.Get("fTable.aspx?table=product_trade&filter=p = shown");
+        Assert.Contains("Welcome1", b.Html);
+        b.Post("__EVENTTARGET", "lbLogin");
+        Assert.Contains("fLogin.aspx?db=eb111&table=product_trade&filter=p = shown", Uri.UnescapeDataString(b.Location));
+        b.Post("txtC", "ACME", "txtE", "bob", "txtPWD", "pw", "cmdLogin", "login");
+        Assert.Contains("Welcome2ACME bob", b.Html);
+        b.Post("__EVENTTARGET", "lbExit");
+        Assert.Contains("Welcome1", b.Html);
+        Assert.Null(b.Cookie("c"));
+    }
+
+    // Sets the column of every row that the filter shows, with the Update button, which runs the table's trigger.
+    private void UpdateAll(string table, string filter, string column, string value)
+    {
+        Browser b = Open(table, filter);
+        b.Post("ddlUColumn", column, "__EVENTTARGET", "ddlUColumn");
+        b.Post(Names(b, "cbSelect").SelectMany(n => new[] { n, "on" }).Concat(new[] { "txtUValue", value, "cmdUpdate", "update" }).ToArray());
+    }
+
+    private string Column(string sql, params string[] keys)
+    {
+        return string.Join(";", keys.Select(k => site.Sql(sql.Replace("?", k))));
+    }
+
+    [Fact]
+    public void StoreTriggersMoveStock()
+    {
+        site.Sql("insert into store_stock(s,c,store,code,product,quantity,price) values('approved','ACME','trig','t1','tea',10,2)");
+        site.Sql("insert into store_in(s,c,e,store,code,product,quantity,price,ddate,instore) values('pending','ACME','bob','trig','t1','tea',30,4,'2024-06-01 00:00:00','n'),('pending','ACME','bob','trig','t2','jam',5,3,'2024-06-02 00:00:00','n')");
+        UpdateAll("store_in", "store = trig", "s", "approved");
+        Assert.Equal("40.0|3.5;5.0|3.0|2024-06-02 00:00:00", site.Sql("select quantity||'|'||price from store_stock where store='trig' and code='t1'") + ";" + site.Sql("select quantity||'|'||price||'|'||ddate from store_stock where store='trig' and code='t2'"));
+        Assert.Equal("y;y", Column("select instore from store_in where code='?'", "t1", "t2"));
+        site.Sql("insert into store_out(s,c,e,store,code,quantity,cost) values('pending','ACME','bob','trig','t1',15,0),('pending','ACME','bob','trig','t2',6,0),('pending','ACME','bob','trig','t9',1,0)");
+        UpdateAll("store_out", "store = trig", "s", "approved");
+        Assert.Equal("25", site.Sql("select quantity from store_stock where store='trig' and code='t1'"));
+        Assert.Equal("approved|3.5;unapproved|0.0;unapproved|0.0", Column("select s||'|'||cost from store_out where store='trig' and code='?'", "t1", "t2", "t9"));
+    }
+
+    [Fact]
+    public void LeaveTriggerRefusesOverflowAndRepeats()
+    {
+        site.Sql("insert into leave_specification(s,c,leave,hours,annual,either) values('approved','ACME','holiday','80+%years%*8','n',''),('approved','ACME','wedding','24','y',''),('approved','ACME','funeral','16','n','wedding')");
+        site.Sql("insert into leave_adjustment(s,c,e,leave,ddate,hours) values('approved','ACME','bob','holiday','2030-01-01 00:00:00',8)");
+        // 80 hours + 8 adjusted - 72 taken leave 16 hours: two days fit, three do not
+        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','ACME','bob','holiday','2030-02-01 00:00:00','2030-02-09 00:00:00',8,'taken')");
+        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','ACME','bob','holiday','2030-03-01 00:00:00','2030-03-02 00:00:00',8,'a'),('approved','ACME','bob','holiday','2030-04-01 00:00:00','2030-04-03 00:00:00',8,'b')");
+        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','ACME','bob','wedding','2030-05-01 00:00:00','2030-05-01 00:00:00',8,'c'),('approved','ACME','bob','wedding','2030-06-01 00:00:00','2030-06-01 00:00:00',8,'d'),('approved','ACME','bob','funeral','2030-07-01 00:00:00','2030-07-01 00:00:00',8,'e')");
+        UpdateAll("leave_record", "description in a,b,c,d,e", "s", "pending");
+        Assert.Equal("pending|a;unapproved|overflow;unapproved|overflow;pending|d;unapproved|overflow",
+            Column("select s||'|'||description from leave_record where bdate='2030-0?-01 00:00:00'", "3", "4", "5", "6", "7"));
+    }
+
+    [Fact]
+    public void BookingTriggerMarksConflicts()
+    {
+        site.Sql("insert into room_booking(s,c,room,bdate,edate,description) values('approved','ACME','blue','2030-01-01 09:00:00','2030-01-01 11:00:00','first'),('pending','ACME','blue','2030-01-01 10:00:00','2030-01-01 12:00:00','overlap'),('pending','ACME','red','2030-01-01 10:00:00','2030-01-01 12:00:00','other room')");
+        UpdateAll("room_booking", "description in overlap,other room", "s", "approved");
+        Assert.Equal("unapproved|conflict;approved|other room", Column("select s||'|'||description from room_booking where room='?' and bdate='2030-01-01 10:00:00'", "blue", "red"));
     }
 }
