@@ -277,7 +277,7 @@ namespace eMis
         string strSD = drdRecord[1].ToString() ;
         strGroup = cStr.Merge(strGroup,strD) ;
         strSubGroup = cStr.Merge(strSubGroup,strSD) ;
-        strUGroup = cStr.Merge(strUGroup,"cd='" + strD + "' or '" + strD + "' like cd+'-%'") ;
+        strUGroup = cStr.Merge(strUGroup,"cd='" + strD + "' or '" + strD + "' like cd+'-%'"," or ") ;
       }
 
       // 檢查使用者權限不為 zxcvbnm
