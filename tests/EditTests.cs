@@ -14,7 +14,7 @@ public class EditTests
     private Browser Open(string table, string filter = null)
     {
         Browser b = new Browser(site);
-        b.Login("ACME", "bob", "pw");
+        b.Login("EDCO", "ed", "pw");
         b.Get("fTable.aspx?table=" + table + (filter == null ? "" : "&filter=" + filter));
         return b;
     }
@@ -37,7 +37,7 @@ public class EditTests
         Browser b = Open("leave_record");
         string next = (int.Parse("0" + site.Sql("select max(id) from leave_record")) + 1).ToString();
         b.Post("cmdInsert", "insert");
-        Assert.Equal("ACME|bob", site.Sql("select c||'|'||e from leave_record where id=" + next));
+        Assert.Equal("EDCO|ed", site.Sql("select c||'|'||e from leave_record where id=" + next));
         Assert.Contains("<option value=\"sick\">sick</option>", b.Html);
         Assert.Contains("<textarea", b.Html);
         string[] f = Names(b, @"ctl\d+");
@@ -54,7 +54,7 @@ public class EditTests
     public void EditAndUpdateManyKeepToTheUpdateFilter()
     {
         site.Sql("insert into zz_table_update(tablename,filter) values('user_address','e')");
-        site.Sql("insert into user_address(s,c,e,address) values('approved','ACME','upd','locked'),('pending','ACME','upd','open'),('pending','ACME','upd','open2')");
+        site.Sql("insert into user_address(s,c,e,address) values('approved','EDCO','upd','locked'),('pending','EDCO','upd','open'),('pending','EDCO','upd','open2')");
         Browser b = Open("user_address", "e = upd");
         Assert.Equal(2, Regex.Matches(b.Html, ">edit</a>").Count);
         Assert.Equal(2, Regex.Matches(b.Html, ">delete</a>").Count);
@@ -73,7 +73,7 @@ public class EditTests
     [Fact]
     public void DeleteCopyAndSelectAll()
     {
-        for (int i = 1; i <= 11; i++) site.Sql("insert into store_stock(s,c,store,code,quantity) values('approved','ACME','del','d" + i + "'," + i + ")");
+        for (int i = 1; i <= 11; i++) site.Sql("insert into store_stock(s,c,store,code,quantity) values('approved','EDCO','del','d" + i + "'," + i + ")");
         Browser b = Open("store_stock", "store = del");
         b.Post("cmdSelectAll", "select all");
         Assert.Equal(10, Regex.Matches(b.Html, "type=\"checkbox\" name=\"dgData[^\"]*\" checked").Count);
@@ -96,7 +96,7 @@ public class EditTests
     [Fact]
     public void FilesUploadListOpenAndDelete()
     {
-        site.Sql("insert into document(s,c,e,title) values('approved','ACME','bob','contract')");
+        site.Sql("insert into document(s,c,e,title) values('approved','EDCO','ed','contract')");
         Browser b = Open("document", "title = contract");
         string box = Names(b, "cbSelect")[0];
         byte[] data = Encoding.UTF8.GetBytes("hello file");
@@ -117,12 +117,13 @@ public class EditTests
     {
         site.Sql("insert into zz_table_apply(tablename,rtablename,columnlist,valuelist,filter) values('fn_asset','fn_asset_depreciation','s,c,e,ass,fund','''pending'',''%c%'',''%e%'',ass,bfund','type=''month line''')");
         site.Sql("insert into zz_table_name(tablename,columnkey,columnvalue,rtablename,rcolumnkey,rcolumnvalue) values('fn_asset_depreciation','ass','d','fn_asset','ass','d')");
-        site.Sql("insert into fn_asset(s,c,e,d,ass,type,bfund) values('pending','ACME','bob','ops','press','month line',50),('pending','ACME','bob','ops','lathe','year line',70)");
+        site.Sql("update fn_asset_depreciation set d='' where d is null"); // UpdateName fills one key a call: none of other tests'
+        site.Sql("insert into fn_asset(s,c,e,d,ass,type,bfund) values('pending','EDCO','ed','ops','press','month line',50),('pending','EDCO','ed','ops','lathe','year line',70)");
         Browser b = Open("fn_asset", "d = ops");
         string[] boxes = Names(b, "cbSelect");
         b.Post(boxes[0], "on", boxes[1], "on", "ddlRTable", "fn_asset_depreciation", "cmdApply", "apply");
         string id = site.Sql("select id from fn_asset where ass='press'");
-        Assert.Equal("pending|ACME|bob|50.0|ops", site.Sql("select s||'|'||c||'|'||e||'|'||fund||'|'||d from fn_asset_depreciation where ir='fn_asset;" + id + "'"));
+        Assert.Equal("pending|EDCO|ed|50.0|ops", site.Sql("select s||'|'||c||'|'||e||'|'||fund||'|'||d from fn_asset_depreciation where ir='fn_asset;" + id + "'"));
         Assert.Equal("", site.Sql("select id from fn_asset_depreciation where ass='lathe'"));
         Assert.Contains("table=fn_asset_depreciation", b.Location);
         Assert.Contains(">press<", b.Html);
@@ -134,11 +135,14 @@ public class EditTests
     [Fact]
     public void ClassFunctionAndContactLinks()
     {
-        site.Sql("insert into zz_table_class(tablename,columnname) values('store_stock','store')");
-        site.Sql("insert into user_address(s,c,e,address) values('approved','ACME','bob','1 Main Street')");
-        site.Sql("insert into document(s,c,e,title,class) values('approved','ACME','bob','memo','notes')");
-        Browser b = Open("store_stock");
-        Assert.Contains("<a href='fTable.aspx?db=eb111&table=store_stock&filter=store = north&MaxRecords=100&PageSize=10' target='center'>north</a>", b.Html);
+        site.Sql("insert into zz_table_class(tablename,columnname) values('leave_specification','leave')");
+        site.Sql("insert into user_address(s,c,e,address) values('approved','EDCO','ed','1 Main Street')");
+        site.Sql("insert into document(s,c,e,title,class) values('approved','EDCO','ed','memo','notes')");
+        site.Sql("insert into leave_specification(s,c,leave) values('approved','EDCO','sabbatical')");
+        Browser b = Open("leave_specification");
+        Assert.Contains("<a href='fTable.aspx?db=eb111&table=leave_specification&filter=leave = sabbatical&MaxRecords=100&PageSize=10' target='center'>sabbatical</a>", b.Html);
+        site.Sql("insert into store_stock(s,c,e,store) values('approved','EDCO','ed','contact')");
+        b = Open("store_stock");
         Assert.DoesNotContain("name=\"cmdFunction\"", b.Html);
         string contact = Regex.Match(b.Html, "href=\"(fTable.aspx\\?db=eb111&amp;table=user_address[^\"]*)\">contact").Groups[1].Value;
         b.Get(System.Web.HttpUtility.HtmlDecode(contact));
@@ -180,12 +184,12 @@ public class EditTests
     [Fact]
     public void StoreTriggersMoveStock()
     {
-        site.Sql("insert into store_stock(s,c,store,code,product,quantity,price) values('approved','ACME','trig','t1','tea',10,2)");
-        site.Sql("insert into store_in(s,c,e,store,code,product,quantity,price,ddate,instore) values('pending','ACME','bob','trig','t1','tea',30,4,'2024-06-01 00:00:00','n'),('pending','ACME','bob','trig','t2','jam',5,3,'2024-06-02 00:00:00','n')");
+        site.Sql("insert into store_stock(s,c,store,code,product,quantity,price) values('approved','EDCO','trig','t1','tea',10,2)");
+        site.Sql("insert into store_in(s,c,e,store,code,product,quantity,price,ddate,instore) values('pending','EDCO','ed','trig','t1','tea',30,4,'2024-06-01 00:00:00','n'),('pending','EDCO','ed','trig','t2','jam',5,3,'2024-06-02 00:00:00','n')");
         UpdateAll("store_in", "store = trig", "s", "approved");
         Assert.Equal("40.0|3.5;5.0|3.0|2024-06-02 00:00:00", site.Sql("select quantity||'|'||price from store_stock where store='trig' and code='t1'") + ";" + site.Sql("select quantity||'|'||price||'|'||ddate from store_stock where store='trig' and code='t2'"));
         Assert.Equal("y;y", Column("select instore from store_in where code='?'", "t1", "t2"));
-        site.Sql("insert into store_out(s,c,e,store,code,quantity,cost) values('pending','ACME','bob','trig','t1',15,0),('pending','ACME','bob','trig','t2',6,0),('pending','ACME','bob','trig','t9',1,0)");
+        site.Sql("insert into store_out(s,c,e,store,code,quantity,cost) values('pending','EDCO','ed','trig','t1',15,0),('pending','EDCO','ed','trig','t2',6,0),('pending','EDCO','ed','trig','t9',1,0)");
         UpdateAll("store_out", "store = trig", "s", "approved");
         Assert.Equal("25", site.Sql("select quantity from store_stock where store='trig' and code='t1'"));
         Assert.Equal("approved|3.5;unapproved|0.0;unapproved|0.0", Column("select s||'|'||cost from store_out where store='trig' and code='?'", "t1", "t2", "t9"));
@@ -194,12 +198,12 @@ public class EditTests
     [Fact]
     public void LeaveTriggerRefusesOverflowAndRepeats()
     {
-        site.Sql("insert into leave_specification(s,c,leave,hours,annual,either) values('approved','ACME','holiday','80+%years%*8','n',''),('approved','ACME','wedding','24','y',''),('approved','ACME','funeral','16','n','wedding')");
-        site.Sql("insert into leave_adjustment(s,c,e,leave,ddate,hours) values('approved','ACME','bob','holiday','2030-01-01 00:00:00',8)");
+        site.Sql("insert into leave_specification(s,c,leave,hours,annual,either) values('approved','EDCO','holiday','80+%years%*8','n',''),('approved','EDCO','wedding','24','y',''),('approved','EDCO','funeral','16','n','wedding')");
+        site.Sql("insert into leave_adjustment(s,c,e,leave,ddate,hours) values('approved','EDCO','ed','holiday','2030-01-01 00:00:00',8)");
         // 80 hours + 8 adjusted - 72 taken leave 16 hours: two days fit, three do not
-        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','ACME','bob','holiday','2030-02-01 00:00:00','2030-02-09 00:00:00',8,'taken')");
-        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','ACME','bob','holiday','2030-03-01 00:00:00','2030-03-02 00:00:00',8,'a'),('approved','ACME','bob','holiday','2030-04-01 00:00:00','2030-04-03 00:00:00',8,'b')");
-        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','ACME','bob','wedding','2030-05-01 00:00:00','2030-05-01 00:00:00',8,'c'),('approved','ACME','bob','wedding','2030-06-01 00:00:00','2030-06-01 00:00:00',8,'d'),('approved','ACME','bob','funeral','2030-07-01 00:00:00','2030-07-01 00:00:00',8,'e')");
+        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','EDCO','ed','holiday','2030-02-01 00:00:00','2030-02-09 00:00:00',8,'taken')");
+        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','EDCO','ed','holiday','2030-03-01 00:00:00','2030-03-02 00:00:00',8,'a'),('approved','EDCO','ed','holiday','2030-04-01 00:00:00','2030-04-03 00:00:00',8,'b')");
+        site.Sql("insert into leave_record(s,c,e,leave,bdate,edate,hours,description) values('approved','EDCO','ed','wedding','2030-05-01 00:00:00','2030-05-01 00:00:00',8,'c'),('approved','EDCO','ed','wedding','2030-06-01 00:00:00','2030-06-01 00:00:00',8,'d'),('approved','EDCO','ed','funeral','2030-07-01 00:00:00','2030-07-01 00:00:00',8,'e')");
         UpdateAll("leave_record", "description in a,b,c,d,e", "s", "pending");
         Assert.Equal("pending|a;unapproved|overflow;unapproved|overflow;pending|d;unapproved|overflow",
             Column("select s||'|'||description from leave_record where bdate='2030-0?-01 00:00:00'", "3", "4", "5", "6", "7"));
@@ -208,7 +212,7 @@ public class EditTests
     [Fact]
     public void BookingTriggerMarksConflicts()
     {
-        site.Sql("insert into room_booking(s,c,room,bdate,edate,description) values('approved','ACME','blue','2030-01-01 09:00:00','2030-01-01 11:00:00','first'),('pending','ACME','blue','2030-01-01 10:00:00','2030-01-01 12:00:00','overlap'),('pending','ACME','red','2030-01-01 10:00:00','2030-01-01 12:00:00','other room')");
+        site.Sql("insert into room_booking(s,c,room,bdate,edate,description) values('approved','EDCO','blue','2030-01-01 09:00:00','2030-01-01 11:00:00','first'),('pending','EDCO','blue','2030-01-01 10:00:00','2030-01-01 12:00:00','overlap'),('pending','EDCO','red','2030-01-01 10:00:00','2030-01-01 12:00:00','other room')");
         UpdateAll("room_booking", "description in overlap,other room", "s", "approved");
         Assert.Equal("unapproved|conflict;approved|other room", Column("select s||'|'||description from room_booking where room='?' and bdate='2030-01-01 10:00:00'", "blue", "red"));
     }

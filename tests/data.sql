@@ -10,3 +10,5 @@ insert into store_stock (s, c, e, ddate, store, code, product, quantity, price) 
  ('approved', 'OTHER', 'olga', '2024-01-01 00:00:00', 'west', 'z9', 'plum', 100, 9);
 insert into product_trade (s, c, e, ddate, p, quantity) values ('approved', 'public', 'visitor', '2024-01-01 00:00:00', 'shown', 1),
  ('approved', 'ACME', 'bob', '2024-01-01 00:00:00', 'hidden', 1);
+insert into user_pwd (s, c, e, pwd) values ('approved', 'EDCO', 'ed', 'pw');
+insert into user_group (s, c, e, d) values ('approved', 'EDCO', 'ed', 'administrators');
