@@ -3,6 +3,7 @@
 # Settings: PORT (8080), WEBROOT (002_eMis/), RUN (run/: pids, logs, nginx's temp folders), FCGI_PORT (PORT+1).
 # `bash start.sh stop` stops what it started, by pid.
 set -e
+PATH="$PATH:/usr/sbin:/sbin"
 here=$(cd "$(dirname "$0")" && pwd)
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-$((PORT + 1))}
@@ -13,7 +14,10 @@ RUN=$(cd "$RUN" && pwd)
 
 if [ "${1:-}" = stop ]; then
   for f in "$RUN"/nginx.pid "$RUN"/fastcgi.pid; do
-    [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
+    [ -f "$f" ] || continue
+    pid=$(cat "$f")
+    kill "$pid" 2>/dev/null || true
+    for i in $(seq 50); do kill -0 "$pid" 2>/dev/null || break; sleep 0.2; done
     rm -f "$f"
   done
   exit 0
@@ -53,4 +57,5 @@ MONO_IOMAP=all LANG=C.UTF-8 nohup fastcgi-mono-server4 /applications=/:"$WEBROOT
   > "$RUN/fastcgi.log" 2>&1 < /dev/null &
 echo $! > "$RUN/fastcgi.pid"
 nohup nginx -c "$RUN/nginx.conf" -p "$RUN" > "$RUN/nginx.log" 2>&1 < /dev/null &
+for i in $(seq 150); do (echo > /dev/tcp/127.0.0.1/$FCGI_PORT) 2>/dev/null && break; sleep 0.2; done
 echo "eMis: http://127.0.0.1:$PORT/fLogin.aspx (stop: bash start.sh stop)"
