@@ -18,13 +18,6 @@ public class ApplicationTests
         b.Post(fields.Concat(new[] { "bn", application }).ToArray());
     }
 
-    private string Rows(string sql)
-    {
-        cDB oDB = TestDb.Open(site.Db);
-        try { return string.Join(";", oDB.DataTable(sql).Rows.Cast<System.Data.DataRow>().Select(r => string.Join("|", r.ItemArray))); }
-        finally { oDB.CloseDatabase(); }
-    }
-
     [Fact]
     public void DepreciationWritesMonthlyRowsAndApproves()
     {
@@ -33,11 +26,11 @@ public class ApplicationTests
         site.Sql("insert into fn_asset_consumption(s,c,ass,yy,mm,consumption) values('pending','DEP','m1',2024,5,10)");
         string id = site.Sql("select id from fn_asset where c='DEP' and ass='m1'");
         Run("DEP", "depreciation");
-        Assert.Equal("12|100|2024|1|2024|12", Rows("select count(*),min(fund),min(yy),min(mm),max(yy),max(mm) from fn_asset_depreciation where ir='fn_asset;" + id + "' and fund=100"));
-        Assert.Equal("120", Rows("select fund from fn_asset_depreciation where c='DEP' and yy=2024 and mm=5 and fund>100"));
-        Assert.Equal("36|600|25", Rows("select count(*),round(sum(fund),6),round(max(fund),6) from fn_asset_depreciation where c='DEP' and ass='y3'"));
-        Assert.Equal("approved;approved", Rows("select s from fn_asset where c='DEP'"));
-        Assert.Equal("approved", Rows("select s from fn_asset_consumption where c='DEP'"));
+        Assert.Equal("12|100|2024|1|2024|12", site.Rows("select count(*),min(fund),min(yy),min(mm),max(yy),max(mm) from fn_asset_depreciation where ir='fn_asset;" + id + "' and fund=100"));
+        Assert.Equal("120", site.Rows("select fund from fn_asset_depreciation where c='DEP' and yy=2024 and mm=5 and fund>100"));
+        Assert.Equal("36|600|25", site.Rows("select count(*),round(sum(fund),6),round(max(fund),6) from fn_asset_depreciation where c='DEP' and ass='y3'"));
+        Assert.Equal("approved;approved", site.Rows("select s from fn_asset where c='DEP'"));
+        Assert.Equal("approved", site.Rows("select s from fn_asset_consumption where c='DEP'"));
     }
 
     [Fact]
@@ -47,7 +40,7 @@ public class ApplicationTests
             site.Sql("insert into pl_product_demand(s,c,type,yy,mm,dd,p,oquantity) values('approved','FOR','mm',2023," + m + ",0,'kiwi'," + (8 + 2 * m) + ")");
         site.Sql("insert into pl_product_demand(s,c,type,yy,mm,dd,p,oquantity) values('approved','FOR','mm',2024,2,0,'kiwi',0)");
         Run("FOR", "forecast", "ddl0", "mm");
-        Assert.Equal("2024|1|34;2024|2|36;2024|3|38;2024|4|40;2024|5|42;2024|6|44", Rows("select yy,mm,round(fquantity) from pl_product_demand where c='FOR' and fquantity is not null order by yy,mm"));
+        Assert.Equal("2024|1|34;2024|2|36;2024|3|38;2024|4|40;2024|5|42;2024|6|44", site.Rows("select yy,mm,round(fquantity) from pl_product_demand where c='FOR' and fquantity is not null order by yy,mm"));
         Assert.Equal("1", site.Sql("select count(*) from pl_product_demand where c='FOR' and yy=2024 and mm=2"));
     }
 
@@ -57,7 +50,7 @@ public class ApplicationTests
         site.Sql("insert into payroll_salary(s,c,e,ddate,ssalary) values('approved','PAY','bob','2024-01-01 00:00:00',3000),('approved','PAY','bob','2024-03-01 00:00:00',3500),('approved','PAY','amy','2023-12-01 00:00:00',2000)");
         site.Sql("insert into payroll_specification(s,c,sequence,tablecolumn,formula) values('approved','PAY',2,'column02','c01*0.1+1'),('approved','PAY',1,'column00','c01')");
         Run("PAY", "payroll", "txt0", "2024", "txt1", "2");
-        Assert.Equal("amy|2000|2000|201;bob|3000|3000|301", Rows("select e,column00,column01,column02 from payroll_record where c='PAY' and yy='2024' and mm='2' order by e"));
+        Assert.Equal("amy|2000|2000|201;bob|3000|3000|301", site.Rows("select e,column00,column01,column02 from payroll_record where c='PAY' and yy='2024' and mm='2' order by e"));
     }
 
     [Fact]
@@ -67,7 +60,7 @@ public class ApplicationTests
         site.Sql("insert into pl_product_demand(s,c,type,yy,mm,dd,p,oquantity) values('approved','SAL','mm',2024,2,0,'pear',9)");
         Run("SAL", "sale", "ddl0", "mm", "txt1", "2024", "txt2", "2", "txt3", "0");
         Run("SAL", "sale", "ddl0", "qq", "txt1", "2024", "txt2", "2", "txt3", "0");
-        Assert.Equal("mm|2|apple|10;mm|2|pear|1;qq|2|apple|100", Rows("select type,mm,p,oquantity from pl_product_demand where c='SAL' order by type,p"));
+        Assert.Equal("mm|2|apple|10;mm|2|pear|1;qq|2|apple|100", site.Rows("select type,mm,p,oquantity from pl_product_demand where c='SAL' order by type,p"));
     }
 
     [Fact]
@@ -79,9 +72,9 @@ public class ApplicationTests
         site.Sql("insert into pl_machine_capacity(s,c,p,ass,capacity) values('approved','GRP','B','M1',10),('approved','GRP','D','M1',5),('approved','GRP','E','M2',4)");
         site.Sql("insert into pl_product_assembly_tree(s,c,pasid,p) values('approved','GRP','9','old')");
         Run("GRP", "product tree");
-        Assert.Equal("0|A;0-0|B;0-0-0|C;0-1|C", Rows("select pasid,p from pl_product_assembly_tree where c='GRP' order by pasid"));
+        Assert.Equal("0|A;0-0|B;0-0-0|C;0-1|C", site.Rows("select pasid,p from pl_product_assembly_tree where c='GRP' order by pasid"));
         Run("GRP", "product groups");
-        Assert.Equal("A|1;B|1;C|1;D|1;E|2;M1|1;M2|2", Rows("select p,pgroup from pl_product where c='GRP' union all select ass,pgroup from pl_machine where c='GRP' order by 1"));
+        Assert.Equal("A|1;B|1;C|1;D|1;E|2;M1|1;M2|2", site.Rows("select p,pgroup from pl_product where c='GRP' union all select ass,pgroup from pl_machine where c='GRP' order by 1"));
     }
 
     [Fact]
@@ -96,13 +89,13 @@ public class ApplicationTests
         site.Sql("insert into pl_product_demand(s,c,type,yy,mm,dd,p,oquantity,fquantity) values('approved','PLN','mm',2024,1,0,'P1',10,10),('approved','PLN','mm',2024,2,0,'P1',0,20)");
         string[] period = { "ddl0", "mm", "txt1", "2024", "txt2", "1", "txt3", "0", "txt4", "2024", "txt5", "2", "txt6", "0" };
         Run("PLN", "initialise plan", period);
-        Assert.Equal("1|10|10;2|0|20", Rows("select mm,oquantity,dquantity from pl_product_output where c='PLN' order by mm"));
-        Assert.Equal("1|M1;2|M1", Rows("select mm,ass from pl_product_production where c='PLN' order by mm"));
-        Assert.Equal("1|184;2|172.5", Rows("select mm,uhour from pl_machine_output where c='PLN' order by mm"));
+        Assert.Equal("1|10|10;2|0|20", site.Rows("select mm,oquantity,dquantity from pl_product_output where c='PLN' order by mm"));
+        Assert.Equal("1|M1;2|M1", site.Rows("select mm,ass from pl_product_production where c='PLN' order by mm"));
+        Assert.Equal("1|184;2|172.5", site.Rows("select mm,uhour from pl_machine_output where c='PLN' order by mm"));
         Run("PLN", "build plan", period.Concat(new[] { "txt7", "1", "ddl8", "product" }).ToArray());
-        Assert.Equal("1|10|5;2|20|10", Rows("select mm,pquantity,whour from pl_product_production where c='PLN' order by mm"));
-        Assert.Equal("1|10|0;2|20|0", Rows("select mm,pquantity,delta from pl_product_output where c='PLN' order by mm"));
-        Assert.Equal("1|5|179;2|10|162.5", Rows("select mm,whour,delta from pl_machine_output where c='PLN' order by mm"));
+        Assert.Equal("1|10|5;2|20|10", site.Rows("select mm,pquantity,whour from pl_product_production where c='PLN' order by mm"));
+        Assert.Equal("1|10|0;2|20|0", site.Rows("select mm,pquantity,delta from pl_product_output where c='PLN' order by mm"));
+        Assert.Equal("1|5|179;2|10|162.5", site.Rows("select mm,whour,delta from pl_machine_output where c='PLN' order by mm"));
     }
 
     [Fact]

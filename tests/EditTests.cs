@@ -25,11 +25,6 @@ public class EditTests
         return Regex.Matches(b.Html, @"name=""(dgData\$ctl\d+\$" + pattern + @")""").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
     }
 
-    private static string Link(Browser b, string text, int row)
-    {
-        return Regex.Matches(b.Html, @"__doPostBack\(&#39;(dgData\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)"">" + text + "</a>").Cast<Match>().Select(m => m.Groups[1].Value).ElementAt(row);
-    }
-
     [Fact]
     public void InsertOpensTheNewRowForEditingAndUpdateStoresIt()
     {
@@ -42,11 +37,11 @@ public class EditTests
         Assert.Contains("<textarea", b.Html);
         string[] f = Names(b, @"ctl\d+");
         // s, c, e, (leave: a list), bdate, edate, hours, description
-        b.Post(f[0], "pending", f[4], "2025-01-02 00:00:00", f[5], "8", Names(b, "ddl3")[0], "sick", f[6], "first\r\nsecond", "__EVENTTARGET", Link(b, "update", 0));
+        b.Post(f[0], "pending", f[4], "2025-01-02 00:00:00", f[5], "8", Names(b, "ddl3")[0], "sick", f[6], "first\r\nsecond", "__EVENTTARGET", b.Target("update"));
         Assert.Equal("pending|sick|8.0|first<br>second", site.Sql("select s||'|'||leave||'|'||hours||'|'||description from leave_record where id=" + next));
         Assert.DoesNotContain("<textarea", b.Html);
         b.Post("cmdInsert", "insert");
-        b.Post("__EVENTTARGET", Link(b, "cancel", 0));
+        b.Post("__EVENTTARGET", b.Target("cancel"));
         Assert.DoesNotContain("<textarea", b.Html);
     }
 
@@ -58,8 +53,8 @@ public class EditTests
         Browser b = Open("user_address", "e = upd");
         Assert.Equal(2, Regex.Matches(b.Html, ">edit</a>").Count);
         Assert.Equal(2, Regex.Matches(b.Html, ">delete</a>").Count);
-        b.Post("__EVENTTARGET", Link(b, "edit", 0));
-        b.Post(Names(b, @"ctl\d+")[4], "99", "__EVENTTARGET", Link(b, "update", 0));
+        b.Post("__EVENTTARGET", b.Target("edit"));
+        b.Post(Names(b, @"ctl\d+")[4], "99", "__EVENTTARGET", b.Target("update"));
         Assert.Equal("99", site.Sql("select phone from user_address where address='open2'"));
         string[] boxes = Names(b, "cbSelect");
         b.Post("ddlUColumn", "phone", "__EVENTTARGET", "ddlUColumn");
@@ -83,13 +78,13 @@ public class EditTests
         b.Post(boxes[0], "on", boxes[1], "on", "cmdCopy", "copy");
         Assert.Equal("2", site.Sql("select count(*) from store_stock where store='del' and code='d11'"));
         Assert.Equal("13", site.Sql("select count(*) from store_stock where store='del'"));
-        b.Post("__EVENTTARGET", Regex.Match(b.Html, @"__doPostBack\(&#39;(dgData\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)"">&gt;</a>").Groups[1].Value);
+        b.Post("__EVENTTARGET", b.Target("&gt;"));
         boxes = Names(b, "cbSelect");
         Assert.Equal(3, boxes.Length);
         b.Post(boxes[0], "on", boxes[1], "on", boxes[2], "on", "cmdDelete", "delete");
         Assert.Equal("10", site.Sql("select count(*) from store_stock where store='del'"));
         Assert.Equal(10, Names(b, "cbSelect").Length);
-        b.Post("__EVENTTARGET", Link(b, "delete", 0));
+        b.Post("__EVENTTARGET", b.Target("delete"));
         Assert.Equal("9", site.Sql("select count(*) from store_stock where store='del'"));
     }
 
@@ -105,10 +100,10 @@ public class EditTests
         Assert.Equal("note.txt", site.Sql("select file from document where title='contract'"));
         Assert.True(System.IO.File.Exists(System.IO.Path.Combine(site.Root, "file", "document", "note.txt")));
         Assert.Contains("<option value=\"note.txt\">note.txt</option>", b.Html);
-        b.Post("__EVENTTARGET", Link(b, "open file", 0));
+        b.Post("__EVENTTARGET", b.Target("open file"));
         Assert.Equal("hello file", b.Html);
         b = Open("document", "title = contract");
-        b.Post("__EVENTTARGET", Link(b, "delete file", 0));
+        b.Post("__EVENTTARGET", b.Target("delete file"));
         Assert.Equal("", site.Sql("select file from document where title='contract'"));
         Assert.False(System.IO.File.Exists(System.IO.Path.Combine(site.Root, "file", "document", "note.txt")));
     }

@@ -62,7 +62,7 @@ public class RegisteredPageTests
         Assert.Contains("<a href=file/document/a.jpg><img src=file/document/a.jpg height=90 width=90></img></a>", b.Html);
         Assert.Contains("<a href=file/document/b.GIF><img src=file/document/b.GIF height=90 width=90></img></a>", b.Html);
         Assert.Contains("<a href=file/document/r.pdf>report</a>", b.Html);
-        string papers = Regex.Match(b.Html, @"__doPostBack\(&#39;(dgClass\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)"">papers</a>").Groups[1].Value;
+        string papers = b.Target("papers");
         b.Post("__EVENTTARGET", papers);
         Assert.Contains("r.pdf", b.Html);
         Assert.DoesNotContain("a.jpg", b.Html);

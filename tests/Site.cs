@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -67,6 +68,14 @@ public class Site : IDisposable
             oDB.ExecuteNonQuery(sql);
             return "";
         }
+        finally { oDB.CloseDatabase(); }
+    }
+
+    // The rows of a select on the site's eb111 database, columns joined with '|' and rows with ';'.
+    public string Rows(string sql)
+    {
+        cDB oDB = TestDb.Open(Db);
+        try { return string.Join(";", oDB.DataTable(sql).Rows.Cast<System.Data.DataRow>().Select(r => string.Join("|", r.ItemArray))); }
         finally { oDB.CloseDatabase(); }
     }
 
@@ -191,6 +200,12 @@ public class Browser
     {
         byte[] b = Encoding.UTF8.GetBytes(text);
         s.Write(b, 0, b.Length);
+    }
+
+    // The __EVENTTARGET of the index-th postback link whose text is the given one (a regular expression).
+    public string Target(string text, int index = 0)
+    {
+        return Regex.Matches(Html, @"__doPostBack\(&#39;([^&]+)&#39;,&#39;&#39;\)"">" + text + "</a>").Cast<Match>().ElementAt(index).Groups[1].Value;
     }
 
     public void Login(string c, string e, string pwd)

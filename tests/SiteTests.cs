@@ -56,11 +56,6 @@ public class SiteTests
         b.Post("cmdQuery", "query");
     }
 
-    public static string HeaderLink(Browser b, string header)
-    {
-        return Regex.Match(b.Html, @"__doPostBack\(&#39;(dgData\$ctl01\$ctl\d+)&#39;,&#39;&#39;\)"">" + header + "</a>").Groups[1].Value;
-    }
-
     private static void InOrder(string html, params string[] texts)
     {
         for (int i = 1; i < texts.Length; i++)
@@ -90,9 +85,9 @@ public class SiteTests
         Assert.Contains("Welcome2ACME bob", b.Html);
         Assert.DoesNotContain("plum", b.Html);
         InOrder(b.Html, "2024-03-15 00:00:00", "2024-02-10 00:00:00", "2024-01-05 00:00:00");
-        b.Post("__EVENTTARGET", HeaderLink(b, "quantity"));
+        b.Post("__EVENTTARGET", b.Target("quantity"));
         InOrder(b.Html, "5", "7", "11");
-        b.Post("__EVENTTARGET", HeaderLink(b, "quantity"));
+        b.Post("__EVENTTARGET", b.Target("quantity"));
         InOrder(b.Html, "11", "7", "5");
         string box = Regex.Match(b.Html, @"name=""(clstVColumn\$\d+)""[^>]*value=""price""").Groups[1].Value;
         b.Post(box, null, "cmdQuery", "query");
@@ -116,7 +111,7 @@ public class SiteTests
         b.Get("fTable.aspx?table=store_stock");
         Assert.Contains(">p12<", b.Html);
         Assert.DoesNotContain(">p2<", b.Html);
-        b.Post("__EVENTTARGET", Regex.Match(b.Html, @"__doPostBack\(&#39;(dgData\$ctl\d+\$ctl\d+)&#39;,&#39;&#39;\)"">&gt;</a>").Groups[1].Value);
+        b.Post("__EVENTTARGET", b.Target("&gt;"));
         Assert.Contains(">p2<", b.Html);
         Assert.DoesNotContain(">p12<", b.Html);
         b.Post("ddlPageSize", "20", "__EVENTTARGET", "ddlPageSize");
