@@ -53,7 +53,7 @@ public class DatabaseTests : IDisposable
         Assert.Equal("System.String", oDB.Type("store_stock", "store"));
         Assert.Equal("System.Double", oDB.Type("store_stock", "quantity"));
         Assert.Equal("System.Int32", oDB.Type("fn_asset", "byy"));
-        Assert.Equal("System.String", oDB.Type("store_in", "ddate"));
+        Assert.Equal("System.DateTime", oDB.Type("store_in", "ddate"));
         Assert.True(oDB.IsExist("store_in", "instore"));
         Assert.False(oDB.IsExist("store_in", "cost"));
         Assert.Equal("id,s,c,e,ddate,store,code,product,quantity,price", oDB.ColumnList("store_stock"));
@@ -81,10 +81,12 @@ public class DatabaseTests : IDisposable
         Assert.Equal("a,b", oDB.ExecuteScalar("select values from zz_table_value where (tablename is null or tablename='t') and columnname='col'"));
         oDB.ExecuteNonQuery("update zz_table_value set values='c' where id=1");
         Assert.Equal("c", oDB.DataTable("select id as ID_X,values from zz_table_value").Rows[0][1]);
-        for (int i = 1; i <= 3; i++) oDB.ExecuteNonQuery("insert into store_in(s,store,ddate) values('approved','s" + i + "','2024-0" + i + "-15 00:00:00')");
+        for (int i = 1; i <= 3; i++) oDB.ExecuteNonQuery("insert into store_in(s,store,ddate) values('approved','s" + i + "','" + i + "/15/2024')");
         Assert.Equal(2, oDB.DataTable("select top 2 * from store_in order by id desc").Rows.Count);
         Assert.Equal(1, oDB.DataTable("select distinct top 1 s from store_in").Rows.Count);
         Assert.Equal("s2", oDB.ExecuteScalar("select store from store_in where ddate=#2/15/2024#"));
+        Assert.Contains("SQL Error", Assert.Throws<Exception>(() => oDB.ExecuteNonQuery("update store_in set ddate='soon' where id=2")).Message);
+        Assert.Equal("2024-02-15 00:00:00", oDB.ExecuteScalar("select ''||ddate from store_in where id=2"));
         Assert.Equal("store_in;3", oDB.ExecuteScalar("select 'store_in;'+cstr(id) from store_in where 'approved-x' like s+'-%' and id=1+2"));
         Assert.Equal("s1,approved", oDB.ExecuteScalar("select iif(store is null,'',store)+','+iif(s is null,'',s) from store_in where id=1"));
         Assert.Equal("2026-12-14 08:00:00", oDB.ExecuteScalar("select cdate('12/14/2026 08:00:00')"));

@@ -84,7 +84,7 @@ public class SiteTests
         Assert.Contains("<h3>eb111-store_stock-store stock</h3>", b.Html);
         Assert.Contains("Welcome2ACME bob", b.Html);
         Assert.DoesNotContain("plum", b.Html);
-        InOrder(b.Html, "2024-03-15 00:00:00", "2024-02-10 00:00:00", "2024-01-05 00:00:00");
+        InOrder(b.Html, "03/15/2024 00:00:00", "02/10/2024 00:00:00", "01/05/2024 00:00:00");
         b.Post("__EVENTTARGET", b.Target("quantity"));
         InOrder(b.Html, "5", "7", "11");
         b.Post("__EVENTTARGET", b.Target("quantity"));
@@ -136,7 +136,8 @@ public class SiteTests
             new[] { "product", "prefix-like", "pe", "pear" }, new[] { "code", "=", "b2", "pear" }, new[] { "code", "in", "b2,zz", "pear" },
             new[] { "code", "<>", "a1", "pear" }, new[] { "quantity", ">", "6", "pear,11" }, new[] { "quantity", ">=", "7", "pear,11" },
             new[] { "quantity", "<", "7", "apple" }, new[] { "quantity", "<=", "5", "apple" },
-            new[] { "ddate", ">", "2024-02-01", "pear,11" }, new[] { "ddate", "<", "2024-02-01", "apple" } };
+            new[] { "ddate", "=", "2024-02-10", "pear" }, new[] { "ddate", ">", "2024-02-10", "11" }, new[] { "ddate", "<=", "2024-02-10", "apple,pear" },
+            new[] { "ddate", "<>", "2024-02-10", "apple,11" }, new[] { "ddate", "in", "2024-01-05,2024-03-15", "apple,11" } };
         foreach (string[] c in cases)
         {
             b.Get("fTable.aspx?table=store_stock");
@@ -162,6 +163,7 @@ public class SiteTests
         b.Get("fTable.aspx?table=store_stock");
         b.Post("cmdSummary", "summary");
         Assert.Contains("fTableSum.aspx", b.Location);
+        Assert.Contains("<h3>summary-store_stock-store stock</h3>", b.Html);
         Assert.Matches("<td>north</td><td>a1</td><td>5</td>", b.Html);
         Assert.Matches("<td>south</td><td>a1</td><td>11</td>", b.Html);
         Assert.DoesNotContain("west", b.Html);
@@ -172,6 +174,9 @@ public class SiteTests
         b.Post("ddlFormula", "=", "txtFValue", "a1", "cmdAddFilter", "add filter");
         b.Post("cmdQuery", "query");
         Assert.Contains("<td>north</td><td>5</td>", b.Html);
+        b.Get("fTableSum.aspx?table=store_stock&filter=ddate = 2024-03-15");
+        Assert.Contains("<td>south</td><td>a1</td><td>11</td>", b.Html);
+        Assert.DoesNotContain("<td>north</td>", b.Html);
         Exception ex = Assert.Throws<Exception>(() => b.Get("fTableSum.aspx?table=store_stock&filter=nosuch = 1"));
         Assert.Contains("invalid filter", ex.Message);
     }

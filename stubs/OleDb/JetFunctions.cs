@@ -50,6 +50,13 @@ namespace System.Data.OleDb
         [SqliteFunction(Name = "cdate", Arguments = 1, FuncType = FunctionType.Scalar)]
         private class FCDate : JetFunction { protected override object Call(object[] a) { return CDate(a[0]); } }
 
+        // A value that Jet stores in a Date/Time column, or null when the text is no date (see OleDbConnection.KeepDates).
+        [SqliteFunction(Name = "jetdate", Arguments = 1, FuncType = FunctionType.Scalar)]
+        private class FJetDate : JetFunction
+        {
+            protected override object Call(object[] a) { try { return CDate(a[0]); } catch (FormatException) { return null; } }
+        }
+
         [SqliteFunction(Name = "cstr", Arguments = 1, FuncType = FunctionType.Scalar)]
         private class FCStr : JetFunction { protected override object Call(object[] a) { return S(a[0]); } }
 

@@ -27,6 +27,23 @@ namespace System.Data.OleDb
             if (!m.Success || !File.Exists(strPath)) throw new Exception("Could not find file '" + strPath + "'.");
             Sqlite = new SqliteConnection("Data Source=" + strPath);
             Sqlite.Open();
+            KeepDates();
+        }
+
+        // Jet converts text assigned to a Date/Time column into a date and refuses text that is no date: a temporary
+        // trigger on each column declared datetime does the same, storing the one form SQLite compares and reads back.
+        private void KeepDates()
+        {
+            string strSQL = "";
+            using (SqliteCommand command = new SqliteCommand("select m.name, p.name from sqlite_master m, pragma_table_info(m.name) p where m.type='table' and p.type='datetime'", Sqlite))
+            using (SqliteDataReader reader = command.ExecuteReader())
+                while (reader.Read())
+                    foreach (string strEvent in new[] { "insert", "update" })
+                        strSQL += string.Format("create temp trigger [{0}.{1}.{2}] after {2}{3} on main.[{0}] when new.[{1}] is not null begin " +
+                            "update [{0}] set [{1}]=coalesce(jetdate(new.[{1}]),raise(abort,'Data type mismatch in criteria expression.')) where rowid=new.rowid; end;",
+                            reader.GetString(0), reader.GetString(1), strEvent, strEvent == "update" ? " of [" + reader.GetString(1) + "]" : "");
+            if (strSQL != "")
+                using (SqliteCommand command = new SqliteCommand(strSQL, Sqlite)) command.ExecuteNonQuery();
         }
 
         public void Close()
