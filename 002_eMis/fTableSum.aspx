@@ -1,5 +1,5 @@
 <%@ Page language="c#" AutoEventWireup="false" Inherits="eMis.fTableSum" %>
-<html><head><title>eMis</title></head><body><h3><asp:Literal id="liTitle" runat="server" /></h3>
+<html><head><title>eMis</title></head><body><h3><asp:Literal id="liTitle" runat="server">summary</asp:Literal></h3>
 <form id="Form1" method="post" runat="server">
 <asp:CheckBoxList id="clstVColumn" runat="server" RepeatDirection="Horizontal" RepeatColumns="10" />
 <asp:DropDownList id="ddlFColumn" runat="server" AutoPostBack="True" /> <asp:DropDownList id="ddlFormula" runat="server" />

@@ -37,12 +37,24 @@ public class EditTests
         Assert.Contains("<textarea", b.Html);
         string[] f = Names(b, @"ctl\d+");
         // s, c, e, (leave: a list), bdate, edate, hours, description
-        b.Post(f[0], "pending", f[4], "2025-01-02 00:00:00", f[5], "8", Names(b, "ddl3")[0], "sick", f[6], "first\r\nsecond", "__EVENTTARGET", b.Target("update"));
-        Assert.Equal("pending|sick|8.0|first<br>second", site.Sql("select s||'|'||leave||'|'||hours||'|'||description from leave_record where id=" + next));
+        b.Post(f[0], "pending", f[3], "2025-1-2", f[4], "1/3/2025", f[5], "8", Names(b, "ddl3")[0], "sick", f[6], "first\r\nsecond", "__EVENTTARGET", b.Target("update"));
+        string row = "select s||'|'||leave||'|'||bdate||'|'||edate||'|'||hours||'|'||description from leave_record where id=" + next;
+        string stored = "pending|sick|2025-01-02 00:00:00|2025-01-03 00:00:00|8.0|first<br>second";
+        Assert.Equal(stored, site.Sql(row));
         Assert.DoesNotContain("<textarea", b.Html);
+        b.Post("__EVENTTARGET", b.Target("edit"));
+        Assert.Contains("value=\"01/02/2025 00:00:00\"", b.Html);
+        b.Post("__EVENTTARGET", b.Target("update"));
+        Assert.Equal(stored, site.Sql(row));
+        Assert.Contains(">01/03/2025 00:00:00<", b.Html);
         b.Post("cmdInsert", "insert");
         b.Post("__EVENTTARGET", b.Target("cancel"));
         Assert.DoesNotContain("<textarea", b.Html);
+        b = Open("leave_specification");
+        next = (int.Parse("0" + site.Sql("select max(id) from leave_specification")) + 1).ToString();
+        b.Post("cmdInsert", "insert");
+        Assert.Equal("EDCO|ed", site.Sql("select c||'|'||e from leave_specification where id=" + next));
+        Assert.Contains(">update</a>", b.Html);
     }
 
     [Fact]
@@ -208,7 +220,9 @@ public class EditTests
     public void BookingTriggerMarksConflicts()
     {
         site.Sql("insert into room_booking(s,c,room,bdate,edate,description) values('approved','EDCO','blue','2030-01-01 09:00:00','2030-01-01 11:00:00','first'),('pending','EDCO','blue','2030-01-01 10:00:00','2030-01-01 12:00:00','overlap'),('pending','EDCO','red','2030-01-01 10:00:00','2030-01-01 12:00:00','other room')");
-        UpdateAll("room_booking", "description in overlap,other room", "s", "approved");
+        site.Sql("insert into room_booking(s,c,room,bdate,edate,description) values('approved','EDCO','blue','2030-01-01 14:00:00','2030-01-01 15:00:00','second'),('pending','EDCO','blue','2030-01-01 14:00:00','2030-01-01 14:30:00','start'),('pending','EDCO','blue','2030-01-01 14:30:00','2030-01-01 15:00:00','end'),('pending','EDCO','blue','2030-01-01 15:00:00','2030-01-01 16:00:00','touch')");
+        UpdateAll("room_booking", "description in overlap,other room,start,end,touch", "s", "approved");
         Assert.Equal("unapproved|conflict;approved|other room", Column("select s||'|'||description from room_booking where room='?' and bdate='2030-01-01 10:00:00'", "blue", "red"));
+        Assert.Equal("unapproved|conflict;approved|second;unapproved|conflict;approved|touch", site.Rows("select s,description from room_booking where room='blue' and bdate>='2030-01-01 14:00:00' order by bdate,edate"));
     }
 }

@@ -48,6 +48,10 @@ public class RegisteredPageTests
         carl.Post("ddlYY", year, "ddlMM", "2", "__EVENTTARGET", "ddlMM");
         carl.Post("ddlDD", "3", "cmdQuery", "query");
         Assert.Contains("images/booked.gif", carl.Html);
+        site.Sql("insert into room_booking(s,c,e,cc,ce,room,bdate,edate) values('approved','ACME','carl','ACME','carl','green','" + year + "-02-04 08:00:00','" + year + "-02-04 18:00:00')");
+        carl.Post("ddlDD", "4", "cmdQuery", "query");
+        Assert.Equal(10, Regex.Matches(carl.Html, "booking.gif").Count);
+        Assert.DoesNotContain("bookable.gif", carl.Html);
         carl.Post("cmdAddUpdate", "add/update");
         Assert.Contains("fTable.aspx?db=eb111&table=room", Uri.UnescapeDataString(carl.Location));
     }
@@ -55,7 +59,7 @@ public class RegisteredPageTests
     [Fact]
     public void FileGalleryShowsTheFilesByClass()
     {
-        site.Sql("insert into document(s,c,e,title,class,file) values('approved','ACME','bob','photos','pictures','a.jpg,b.GIF'),('approved','ACME','bob','report','papers','r.pdf')");
+        site.Sql("insert into document(s,c,e,title,class,file) values('approved','ACME','bob','photos','pictures','a.jpg,b.GIF'),('approved','ACME','bob','report','papers','scan.TIF,r.pdf')");
         site.Sql("insert into user_group(s,c,e,d) values('approved','ACME','bob','sales')");
         Browser b = Login();
         b.Get("fTableFile.aspx?table=document");
@@ -102,7 +106,7 @@ public class RegisteredPageTests
     [Fact]
     public void SurveyCollectsAnswersAndCountsThem()
     {
-        site.Sql("insert into survey_question(s,c,e,survey,question,answer,mode,classifiable,description) values('approved','ACME','bob','staff','q1 team','red,blue','radio','y','Pick one'),('approved','ACME','bob','staff','q2 food','tea,jam,nut','check',null,null),('approved','ACME','bob','staff','q3 note',null,'edit',null,null)");
+        site.Sql("insert into survey_question(s,c,e,survey,question,answer,mode,classifiable,description) values('approved','ACME','bob','staff','q1 team','red,blue','radio','y','Pick one'),('approved','ACME','bob','staff','q2 food','tea,jam,nut','check','y',null),('approved','ACME','bob','staff','q3 note',null,'edit',null,null)");
         Browser b = Login();
         b.Get("fTableSurveyQuestion.aspx?table=survey_question&survey=staff");
         Assert.Contains("Pick one", b.Html);
@@ -118,6 +122,8 @@ public class RegisteredPageTests
         Assert.Contains("<img src=fImage.aspx?caption=blue&value=1>", b.Html);
         b.Post("clstClass$0", "q1 team", "cmdQuery", "query");
         Assert.Contains("<img src=fImage.aspx?caption=nut;%20blue,tea;%20blue&value=1,1>", b.Html);
+        b.Post("clstClass$0", null, "clstClass$1", "q2 food", "cmdQuery", "query");
+        Assert.Contains("<img src=fImage.aspx?caption=nut;%20tea;nut,tea;%20tea;nut&value=1,1>", b.Html);
         b.Post("cmdQueryQuestion", "query question");
         Assert.Contains("fTableSurveyQuestion.aspx", b.Location);
         b.Post("cmdAddUpdate", "add/update");

@@ -1875,7 +1875,7 @@ namespace eMis
                     str9 = "cdate('" + str9 + "')";
                     cmdText = string.Concat(new object[] { 
                         "select id from ", this.strTable, " where id<>", strID, " and ", str5, "='", newCode, "' and ((datediff('n',", str3, ",", str8, ")<0 and datediff('n',", str3, ",", str9, ")>0) or (datediff('n',", str4, ",", str8, ")<0 and datediff('n',", str4, 
-                        ",", str9, ")>0) or (datediff('n',", str3, ",", str8, ")>0 and datediff('n',", str4, ",", str9, ")<0)) and s<>'unapproved'"
+                        ",", str9, ")>0) or (datediff('n',", str3, ",", str8, ")>=0 and datediff('n',", str4, ",", str9, ")<=0)) and s<>'unapproved'"
                      });
                     string str10 = this.oDB.ExecuteScalar(cmdText);
                     if (str10 != "")

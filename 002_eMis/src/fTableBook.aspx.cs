@@ -741,7 +741,7 @@ namespace eMis
 					newRow[j + arrColumnName.Length] = "<a href=\"" + strLink + "\"><img src=images/bookable.gif border=0 height=14 width=14></a>";
 				}
 
-				strSQL = "select id,cc,ce,iif(" + strBColumnName + ">" + dtBegin + ",hour(" + strBColumnName + ")," + strBHH + "),iif(" + strBColumnName + ">" + dtBegin + ",minute(" + strBColumnName + ")," + strBMI + "),iif(" + strEColumnName + "<" + dtEnd + ",hour(" + strEColumnName + ")," + strEHH + "),iif(" + strEColumnName + "<" + dtEnd + ",minute(" + strEColumnName + ")," + strEMI + ") from " + strRTableName + " where " + strOrder + "='" + strIR + "' and ((" + strBColumnName + ">" + dtBegin + " and " + strBColumnName + "<" + dtEnd + ") or (" + strEColumnName + ">" + dtBegin + " and " + strEColumnName + "<" + dtEnd + ") or (" + strBColumnName + "<" + dtBegin + " and " + strEColumnName + ">" + dtEnd + ")) and s<>'unapproved'";
+				strSQL = "select id,cc,ce,iif(" + strBColumnName + ">" + dtBegin + ",hour(" + strBColumnName + ")," + strBHH + "),iif(" + strBColumnName + ">" + dtBegin + ",minute(" + strBColumnName + ")," + strBMI + "),iif(" + strEColumnName + "<" + dtEnd + ",hour(" + strEColumnName + ")," + strEHH + "),iif(" + strEColumnName + "<" + dtEnd + ",minute(" + strEColumnName + ")," + strEMI + ") from " + strRTableName + " where " + strOrder + "='" + strIR + "' and ((" + strBColumnName + ">" + dtBegin + " and " + strBColumnName + "<" + dtEnd + ") or (" + strEColumnName + ">" + dtBegin + " and " + strEColumnName + "<" + dtEnd + ") or (" + strBColumnName + "<=" + dtBegin + " and " + strEColumnName + ">=" + dtEnd + ")) and s<>'unapproved'";
 				DataTable dtC = oDB.DataTable(strSQL);
 				foreach (DataRow drC in dtC.Rows)
 				{

@@ -680,8 +680,9 @@ namespace eMis
 					string sDetail = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + strTemp ;
 					string strType = sFiles[j].Substring(sFiles[j].LastIndexOf(".")+1,sFiles[j].Length-sFiles[j].LastIndexOf(".")-1) ;
 					string [] aType = new string [] {"jpg","jpeg","gif","bmp","tif"} ;
-					if(Array.IndexOf(aType,strType.ToLower()) != -1) sTitle = "<img src=" + sLink + " height=90 width=90></img>" ;
-					drwData[iCount-iRow*iC] = "<a href=" + sLink + ">" + sTitle + "</a>" ;
+					string sText = sTitle ;
+					if(Array.IndexOf(aType,strType.ToLower()) != -1) sText = "<img src=" + sLink + " height=90 width=90></img>" ;
+					drwData[iCount-iRow*iC] = "<a href=" + sLink + ">" + sText + "</a>" ;
 					iCount++;
 			  }
 		  }

@@ -429,7 +429,7 @@ namespace eMis
                 {
                     CheckBoxList ck = (CheckBoxList)this.Page.FindControl(strID);
                     foreach (ListItem li in ck.Items)
-                        if (li.Selected) strCValue = cStr.Merge(strCValue, li.Text, "'");
+                        if (li.Selected) strCValue = cStr.Merge(strCValue, li.Text, ";");
                 }
                 else if (strMode == "edit")
                 {
