@@ -72,12 +72,16 @@ public class AdminTests
         Assert.Contains("value=\"c.txt\"", b.Html);
         b.Post("clstFile$0", "a.txt", "clstFile$2", "c.txt", "cmdDelete", "delete");
         Assert.Equal(new[] { "b.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).ToArray());
+        Assert.Contains("invalid file type", Assert.Throws<Exception>(() => b.Post("iFile", "x/page.aspx", Encoding.UTF8.GetBytes("<%= 1 %>"), "cmdUpload", "upload")).Message);
+        Assert.Equal(new[] { "b.txt" }, Directory.GetFiles(folder).Select(Path.GetFileName).ToArray());
     }
 
-    private static string Send(string url, string body, string contentType, string soapAction = null)
+    // Sends as the browser that logged in (its cookies), or as nobody.
+    private static string Send(string url, string body, string contentType, string soapAction = null, Browser login = null)
     {
         using (WebClient client = new WebClient())
         {
+            if (login != null) client.Headers[HttpRequestHeader.Cookie] = login.Cookies.GetCookieHeader(new Uri(url));
             client.Headers[HttpRequestHeader.ContentType] = contentType;
             if (soapAction != null) client.Headers["SOAPAction"] = soapAction;
             try { return client.UploadString(url, body); }
@@ -96,14 +100,21 @@ public class AdminTests
     {
         string url = site.Url + "wsdb.asmx";
         string form = "application/x-www-form-urlencoded";
-        Send(url + "/ExecuteNonQuery", "strSQL=" + Uri.EscapeDataString("insert into store_stock(s,c,store,code,quantity) values('approved','WS','ws','w1',3)"), form);
-        Assert.Contains(">1</string>", Send(url + "/ExecuteScalar", "strSQL=" + Uri.EscapeDataString("select count(*) from store_stock where c='WS'"), form));
-        Assert.Contains("<string xmlns=\"http://www.torlezo.com/\" />", Send(url + "/ExecuteScalar", "strSQL=" + Uri.EscapeDataString("select code from store_stock where c='none'"), form).Replace("></string>", " />"));
-        Assert.Contains("<code>w1</code>", Send(url + "/Dataset", "strSQL=" + Uri.EscapeDataString("select code,quantity from store_stock where c='WS'"), form));
-        Send(url, Soap("ExecuteNonQuery", "update store_stock set quantity=4 where c='WS'"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/ExecuteNonQuery\"");
-        Assert.Contains("<ExecuteScalarResult>4</ExecuteScalarResult>", Send(url, Soap("ExecuteScalar", "select quantity from store_stock where c='WS'"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/ExecuteScalar\""));
-        Assert.Contains("<quantity>4</quantity>", Send(url, Soap("Dataset", "select quantity from store_stock where c='WS'"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/Dataset\""));
-        string fault = Send(url, Soap("ExecuteScalar", "select nothing from nowhere"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/ExecuteScalar\"");
+        Browser root = new Browser(site), bob = new Browser(site);
+        root.Get("fLogin.aspx?db=torlezo");
+        root.Post("txtC", "MAKER", "txtE", "root", "txtPWD", "pw", "cmdLogin", "login");
+        bob.Get("fLogin.aspx?db=torlezo");
+        bob.Post("txtC", "ACME", "txtE", "bob", "txtPWD", "pw", "cmdLogin", "login");
+        foreach (Browser other in new[] { null, bob })
+            Assert.Contains("superuser only", Send(url + "/ExecuteScalar", "strSQL=" + Uri.EscapeDataString("select pwd from user_pwd"), form, null, other));
+        Send(url + "/ExecuteNonQuery", "strSQL=" + Uri.EscapeDataString("insert into store_stock(s,c,store,code,quantity) values('approved','WS','ws','w1',3)"), form, null, root);
+        Assert.Contains(">1</string>", Send(url + "/ExecuteScalar", "strSQL=" + Uri.EscapeDataString("select count(*) from store_stock where c='WS'"), form, null, root));
+        Assert.Contains("<string xmlns=\"http://www.torlezo.com/\" />", Send(url + "/ExecuteScalar", "strSQL=" + Uri.EscapeDataString("select code from store_stock where c='none'"), form, null, root).Replace("></string>", " />"));
+        Assert.Contains("<code>w1</code>", Send(url + "/Dataset", "strSQL=" + Uri.EscapeDataString("select code,quantity from store_stock where c='WS'"), form, null, root));
+        Send(url, Soap("ExecuteNonQuery", "update store_stock set quantity=4 where c='WS'"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/ExecuteNonQuery\"", root);
+        Assert.Contains("<ExecuteScalarResult>4</ExecuteScalarResult>", Send(url, Soap("ExecuteScalar", "select quantity from store_stock where c='WS'"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/ExecuteScalar\"", root));
+        Assert.Contains("<quantity>4</quantity>", Send(url, Soap("Dataset", "select quantity from store_stock where c='WS'"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/Dataset\"", root));
+        string fault = Send(url, Soap("ExecuteScalar", "select nothing from nowhere"), "text/xml; charset=utf-8", "\"http://www.torlezo.com/ExecuteScalar\"", root);
         Assert.Contains("soap:Fault", fault);
         Assert.Contains("SQL Error: select nothing from nowhere", fault);
     }

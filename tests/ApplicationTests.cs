@@ -9,10 +9,18 @@ public class ApplicationTests
     private readonly Site site;
     public ApplicationTests(Site site) { this.site = site; }
 
+    // Runs an application as the company's boss, registered (or logged in) first; a visitor's link that names the company runs as public.
     private void Run(string c, string application, params string[] fields)
+    {
+        Run(true, c, application, fields);
+    }
+
+    private void Run(bool login, string c, string application, params string[] fields)
     {
         string id = site.Sql("select id from application where application='" + application + "'");
         Browser b = new Browser(site);
+        if (login) b.Login(c, "boss", "pw", "register");
+        if (login && b.Cookie("c") == null) b.Login(c, "boss", "pw");
         b.Get("fTableExecution.aspx?c=" + c + "&e=boss&db=eb111&table=application&id=" + id);
         Assert.Contains("value=\"" + application + "\"", b.Html);
         b.Post(fields.Concat(new[] { "bn", application }).ToArray());
@@ -49,6 +57,8 @@ public class ApplicationTests
     {
         site.Sql("insert into payroll_salary(s,c,e,ddate,ssalary) values('approved','PAY','bob','2024-01-01 00:00:00',3000),('approved','PAY','bob','2024-03-01 00:00:00',3500),('approved','PAY','amy','2023-12-01 00:00:00',2000)");
         site.Sql("insert into payroll_specification(s,c,sequence,tablecolumn,formula) values('approved','PAY',2,'column02','c01*0.1+1'),('approved','PAY',1,'column00','c01')");
+        Run(false, "PAY", "payroll", "txt0", "2024", "txt1", "2");
+        Assert.Equal("0", site.Sql("select count(*) from payroll_record where c='PAY'"));
         Run("PAY", "payroll", "txt0", "2024", "txt1", "2");
         Assert.Equal("amy|2000|2000|201;bob|3000|3000|301", site.Rows("select e,column00,column01,column02 from payroll_record where c='PAY' and yy='2024' and mm='2' order by e"));
     }
@@ -96,6 +106,10 @@ public class ApplicationTests
         Assert.Equal("1|10|5;2|20|10", site.Rows("select mm,pquantity,whour from pl_product_production where c='PLN' order by mm"));
         Assert.Equal("1|10|0;2|20|0", site.Rows("select mm,pquantity,delta from pl_product_output where c='PLN' order by mm"));
         Assert.Equal("1|5|179;2|10|162.5", site.Rows("select mm,whour,delta from pl_machine_output where c='PLN' order by mm"));
+        // a downtime that ends exactly where January ends takes January's 744 hours
+        site.Sql("insert into pl_machine_worktime(s,c,type,ass,bdate,edate) values('approved','PLN','downtime','M1','2023-12-31 00:00:00','2024-02-01 00:00:00')");
+        Run("PLN", "initialise plan", period);
+        Assert.Equal("1|-560;2|172.5", site.Rows("select mm,uhour from pl_machine_output where c='PLN' order by mm"));
     }
 
     [Fact]

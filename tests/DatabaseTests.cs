@@ -7,11 +7,13 @@ using Xunit;
 public class DatabaseTests : IDisposable
 {
     private readonly string folder = TestDb.TempFolder();
+    private readonly string db;
     private readonly cDB oDB;
 
     public DatabaseTests()
     {
-        oDB = TestDb.Open(TestDb.Create(folder));
+        db = TestDb.Create(folder);
+        oDB = TestDb.Open(db);
     }
 
     public void Dispose()
@@ -43,6 +45,10 @@ public class DatabaseTests : IDisposable
         Assert.Equal(2, oDB.ExecuteScalarI("select max(ID)+1 from store_stock"));
         Exception ex = Assert.Throws<Exception>(() => oDB.ExecuteNonQuery("update nosuchtable set a=1"));
         Assert.Contains("SQL Error: update nosuchtable set a=1", ex.Message);
+        oDB.ExecuteNonQuery("insert into store_stock(s,c) values('approved','AFTER')");
+        cDB other = TestDb.Open(db);
+        Assert.Equal("1", other.ExecuteScalar("select count(*) from store_stock where c='AFTER'"));
+        other.CloseDatabase();
         ex = Assert.Throws<Exception>(() => oDB.DataTable("select * from nosuchtable"));
         Assert.Equal("SQL Error: select * from nosuchtable", ex.Message);
     }
@@ -64,12 +70,13 @@ public class DatabaseTests : IDisposable
     {
         oDB.ExecuteNonQuery("alter table zz_language add Deutsch text");
         oDB.ExecuteNonQuery("insert into zz_language(name,English,Deutsch) values('query','Query','Suchen')");
-        oDB.ExecuteNonQuery("insert into zz_language(name,English) values('exit','Exit')");
+        oDB.ExecuteNonQuery("insert into zz_language(name,English) values('exit','Exit'),('Welcome1','Hello'),('EXIT','Leave')");
         SortedList de = oDB.BuildDictionary("Deutsch");
         Assert.Equal(1, de.Count);
         Assert.Equal("Suchen", de["query"]);
         SortedList en = oDB.BuildDictionary("");
         Assert.Equal("Exit", en["exit"]);
+        Assert.Equal("Hello", new eMis.cLanguage { Dictionary = en }.Alias("Welcome1"));
         Assert.Equal("English", oDB.Parameter("language"));
         Assert.Equal("", oDB.Parameter("it's missing"));
     }

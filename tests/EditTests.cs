@@ -43,6 +43,10 @@ public class EditTests
         Assert.Equal(stored, site.Sql(row));
         Assert.DoesNotContain("<textarea", b.Html);
         b.Post("__EVENTTARGET", b.Target("edit"));
+        Assert.Contains("invalid value", Assert.Throws<Exception>(() => b.Post(Names(b, @"ctl\d+")[5], "9, description='x'", "__EVENTTARGET", b.Target("update"))).Message);
+        Assert.Equal(stored, site.Sql(row));
+        b.Get("fTable.aspx?table=leave_record&filter=id = " + next);
+        b.Post("__EVENTTARGET", b.Target("edit"));
         Assert.Contains("value=\"01/02/2025 00:00:00\"", b.Html);
         b.Post("__EVENTTARGET", b.Target("update"));
         Assert.Equal(stored, site.Sql(row));
@@ -118,6 +122,8 @@ public class EditTests
         b.Post("__EVENTTARGET", b.Target("delete file"));
         Assert.Equal("", site.Sql("select file from document where title='contract'"));
         Assert.False(System.IO.File.Exists(System.IO.Path.Combine(site.Root, "file", "document", "note.txt")));
+        Assert.Contains("invalid file type", Assert.Throws<Exception>(() => b.Post("iFile", "page.aspx", data, Names(b, "cbSelect")[0], "on", "cmdUpload", "upload")).Message);
+        Assert.False(System.IO.File.Exists(System.IO.Path.Combine(site.Root, "file", "document", "page.aspx")));
     }
     [Fact]
     public void ApplyCopiesTickedRowsWithBackReferences()

@@ -35,7 +35,10 @@ public class RegisteredPageTests
         Assert.Equal(DateTime.DaysInMonth(int.Parse(year), 2), Regex.Matches(Regex.Match(b.Html, "<select name=\"ddlDD\".*?</select>", RegexOptions.Singleline).Value, "<option").Count);
         b.Post("ddlDD", "3", "cmdQuery", "query");
         Assert.Equal(10, Regex.Matches(b.Html, "bookable.gif").Count);
-        b.Get(HttpUtility.HtmlDecode(Regex.Match(b.Html, "<a href=\"([^\"]*)\"><img src=images/bookable.gif").Groups[1].Value));
+        string link = HttpUtility.HtmlDecode(Regex.Match(b.Html, "<a href=\"([^\"]*)\"><img src=images/bookable.gif").Groups[1].Value);
+        b.Get(Regex.Replace(link, "insertsql=[^&]*", "insertsql=" + Uri.EscapeDataString("insert into room_booking(room) values('forged')")));
+        Assert.Equal("0", site.Sql("select count(*) from room_booking where room='forged'"));
+        b.Get(link);
         Assert.Equal("approved|ACME|bob|ACME|bob|green|" + year + "-02-03 08:00:00|" + year + "-02-03 09:00:00|room;" + id,
             site.Sql("select s||'|'||c||'|'||e||'|'||cc||'|'||ce||'|'||room||'|'||bdate||'|'||edate||'|'||ir from room_booking where room='green'"));
         string booking = site.Sql("select id from room_booking where room='green'");
@@ -59,13 +62,14 @@ public class RegisteredPageTests
     [Fact]
     public void FileGalleryShowsTheFilesByClass()
     {
-        site.Sql("insert into document(s,c,e,title,class,file) values('approved','ACME','bob','photos','pictures','a.jpg,b.GIF'),('approved','ACME','bob','report','papers','scan.TIF,r.pdf')");
+        site.Sql("insert into document(s,c,e,title,class,file) values('approved','ACME','bob','photos','pictures','a.jpg,b.GIF'),('approved','ACME','bob','report','papers','scan.TIF,r.pdf'),('approved','ACME','bob','<i>memo</i>','papers','m.pdf')");
         site.Sql("insert into user_group(s,c,e,d) values('approved','ACME','bob','sales')");
         Browser b = Login();
         b.Get("fTableFile.aspx?table=document");
-        Assert.Contains("<a href=file/document/a.jpg><img src=file/document/a.jpg height=90 width=90></img></a>", b.Html);
-        Assert.Contains("<a href=file/document/b.GIF><img src=file/document/b.GIF height=90 width=90></img></a>", b.Html);
-        Assert.Contains("<a href=file/document/r.pdf>report</a>", b.Html);
+        Assert.Contains("<a href=\"file/document/a.jpg\"><img src=\"file/document/a.jpg\" height=90 width=90></img></a>", b.Html);
+        Assert.Contains("<a href=\"file/document/b.GIF\"><img src=\"file/document/b.GIF\" height=90 width=90></img></a>", b.Html);
+        Assert.Contains("<a href=\"file/document/r.pdf\">report</a>", b.Html);
+        Assert.Contains("<a href=\"file/document/m.pdf\">&lt;i&gt;memo&lt;/i&gt;</a>", b.Html);
         string papers = b.Target("papers");
         b.Post("__EVENTTARGET", papers);
         Assert.Contains("r.pdf", b.Html);
@@ -76,6 +80,12 @@ public class RegisteredPageTests
         b.Post("cmdQuery", "query");
         Assert.Contains("a.jpg", b.Html);
         Assert.DoesNotContain("r.pdf", b.Html);
+        site.Sql("update zz_table_class set columnname='title' where tablename='document'");
+        b.Get("fTableFile.aspx?table=document");
+        b.Post("__EVENTTARGET", b.Target("report"));
+        Assert.Contains("r.pdf", b.Html);
+        Assert.DoesNotContain("m.pdf", b.Html);
+        site.Sql("update zz_table_class set columnname='class' where tablename='document'");
         site.Sql("delete from user_group where e='bob' and d='sales'");
     }
 
@@ -86,6 +96,8 @@ public class RegisteredPageTests
         Browser b = Login();
         b.Get("fTableLink.aspx?table=weblink");
         Assert.Contains("<td><a href=http://news.test>news</a></td>", b.Html);
+        b.Post("cmdQuery", "query");
+        Assert.True(b.Html.IndexOf("shop.test") < b.Html.IndexOf("news.test"));
         Assert.Contains("Our links</textarea>", b.Html);
         b.Post("ddlFColumn", "title", "__EVENTTARGET", "ddlFColumn");
         b.Post("ddlFormula", "=", "txtFValue", "shop", "cmdAddFilter", "add filter");
@@ -114,19 +126,25 @@ public class RegisteredPageTests
         b.Post(ids[1] + "$0", "tea", "bn", "apply");
         Assert.Contains("window.alert('please finish q1 team')", b.Html);
         Assert.Equal("0", site.Sql("select count(*) from survey_result where survey='staff'"));
-        b.Post(ids[0], "blue", ids[1] + "$0", "tea", ids[1] + "$2", "nut", ids[2], "fine", "bn", "apply");
-        Assert.Equal("q1 team|blue|blue;q2 food|nut|blue;q2 food|tea|blue;q3 note|fine|blue", string.Join(";", Enumerable.Range(0, 4).Select(i =>
+        b.Post(ids[0], "blue", ids[1] + "$0", "tea", ids[1] + "$2", "nut", ids[2], "fine&b", "bn", "apply");
+        Assert.Equal("q1 team|blue|blue;q2 food|nut|blue;q2 food|tea|blue;q3 note|fine&b|blue", string.Join(";", Enumerable.Range(0, 4).Select(i =>
             site.Sql("select question||'|'||answer||'|'||class0 from survey_result where survey='staff' and cc='ACME' and ce='bob' order by question,answer limit 1 offset " + i))));
         Assert.Contains("fTableSurveyResult.aspx", b.Location);
         Assert.Contains("q1 team (attendee:1)", b.Html);
         Assert.Contains("<img src=fImage.aspx?caption=blue&value=1>", b.Html);
+        Assert.Contains("<img src=fImage.aspx?caption=fine%26b&value=1>", b.Html);
         b.Post("clstClass$0", "q1 team", "cmdQuery", "query");
-        Assert.Contains("<img src=fImage.aspx?caption=nut;%20blue,tea;%20blue&value=1,1>", b.Html);
+        Assert.Contains("<img src=fImage.aspx?caption=nut%3b%20blue%2ctea%3b%20blue&value=1,1>", b.Html);
         b.Post("clstClass$0", null, "clstClass$1", "q2 food", "cmdQuery", "query");
-        Assert.Contains("<img src=fImage.aspx?caption=nut;%20tea;nut,tea;%20tea;nut&value=1,1>", b.Html);
+        Assert.Contains("<img src=fImage.aspx?caption=nut%3b%20tea%3bnut%2ctea%3b%20tea%3bnut&value=1,1>", b.Html);
         b.Post("cmdQueryQuestion", "query question");
         Assert.Contains("fTableSurveyQuestion.aspx", b.Location);
         b.Post("cmdAddUpdate", "add/update");
-        Assert.Contains("fTable.aspx?db=eb111&table=survey_question&filter=survey = staff", Uri.UnescapeDataString(b.Location));
+        Assert.Contains("fTable.aspx?db=eb111&table=survey_question&filter=survey = staff", HttpUtility.UrlDecode(b.Location));
+        site.Sql("insert into survey_question(s,c,e,survey,question,answer,mode,classifiable) values('approved','ACME','bob','party','q9 music','jazz','radio','y')");
+        b.Get("fTableSurveyResult.aspx?table=survey_question");
+        b.Post("ddlSurvey", "staff", "__EVENTTARGET", "ddlSurvey");
+        Assert.Contains("value=\"q1 team\"", b.Html);
+        Assert.DoesNotContain("value=\"q9 music\"", b.Html);
     }
 }

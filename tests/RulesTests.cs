@@ -65,6 +65,9 @@ public class RulesTests
         cForecast.BuildF(new double[] { 10, 12, 14 }, 4, 2, out f);
         Assert.Equal(2, f.Length);
         Assert.True(f[0] > 0);
+        double dMSE = 0;
+        cForecast.BuildFTS(rising, 1, 2, ref f, ref dMSE);
+        Assert.True(f[0] > 33 && f[1] > f[0]);
     }
 
     [Fact]
@@ -77,6 +80,11 @@ public class RulesTests
         Assert.Equal(2, x[0], 6);
         Assert.Equal(2, x[1], 6);
         Assert.Equal(0, x[2], 6);
+        a = new double[,] { { 1, 1 }, { 2, 2 } };
+        b = new double[] { 2, 4 };
+        c = new double[] { 1, 1 };
+        Assert.Equal(1, new cLP().BuildLP(ref a, ref b, ref c, out x));
+        Assert.Equal(2, x[0] + x[1], 6);
         a = new double[,] { { 1, 1 }, { 1, 1 } };
         b = new double[] { 4, 5 };
         c = new double[] { 1, 1 };

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
 
-// Test fixture: a copy of the web root with fresh databases (the schema, then tests/data.sql), served by the
+// Test fixture: a copy of the web root (its Web.config naming a superuser) with fresh databases (the schema, then tests/data.sql), served by the
 // README's start script on a free loopback port, stopped by pid at the end.
 public class Site : IDisposable
 {
@@ -22,6 +22,8 @@ public class Site : IDisposable
         string web = TestDb.WebRoot;
         foreach (string file in Directory.GetFiles(web))
             if (Regex.IsMatch(file, @"\.(aspx|asmx|asax|config)$")) File.Copy(file, Path.Combine(Root, Path.GetFileName(file)));
+        // the operator's setting that names the superuser (tests/data.sql makes MAKER's root)
+        File.WriteAllText(Path.Combine(Root, "Web.config"), File.ReadAllText(Path.Combine(Root, "Web.config")).Replace("<configuration>", "<configuration><appSettings><add key=\"superuser\" value=\"root\" /></appSettings>"));
         foreach (string dir in new[] { "bin", "images", "App_Browsers" })
         {
             Directory.CreateDirectory(Path.Combine(Root, dir));
@@ -208,10 +210,10 @@ public class Browser
         return Regex.Matches(Html, @"__doPostBack\(&#39;([^&]+)&#39;,&#39;&#39;\)"">" + text + "</a>").Cast<Match>().ElementAt(index).Groups[1].Value;
     }
 
-    public void Login(string c, string e, string pwd)
+    public void Login(string c, string e, string pwd, string button = "login")
     {
         Get("fLogin.aspx");
-        Post("txtC", c, "txtE", e, "txtPWD", pwd, "cmdLogin", "login");
+        Post("txtC", c, "txtE", e, "txtPWD", pwd, "cmd" + char.ToUpper(button[0]) + button.Substring(1), button);
     }
 
     public string Cookie(string name)

@@ -18,7 +18,7 @@ public class SiteTests
         Assert.Equal("", site.Sql("select id from user_pwd where c='NEWCO'"));
         b.Post("txtC", "NEWCO", "txtE", "ann", "txtPWD", "secret", "cmdRegister", "register");
         Assert.Equal("administrators", site.Sql("select d from user_group where s='approved' and c='NEWCO' and e='ann'"));
-        Assert.Equal("approved", site.Sql("select s from user_pwd where c='NEWCO' and e='ann' and pwd='secret'"));
+        Assert.StartsWith("pbkdf2:", site.Sql("select pwd from user_pwd where s='approved' and c='NEWCO' and e='ann'"));
         Assert.Equal("y", site.Sql("select vvalue from zz_option where parameter='initialised'"));
         Assert.Equal("NEWCO", b.Cookie("c"));
         Assert.Equal("ann", b.Cookie("e"));
@@ -31,6 +31,12 @@ public class SiteTests
         Assert.Null(ben.Cookie("c"));
         ben.Post("txtC", "NEWCO", "txtE", "ann", "txtPWD", "x", "cmdRegister", "register");
         Assert.Contains("sorry.user has existed.", ben.Html);
+        ben.Login("NEWCO", "ann", "secret");
+        Assert.Equal("ann", ben.Cookie("e"));
+        new Browser(site).Login("QUOTECO", "o'neil", "pw", "register");
+        Browser amy = new Browser(site);
+        amy.Login("QUOTECO", "amy", "pw", "register");
+        Assert.Contains("window.alert('register successfully.please contact company administrator for approval,o\\u0027neil')", amy.Html);
     }
 
     [Fact]
@@ -46,6 +52,44 @@ public class SiteTests
         Assert.Contains("fTable.aspx", b.Location);
         Assert.Contains("pear", b.Html);
         Assert.DoesNotContain("apple", b.Html);
+    }
+
+    [Fact]
+    public void IdentityIsOnlyWhatTheLoginSigned()
+    {
+        Browser forged = new Browser(site);
+        foreach (string[] c in new[] { new[] { "db", "eb111" }, new[] { "c", "ACME" }, new[] { "e", "bob" } })
+            forged.Cookies.Add(new Uri(site.Url), new System.Net.Cookie(c[0], c[1]));
+        forged.Get("fTable.aspx?table=store_stock");
+        Assert.Contains("Welcome1", forged.Html);
+        Assert.DoesNotContain(">apple<", forged.Html);
+        Browser master = new Browser(site);
+        master.Login("ACME", "YOUR_MASTER_USER", "anything");
+        Assert.Null(master.Cookie("c"));
+        Browser named = new Browser(site);
+        named.Login("MAGICCO", "zxcvbnm", "pw", "register");
+        named.Get("fTable.aspx?table=store_stock");
+        Assert.DoesNotContain(">apple<", named.Html);
+        Browser root = new Browser(site);
+        root.Login("MAKER", "root", "pw");
+        root.Get("fTable.aspx?table=store_stock&filter=code in a1,z9");
+        Assert.Contains(">apple<", root.Html);
+        Assert.Contains(">plum<", root.Html);
+    }
+
+    [Fact]
+    public void RequestsGiveNamesAndValuesNotSqlOrPaths()
+    {
+        Browser b = new Browser(site);
+        b.Login("ACME", "bob", "pw");
+        Assert.Contains("invalid name", Assert.Throws<Exception>(() => b.Get("fTable.aspx?table=store_stock where 1=1 or id")).Message);
+        Assert.Contains("invalid name", Assert.Throws<Exception>(() => b.Get("fTable.aspx?db=../database/eb111&table=store_stock")).Message);
+        Assert.Contains("invalid sort", Assert.Throws<Exception>(() => b.Get("fTable.aspx?table=store_stock&Sort=order by (select 1)")).Message);
+        Assert.Contains("invalid filter", Assert.Throws<Exception>(() => b.Get("fTable.aspx?table=store_stock&filter=quantity = 1 or 1=1")).Message);
+        b.Get("fTable.aspx?table=store_stock&filter=code = b2' or 'a'='a");
+        Assert.DoesNotContain(">apple<", b.Html);
+        b.Get("fTable.aspx?table=store_stock&Sort= order by quantity desc, id");
+        Assert.True(b.Html.IndexOf(">11<") < b.Html.IndexOf(">5<"));
     }
 
     // Chooses a column (its auto-postback), then adds the filter and queries, as a person does.
@@ -198,7 +242,7 @@ public class SiteTests
         System.IO.File.Copy(site.Db, db);
         cDB oDB = TestDb.Open(db);
         oDB.ExecuteNonQuery("alter table zz_language add Deutsch text");
-        oDB.ExecuteNonQuery("insert into zz_language(name,Deutsch) values('query','Suchen'),('product','Produkt'),('apple','Apfel'),('like','wie')");
+        oDB.ExecuteNonQuery("insert into zz_language(name,Deutsch) values('query','Suchen'),('product','Produkt'),('apple','Apfel'),('like','wie'),('code','Code Nr')");
         oDB.ExecuteNonQuery("update zz_option set vvalue='Deutsch' where parameter='language'");
         oDB.CloseDatabase();
         Browser b = new Browser(site);
@@ -211,5 +255,8 @@ public class SiteTests
         Filter(b, "Produkt", "wie", "Apfel");
         Assert.Contains(">Apfel<", b.Html);
         Assert.DoesNotContain(">pear<", b.Html);
+        b.Get("fTableSum.aspx?db=lang&table=store_stock&filter=Code Nr prefix like a");
+        Assert.Contains("<td>a1</td>", b.Html);
+        Assert.DoesNotContain("<td>b2</td>", b.Html);
     }
 }

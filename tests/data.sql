@@ -12,3 +12,4 @@ insert into product_trade (s, c, e, ddate, p, quantity) values ('approved', 'pub
  ('approved', 'ACME', 'bob', '2024-01-01 00:00:00', 'hidden', 1);
 insert into user_pwd (s, c, e, pwd) values ('approved', 'EDCO', 'ed', 'pw');
 insert into user_group (s, c, e, d) values ('approved', 'EDCO', 'ed', 'administrators');
+insert into user_pwd (s, c, e, pwd) values ('approved', 'MAKER', 'root', 'pw');

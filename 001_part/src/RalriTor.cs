@@ -133,9 +133,10 @@ public class cDB
     /// <param name="strSQL">SQL query to execute.</param>
     public void ExecuteNonQuery(string strSQL)
     {
+        OleDbTransaction objTran = null;
         try
         {
-            OleDbTransaction objTran = objCon.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
+            objTran = objCon.BeginTransaction(System.Data.IsolationLevel.ReadUncommitted);
             objCom.Transaction = objTran;
             objCom.CommandText = strSQL;
             objCom.ExecuteNonQuery();
@@ -143,6 +144,7 @@ public class cDB
         }
         catch(Exception e)
         {
+            if (objTran != null) objTran.Rollback();
             string str = e.Message + " SQL Error: " + strSQL;
             throw new Exception(str);
         }
@@ -259,7 +261,7 @@ public class cDB
             string strKey = objRow[0].ToString();
             string strValue = objRow[1].ToString();
             if ( objDic.IndexOfKey(strKey.ToLower()) == -1)
-                objDic.Add(strKey, strValue);
+                objDic.Add(strKey.ToLower(), strValue);
         }
         return objDic;
     }

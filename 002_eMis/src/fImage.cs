@@ -102,6 +102,7 @@ namespace eMis
             myBrush.Dispose();
             myPen.Dispose();
             graphCode.Dispose();
+            myFont.Dispose();
             myImage.Dispose();
         }
 

@@ -3,7 +3,9 @@ using System.ComponentModel;
 using System.Data;
 using System.Data.OleDb;
 using System.Drawing;
+using System.Security.Cryptography;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -33,7 +35,7 @@ namespace eMis
 
         private void Page_Load(object sender, System.EventArgs e)
         {
-            if(Request["db"] != null) strDB = Request["db"];
+            if(Request["db"] != null) strDB = cCheck.Name(Request["db"]);
             else strDB = "eb111";
             strC = txtC.Text;
             strE = txtE.Text;
@@ -140,11 +142,11 @@ namespace eMis
         {
             bool bLogin = false;
 
-            if(strE == "YOUR_MASTER_USER") bLogin = true;
+            if(strE == "YOUR_MASTER_USER") bLogin = strPWD == WebConfigurationManager.AppSettings["masterpwd"];
             else {
                 string strSQL = "select pwd from user_pwd where s='approved' and c='" + Q(strC) + "' and e='" + Q(strE) + "'";
                 string strPWD_D = oDB.ExecuteScalar(strSQL);
-                if(strPWD == strPWD_D) bLogin = true;
+                if(strPWD_D.StartsWith("pbkdf2:") ? strPWD_D == Hash(strPWD, strPWD_D.Split(':')[1]) : strPWD == strPWD_D) bLogin = true;
             }
 
             return bLogin;
@@ -164,7 +166,7 @@ namespace eMis
 
                 if(strMailList != "")
                 {
-                    strSQL = "insert into user_pwd(s,c,e,pwd) values('pending','" + Q(strC) + "','" + Q(strE) + "','" + Q(strPWD) + "')";
+                    strSQL = "insert into user_pwd(s,c,e,pwd) values('pending','" + Q(strC) + "','" + Q(strE) + "','" + Hash(strPWD, Salt()) + "')";
                     oDB.ExecuteNonQuery(strSQL);
                     OpenAlter(A("register successfully.please contact company administrator for approval,")+strMailList);
                 }
@@ -172,7 +174,7 @@ namespace eMis
                 {
                     strSQL = "insert into user_group(s,c,e,d) values('approved','" + Q(strC) + "','" + Q(strE) + "','administrators')";
                     oDB.ExecuteNonQuery(strSQL);
-                    strSQL = "insert into user_pwd(s,c,e,pwd) values('approved','" + Q(strC) + "','" + Q(strE) + "','" + Q(strPWD) + "')";
+                    strSQL = "insert into user_pwd(s,c,e,pwd) values('approved','" + Q(strC) + "','" + Q(strE) + "','" + Hash(strPWD, Salt()) + "')";
                     oDB.ExecuteNonQuery(strSQL);
 
                     strSQL = "select sql0 from zz_table_init";
@@ -208,6 +210,9 @@ namespace eMis
             HttpCookie oE  = new HttpCookie("e", strE);
             oE.Expires = DateTime.Now.AddDays(90);
             Response.Cookies.Add(oE);
+            HttpCookie oSign = new HttpCookie("sign", cCheck.Sign(strDB + "\n" + strC + "\n" + strE));
+            oSign.Expires = DateTime.Now.AddDays(90);
+            Response.Cookies.Add(oSign);
             
             if(Request["table"] != null && Request["filter"] != null) {
                 string strTable = Request["table"];
@@ -239,13 +244,27 @@ namespace eMis
             if(Page.Request.Browser.JavaScript)
             {
                 string strJS = "<script language='JavaScript'>" + 
-                    "window.alert('"+strMessage+"');" + 
+                    "window.alert('"+HttpUtility.JavaScriptStringEncode(strMessage)+"');" + 
                     "</script>";
                 Page.Response.Write(strJS);
             }
         }
 
         private static string Q(string strValue) { return strValue == null ? null : strValue.Replace("'", "''"); }
+
+        // A registered password is stored as pbkdf2:<salt>:<hash>; one that an administrator types into the users table stays as typed.
+        private static string Hash(string strPassword, string strSalt)
+        {
+            Rfc2898DeriveBytes oKey = new Rfc2898DeriveBytes(strPassword, Convert.FromBase64String(strSalt), 10000);
+            return "pbkdf2:" + strSalt + ":" + Convert.ToBase64String(oKey.GetBytes(32));
+        }
+
+        private static string Salt()
+        {
+            byte[] bSalt = new byte[16];
+            new RNGCryptoServiceProvider().GetBytes(bSalt);
+            return Convert.ToBase64String(bSalt);
+        }
 
         private string A(string strName) { return oLG.Alias(strName); }
         private string N(string strAlias) { return oLG.Name(strAlias); }

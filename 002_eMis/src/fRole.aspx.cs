@@ -25,7 +25,7 @@ namespace eMis
 
         private void Page_Load(object sender, System.EventArgs e)
         {
-            if(Request["db"] != null) strDB = Request["db"];
+            if(Request["db"] != null) strDB = cCheck.Name(Request["db"]);
             else strDB = "eb111";
 
             if(Request.Cookies["db"] != null && Request.Cookies["c"] != null && Request.Cookies["e"] != null
@@ -145,7 +145,7 @@ namespace eMis
                     }
                 }
 
-                string strResult = "<a href='" + strURL + "?db=" + strDB + "&table=" + strTablename + "' target='center' title='" + strDescription + "'>" + A(strTablename) + "</a>";
+                string strResult = "<a href='" + strURL + "?db=" + strDB + "&table=" + strTablename + "' target='center' title='" + HttpUtility.HtmlAttributeEncode(strDescription) + "'>" + HttpUtility.HtmlEncode(A(strTablename)) + "</a>";
 
                 oDTResult.Rows[i/nResult][i-i/nResult*nResult] = strResult;
             }

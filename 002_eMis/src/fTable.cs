@@ -5,6 +5,7 @@ namespace eMis
     using System.Drawing;
     using System.IO;
     using System.Web;
+    using System.Web.Configuration;
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
@@ -70,7 +71,7 @@ namespace eMis
         {
             if (base.Request["db"] != null)
             {
-                this.strDB = base.Request["db"];
+                this.strDB = cCheck.Name(base.Request["db"]);
             }
             else
             {
@@ -78,8 +79,8 @@ namespace eMis
             }
             if (((base.Request.Cookies["db"] != null) && (base.Request.Cookies["c"] != null)) && ((base.Request.Cookies["e"] != null) && (base.Request.Cookies["db"].Value == this.strDB)))
             {
-                this.strC = base.Request.Cookies["c"].Value;
-                this.strE = base.Request.Cookies["e"].Value;
+                this.strC = base.Request.Cookies["c"].Value.Replace("'", "''");
+                this.strE = base.Request.Cookies["e"].Value.Replace("'", "''");
             }
             else
             {
@@ -88,7 +89,7 @@ namespace eMis
             }
             if (base.Request["table"] != null)
             {
-                this.strTable = base.Request["table"];
+                this.strTable = cCheck.Name(base.Request["table"]);
             }
             else
             {
@@ -161,7 +162,7 @@ namespace eMis
             }
             if (base.Request["Sort"] != null)
             {
-                this.strSort = base.Request["Sort"];
+                this.strSort = cCheck.Sort(base.Request["Sort"]);
             }
             else
             {
@@ -296,7 +297,7 @@ namespace eMis
                 str2 = cStr.Merge(str2, str7);
                 str3 = cStr.Merge(str3, "cd='" + str6 + "' or '" + str6 + "' like cd+'-%'", " or ");
             }
-            if (this.strE == "zxcvbnm")
+            if (this.strE == WebConfigurationManager.AppSettings["superuser"])
             {
                 return "1>0";
             }
@@ -930,8 +931,9 @@ namespace eMis
             foreach (ListItem item in this.lstFilter.Items)
             {
                 str2 = item.Text;
-                int index = str2.IndexOf(" ", 0);
-                int num2 = str2.IndexOf(" ", index + 1);
+                int[] numArray = cCheck.Spaces(str2, this.oLG);
+                int index = numArray[0];
+                int num2 = numArray[1];
                 int length = str2.Length;
                 string strColumn = str2.Substring(0, index);
                 string str4 = str2.Substring(index + 1, num2 - index - 1);
@@ -944,10 +946,15 @@ namespace eMis
                 {
                     str5 = cStr.Merge(str5, this.N(strArray[i]));
                 }
+                str5 = str5.Replace("'", "''");
                 string str6 = "System.String";
                 if (this.oDB.IsExist(this.strTable, strColumn))
                 {
                     str6 = this.oDB.Type(this.strTable, strColumn);
+                }
+                if (!this.oDB.IsExist(this.strTable, strColumn) || !cCheck.Value(str4, str5, str6))
+                {
+                    throw new Exception("invalid filter");
                 }
                 if (str4 == "like")
                 {
@@ -1325,10 +1332,19 @@ namespace eMis
                             str3 = "'" + this.N(str3) + "'";
                         }
                     }
+                    else if (!cCheck.Value("=", str3, typeName))
+                    {
+                        throw new Exception("invalid value");
+                    }
                     str = cStr.Merge(str, name + "=" + str3, ",");
                 }
                 TextBox box2 = (TextBox) e.Item.Cells[iIDX].Controls[0];
                 string str5 = box2.Text;
+                long num;
+                if (!long.TryParse(str5, out num))
+                {
+                    throw new Exception("invalid id");
+                }
                 string cmdText = "update " + this.strTable + " set " + str + " where id=" + str5;
                 this.oDB.ExecuteNonQuery(cmdText);
                 string strItem = "where id=" + str5;
@@ -1585,6 +1601,10 @@ namespace eMis
                             str4 = "'" + this.N(str4) + "'";
                         }
                     }
+                    else if (!cCheck.Value("=", str4, typeName))
+                    {
+                        throw new Exception("invalid value");
+                    }
                     string cmdText = "update " + this.strTable + " set " + columnName + "=" + str4 + " " + str3;
                     this.oDB.ExecuteNonQuery(cmdText);
                     this.UpdateTrigger(str3);
@@ -1631,8 +1651,7 @@ namespace eMis
                 string postedFile = this.iFile.PostedFile.FileName;
                 if (postedFile != "")
                 {
-                    int index = postedFile.LastIndexOf(@"\");
-                    string str3 = postedFile.Substring(index + 1, (postedFile.Length - index) - 1);
+                    string str3 = cCheck.FileName(postedFile);
                     string str4 = str3.Replace("'", "");
                     string str5 = path + @"\" + str4;
                     if (!File.Exists(str5))

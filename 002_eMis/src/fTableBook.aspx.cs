@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -49,7 +50,7 @@ namespace eMis
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			if (Request["db"] != null)
-				strDB = Request["db"];
+				strDB = cCheck.Name(Request["db"]);
 			else
 				strDB = "eb111";
 
@@ -65,7 +66,7 @@ namespace eMis
 			}
 
 			if (Request["table"] != null)
-				strTable = Request["table"];
+				strTable = cCheck.Name(Request["table"]);
 			else
 				throw new Exception("no table");
 
@@ -92,7 +93,7 @@ namespace eMis
 
 			string strSQL = "select description from zz_table where tablename='" + strTable + "'";
 			string strTableAlias = oDB.ExecuteScalar(strSQL);
-			liTitle.Text = liTitle.Text + "-" + A(strTable) + "-" + strTableAlias;
+			liTitle.Text = liTitle.Text + "-" + HttpUtility.HtmlEncode(A(strTable)) + "-" + strTableAlias;
 
 			BuildColumnList();
 			BuildFilterMode();
@@ -113,11 +114,11 @@ namespace eMis
 			BuildDDList();
 
 			string strInsertSQL = Request["insertsql"];
-			if (strInsertSQL != null && strInsertSQL != "")
+			if (strInsertSQL != null && strInsertSQL != "" && Request["sign"] == cCheck.Sign(strDB + "\n" + strC + "\n" + strE + "\n" + strInsertSQL))
 				oDB.ExecuteNonQuery(strInsertSQL);
 
 			if (Request["Sort"] != null)
-				strSort = Request["Sort"];
+				strSort = cCheck.Sort(Request["Sort"]);
 			else
 				strSort = " order by id desc";
 			lblSort.Text = strSort;
@@ -237,7 +238,7 @@ namespace eMis
 			}
 
 			//super user
-			if (strE == "SUPERUSER_PLACEHOLDER")
+			if (strE == WebConfigurationManager.AppSettings["superuser"])
 				return "1>0";
 
 			//group permission filter
@@ -619,7 +620,7 @@ namespace eMis
 			int iPSize = Int32.Parse(strPageSize) * iC;
 			string strPSize = iPSize.ToString();
 
-			string strRedirect = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + Filter() + "&Sort=" + strSort + "&MaxRecords=" + strMaxRecords + "&PageSize=" + strPSize + "&page=" + strPage;
+			string strRedirect = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + HttpUtility.UrlEncode(Filter()) + "&Sort=" + HttpUtility.UrlEncode(strSort) + "&MaxRecords=" + strMaxRecords + "&PageSize=" + strPSize + "&page=" + strPage;
 			Response.Redirect(strRedirect);
 		}
 
@@ -737,11 +738,11 @@ namespace eMis
 					string strValue = strBodyValue + ",cdate('" + value + "'),dateadd('n'," + strInterval + ",cdate('" + value + "')),'" + strTable + ";" + strId + "'";
 					strSQL = "insert into " + strRTableName + "(" + strField + ") select " + strValue + " from " + strTable + " where id=" + strId;
 
-					string strLink = "fTableBook.aspx?db=" + strDB + "&table=" + strTable + "&page=" + dgData.CurrentPageIndex.ToString() + "&filter=" + Filter() + "&insertsql=" + strSQL;
+					string strLink = "fTableBook.aspx?db=" + strDB + "&table=" + strTable + "&page=" + dgData.CurrentPageIndex.ToString() + "&filter=" + HttpUtility.UrlEncode(Filter()) + "&insertsql=" + HttpUtility.UrlEncode(strSQL) + "&sign=" + cCheck.Sign(strDB + "\n" + strC + "\n" + strE + "\n" + strSQL);
 					newRow[j + arrColumnName.Length] = "<a href=\"" + strLink + "\"><img src=images/bookable.gif border=0 height=14 width=14></a>";
 				}
 
-				strSQL = "select id,cc,ce,iif(" + strBColumnName + ">" + dtBegin + ",hour(" + strBColumnName + ")," + strBHH + "),iif(" + strBColumnName + ">" + dtBegin + ",minute(" + strBColumnName + ")," + strBMI + "),iif(" + strEColumnName + "<" + dtEnd + ",hour(" + strEColumnName + ")," + strEHH + "),iif(" + strEColumnName + "<" + dtEnd + ",minute(" + strEColumnName + ")," + strEMI + ") from " + strRTableName + " where " + strOrder + "='" + strIR + "' and ((" + strBColumnName + ">" + dtBegin + " and " + strBColumnName + "<" + dtEnd + ") or (" + strEColumnName + ">" + dtBegin + " and " + strEColumnName + "<" + dtEnd + ") or (" + strBColumnName + "<=" + dtBegin + " and " + strEColumnName + ">=" + dtEnd + ")) and s<>'unapproved'";
+				strSQL = "select id,cc,ce,iif(" + strBColumnName + ">" + dtBegin + ",hour(" + strBColumnName + ")," + strBHH + "),iif(" + strBColumnName + ">" + dtBegin + ",minute(" + strBColumnName + ")," + strBMI + "),iif(" + strEColumnName + "<" + dtEnd + ",hour(" + strEColumnName + ")," + strEHH + "),iif(" + strEColumnName + "<" + dtEnd + ",minute(" + strEColumnName + ")," + strEMI + ") from " + strRTableName + " where " + strOrder + "='" + strIR.Replace("'", "''") + "' and ((" + strBColumnName + ">" + dtBegin + " and " + strBColumnName + "<" + dtEnd + ") or (" + strEColumnName + ">" + dtBegin + " and " + strEColumnName + "<" + dtEnd + ") or (" + strBColumnName + "<=" + dtBegin + " and " + strEColumnName + ">=" + dtEnd + ")) and s<>'unapproved'";
 				DataTable dtC = oDB.DataTable(strSQL);
 				foreach (DataRow drC in dtC.Rows)
 				{
@@ -786,8 +787,9 @@ namespace eMis
 			foreach (ListItem objFilter in lstFilter.Items)
 			{
 				strFilter = objFilter.Text;
-				int p1 = strFilter.IndexOf(" ", 0);
-				int p2 = strFilter.IndexOf(" ", p1 + 1);
+				int[] arrSpaces = cCheck.Spaces(strFilter, oLG);
+				int p1 = arrSpaces[0];
+				int p2 = arrSpaces[1];
 				int pl = strFilter.Length;
 				string strField = strFilter.Substring(0, p1);
 				string strOperator = strFilter.Substring(p1 + 1, p2 - p1 - 1);
@@ -804,6 +806,8 @@ namespace eMis
 				string strValueType = "System.String";
 				if (oDB.IsExist(strTable, strField))
 					strValueType = oDB.Type(strTable, strField);
+				if (!oDB.IsExist(strTable, strField) || !cCheck.Value(strOperator, strValue, strValueType))
+					throw new Exception("invalid filter");
 
 				if (strOperator == "like")
 				{

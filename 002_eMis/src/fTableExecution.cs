@@ -19,9 +19,18 @@ namespace eMis
             if ((Request["c"] != null) && (Request["e"] != null) && (Request["db"] != null)
                 && (Request["table"] != null) && (Request["id"] != null))
             {
-                strC = Request["c"];
-                strE = Request["e"];
                 strDB = Request["db"];
+                // who runs it: the signed login cookies of that database, as on every page, not the link's c and e
+                if (Request.Cookies["db"] != null && Request.Cookies["c"] != null && Request.Cookies["e"] != null && Request.Cookies["db"].Value == strDB)
+                {
+                    strC = Request.Cookies["c"].Value;
+                    strE = Request.Cookies["e"].Value;
+                }
+                else
+                {
+                    strC = "public";
+                    strE = "visitor";
+                }
                 strTable = Request["table"];
                 strID = Request["id"];
             }

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 namespace eMis
@@ -45,7 +46,7 @@ namespace eMis
     private void Page_Load(object sender, System.EventArgs e)
 		{
 			// 讀取查詢字串
-			if(Request["db"] != null) strDB = Request["db"] ;
+			if(Request["db"] != null) strDB = cCheck.Name(Request["db"]) ;
       else strDB = "eb111" ;
 
       // 讀取 Cookie
@@ -152,7 +153,7 @@ namespace eMis
 			}
 
       // 讀取連結排序
-			if(Request["Sort"] != null) strSort = Request["Sort"] ;
+			if(Request["Sort"] != null) strSort = cCheck.Sort(Request["Sort"]) ;
       else strSort = " order by id desc" ;
 			lblSort.Text = strSort ;
 			lblSort.Visible = false ;
@@ -280,8 +281,8 @@ namespace eMis
         strUGroup = cStr.Merge(strUGroup,"cd='" + strD + "' or '" + strD + "' like cd+'-%'"," or ") ;
       }
 
-      // 檢查使用者權限不為 zxcvbnm
-      if(strE=="zxcvbnm")  return "1>0" ;
+      // 檢查使用者是否為設定中的超級使用者
+      if(strE==WebConfigurationManager.AppSettings["superuser"])  return "1>0" ;
 
       string strUFilter = "1<0" ;
       
@@ -539,6 +540,7 @@ namespace eMis
 				  LinkButton lnkbtn = (LinkButton) dgClass.Items[i/cellCount].Cells[i-(i/cellCount)*cellCount].Controls[1] ;
 				  lnkbtn.Text = strTemp ;
 				  lnkbtn.CommandName = strTemp ;
+				  lnkbtn.CommandArgument = strColumn ;
 			  }
       }    
     }
@@ -546,7 +548,7 @@ namespace eMis
     protected void dgClass_ItemCommand(object sender, System.Web.UI.WebControls.DataGridCommandEventArgs e)
 		{
 			// 設定連結條件
-			string strTemp = A("class") + " = " + e.CommandName ;
+			string strTemp = A(e.CommandArgument.ToString()) + " = " + e.CommandName ;
 			lstFilter.Items.Clear() ;
 			lstFilter.Items.Add(strTemp) ;
 			dgData.CurrentPageIndex = 0 ;
@@ -611,7 +613,7 @@ namespace eMis
 
 			// 新增單筆
 			string strLink ;
-			strLink = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + Filter() + "&Sort=" + strSort 
+			strLink = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + HttpUtility.UrlEncode(Filter()) + "&Sort=" + HttpUtility.UrlEncode(strSort) 
 				+ "&MaxRecords=" + strMaxRecords + "&PageSize=" + strSize + "&page=" + strPageIndex ;
 			Response.Redirect(strLink) ;
     }
@@ -680,7 +682,8 @@ namespace eMis
 					string sDetail = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + strTemp ;
 					string strType = sFiles[j].Substring(sFiles[j].LastIndexOf(".")+1,sFiles[j].Length-sFiles[j].LastIndexOf(".")-1) ;
 					string [] aType = new string [] {"jpg","jpeg","gif","bmp","tif"} ;
-					string sText = sTitle ;
+					sLink = "\"" + HttpUtility.HtmlAttributeEncode(sLink) + "\"" ;
+					string sText = HttpUtility.HtmlEncode(sTitle) ;
 					if(Array.IndexOf(aType,strType.ToLower()) != -1) sText = "<img src=" + sLink + " height=90 width=90></img>" ;
 					drwData[iCount-iRow*iC] = "<a href=" + sLink + ">" + sText + "</a>" ;
 					iCount++;
@@ -701,8 +704,9 @@ namespace eMis
 			string strTemp = "" ;
 			foreach(ListItem Items in lstFilter.Items) {
 				strTemp = Items.Text ;
-				int iStart = strTemp.IndexOf(" ",0) ;
-				int iMiddle = strTemp.IndexOf(" ",iStart+1) ;
+				int[] aSpaces = cCheck.Spaces(strTemp,oLG) ;
+				int iStart = aSpaces[0] ;
+				int iMiddle = aSpaces[1] ;
 				int iEnd = strTemp.Length ;
 				string strC = strTemp.Substring(0,iStart) ;
 				string strF = strTemp.Substring(iStart+1,iMiddle-iStart-1) ;
@@ -716,6 +720,7 @@ namespace eMis
 				// 判斷符號左右是否要加 ''
         string strType = "System.String" ;
         if(oDB.IsExist(strTable,strC)) strType = oDB.Type(strTable,strC) ;
+        if(!oDB.IsExist(strTable,strC) || !cCheck.Value(strF,strV,strType)) throw new Exception("invalid filter") ;
 				if(strF == "like") {
           strV = "'%" + strV + "%'" ;
           strV = strV.Replace(" ","%") ;

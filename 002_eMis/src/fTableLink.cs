@@ -1,5 +1,6 @@
 using System;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
@@ -41,7 +42,7 @@ namespace eMis
         private void Page_Load(object sender, System.EventArgs e)
         {
             if (Request["db"] != null)
-                strDB = Request["db"];
+                strDB = cCheck.Name(Request["db"]);
             else
                 strDB = "eb111";
 
@@ -57,7 +58,7 @@ namespace eMis
             }
 
             if (Request["table"] != null)
-                strTable = Request["table"];
+                strTable = cCheck.Name(Request["table"]);
             else
                 throw new Exception("no table");
 
@@ -70,6 +71,7 @@ namespace eMis
             {
                 InitDB();
                 InitFilter();
+                strSort = lblSort.Text;
             }
         }
         private void Page_Unload(object sender, System.EventArgs e)
@@ -82,7 +84,7 @@ namespace eMis
             InitPage();
             InitFilter();
 
-            liTitle.Text = liTitle.Text + "-" + A(strTable);
+            liTitle.Text = liTitle.Text + "-" + HttpUtility.HtmlEncode(A(strTable));
             BuildColumnList();
             BuildFilterMode();
             BuildFilterValueList();
@@ -97,7 +99,7 @@ namespace eMis
                     lstFilter.Items.Add(filter[i]);
             }
             if (Request["Sort"] != null)
-                strSort = Request["Sort"];
+                strSort = cCheck.Sort(Request["Sort"]);
             else
                 strSort = " order by id desc";
             lblSort.Text = strSort;
@@ -221,7 +223,7 @@ namespace eMis
                 strCD = cStr.Merge(strCD, "cd='" + strDEach + "' or '" + strDEach + "' like cd+'-%'", " or ");
             }
             //系統管理者可存取此資料表
-            if (strE == "zxcvbnm") return "1>0";
+            if (strE == WebConfigurationManager.AppSettings["superuser"]) return "1>0";
 
             string strMeta = "1<0";
             strSQL = "select distinct c,d,e from access where s='approved'";
@@ -505,7 +507,7 @@ namespace eMis
             int iPS = int.Parse(strPS) * iC;
             strPS = iPS.ToString();
             
-            string strPath = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + Filter() + "&Sort=" + strSort + "&MaxRecords=" + strIndex + "&PageSize=" + strPS + "&page=" + strPage;
+            string strPath = "fTable.aspx?db=" + strDB + "&table=" + strTable + "&filter=" + HttpUtility.UrlEncode(Filter()) + "&Sort=" + HttpUtility.UrlEncode(strSort) + "&MaxRecords=" + strIndex + "&PageSize=" + strPS + "&page=" + strPage;
             Response.Redirect(strPath);
         }
         private void cmdQuery_Click(object sender, System.EventArgs e)
@@ -556,8 +558,9 @@ namespace eMis
             foreach (ListItem item in lstFilter.Items)
             {
                 strWhere = item.Text;
-                int iB1 = strWhere.IndexOf(" ", 0);
-                int iB2 = strWhere.IndexOf(" ", iB1 + 1);
+                int[] iBs = cCheck.Spaces(strWhere, oLG);
+                int iB1 = iBs[0];
+                int iB2 = iBs[1];
                 int iL = strWhere.Length;
                 string strColumn = strWhere.Substring(0, iB1);
                 string strFormula = strWhere.Substring(iB1 + 1, iB2 - iB1 - 1);
@@ -573,6 +576,8 @@ namespace eMis
                 string strType = "System.String";
                 if (oDB.IsExist(strTable, strColumn))
                     strType = oDB.Type(strTable, strColumn);
+                if (!oDB.IsExist(strTable, strColumn) || !cCheck.Value(strFormula, strValue, strType))
+                    throw new Exception("invalid filter");
                 if (strFormula == "like")
                 {
                     strValue = "'%" + strValue + "%'";

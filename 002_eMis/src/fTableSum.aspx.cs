@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -46,7 +47,7 @@ namespace eMis
 		{
 			if(Request["db"]!=null)
 			{
-				strDB=Request["db"];
+				strDB=cCheck.Name(Request["db"]);
 			}
 			else
 			{
@@ -67,7 +68,7 @@ namespace eMis
 			}
 			if(Request["table"]!=null)
 			{
-				strTable=Q(Request["table"]);
+				strTable=Q(cCheck.Name(Request["table"]));
 			}
 			else
 			{
@@ -121,7 +122,7 @@ namespace eMis
 
 			if(Request["Sort"]!=null)
 			{
-				strSort=Request["Sort"];
+				strSort=cCheck.Sort(Request["Sort"]);
 			}
 			else
 			{
@@ -249,7 +250,7 @@ namespace eMis
 				strD1=cStr.Merge(strD1, strSD);
 				strD2=cStr.Merge(strD2, "cd='"+strD+"' or '"+strD+"' like cd+'-%'", " or ");
 			}
-			if(strE=="zxcvbnm")
+			if(strE==WebConfigurationManager.AppSettings["superuser"])
 				return "1>0";
 			string strF="1<0";
 			strCommand="select distinct c,d,e from access where s='approved'";
@@ -560,8 +561,8 @@ namespace eMis
 			string strPageSize=i.ToString();
 			string strURL="fTable.aspx?db="+strDB
 				+"&table="+strTable
-				+"&filter="+Filter()
-				+"&Sort="+strSort
+				+"&filter="+HttpUtility.UrlEncode(Filter())
+				+"&Sort="+HttpUtility.UrlEncode(strSort)
 				+"&MaxRecords="+strMaxRecords
 				+"&PageSize="+strPageSize;
 			Response.Redirect(strURL);
@@ -620,8 +621,9 @@ namespace eMis
 			foreach(ListItem lit in lstFilter.Items)
 			{
 				strFilter=lit.Text;
-				int i=strFilter.IndexOf(" ",0);
-				int j=strFilter.IndexOf(" ",i+1);
+				int[] iSpaces=cCheck.Spaces(strFilter,oLG);
+				int i=iSpaces[0];
+				int j=iSpaces[1];
 				int k=strFilter.Length;
 				String strC=strFilter.Substring(0,i);
 				String strF=strFilter.Substring(i+1,j-i-1);

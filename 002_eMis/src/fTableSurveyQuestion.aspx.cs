@@ -1,4 +1,6 @@
 using System;
+using System.Web;
+using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.OleDb;
@@ -19,7 +21,7 @@ namespace eMis
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-            if (Request["db"] != null) strDB = Request["db"]; else strDB = "eb111";
+            if (Request["db"] != null) strDB = cCheck.Name(Request["db"]); else strDB = "eb111";
 			if(Request.Cookies["db"]!=null && Request.Cookies["c"]!=null && Request.Cookies["e"]!=null && Request.Cookies["db"].Value==strDB)
 			{
 				strC=Request.Cookies["c"].Value.Replace("'","''");
@@ -31,7 +33,7 @@ namespace eMis
 				strE="visitor";
 			}
 
-			if(Request["table"]!=null)strTable=Request["table"];else throw(new Exception("no table"));
+			if(Request["table"]!=null)strTable=cCheck.Name(Request["table"]);else throw(new Exception("no table"));
 
 			if(!IsPostBack)
 				Initial();
@@ -81,7 +83,7 @@ namespace eMis
 
 			string strSql="select description from zz_table where tablename='"+SqlText(strTable)+"'";
 			string strTableDescription=oDB.ExecuteScalar(strSql);
-			liTitle.Text=liTitle.Text+"-"+A(strTable)+"-"+strTableDescription;
+			liTitle.Text=liTitle.Text+"-"+HttpUtility.HtmlEncode(A(strTable))+"-"+strTableDescription;
 			BuildSurveyList();
 		}
 
@@ -92,7 +94,7 @@ namespace eMis
 
 			string filter = A("survey") + " = " +strSurvey;
 
-			string url="fTable.aspx?db="+strDB+"&table="+strTable+"&filter="+filter;
+			string url="fTable.aspx?db="+strDB+"&table="+strTable+"&filter="+HttpUtility.UrlEncode(filter);
 			Response.Redirect(url);
 		}
 
@@ -100,7 +102,7 @@ namespace eMis
 		{
 			if(ddlSurvey.SelectedIndex==-1)return;
 			string strSurvey=ddlSurvey.SelectedItem.Text;
-			string url="fTableSurveyResult.aspx?db="+strDB+"&table="+strTable+"&survey="+strSurvey;
+			string url="fTableSurveyResult.aspx?db="+strDB+"&table="+strTable+"&survey="+HttpUtility.UrlEncode(strSurvey);
 			Response.Redirect(url);
 		}
 
@@ -214,7 +216,7 @@ namespace eMis
 				sCD=cStr.Merge(sCD,"cd='"+d+"' or '"+d+"' like cd+'-%'"," or ");
 			}
 
-			if(strE=="zxcvbnm")return "1>0";
+			if(strE==WebConfigurationManager.AppSettings["superuser"])return "1>0";
 
 			string strFilter="1<0";
 			strSql="select distinct c,d,e from access where s='approved'";
@@ -491,7 +493,7 @@ namespace eMis
 			}
 
 
-			string url="fTableSurveyResult.aspx?db="+strDB+"&table="+strTable+"&survey="+strS;
+			string url="fTableSurveyResult.aspx?db="+strDB+"&table="+strTable+"&survey="+HttpUtility.UrlEncode(strS);
 			Response.Redirect(url);
 		}
 
@@ -506,7 +508,7 @@ namespace eMis
 		{
 			if(Page.Request.Browser.JavaScript)
 			{
-				string open="<script language='JavaScript'>window.alert('"+strMessage+"');</script>";
+				string open="<script language='JavaScript'>window.alert('"+HttpUtility.JavaScriptStringEncode(strMessage)+"');</script>";
 				Page.Response.Write(open);
 			}
 		}

@@ -7,6 +7,7 @@ using System.Drawing.Imaging;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -27,7 +28,7 @@ namespace eMis {
 		private string strRFilter,strUFilter,strDFilter;
 
 		private void Page_Load(object sender, EventArgs e) {
-			if (Request["db"] != null) strDB = Request["db"]; else strDB = "eb111";
+			if (Request["db"] != null) strDB = cCheck.Name(Request["db"]); else strDB = "eb111";
 			if (Request.Cookies["db"] != null && Request.Cookies["c"] != null && Request.Cookies["e"] != null && Request.Cookies["db"].Value == strDB) {
 				strC = Request.Cookies["c"].Value;
 				strE = Request.Cookies["e"].Value;
@@ -35,7 +36,7 @@ namespace eMis {
 				strC = "public";
 				strE = "visitor";
 			}
-			if (Request["table"] != null) strTable = Request["table"]; else throw new Exception("no table");
+			if (Request["table"] != null) strTable = cCheck.Name(Request["table"]); else throw new Exception("no table");
 			if (! IsPostBack) Initial(); else {
 				InitDB();
 				InitFilter();
@@ -52,7 +53,7 @@ namespace eMis {
 			string strSql,strDesc;
 			strSql = "select description from zz_table where tablename='" + Q(strTable) + "'";
 			strDesc = oDB.ExecuteScalar(strSql);
-			liTitle.Text = liTitle.Text + "-" + A(strTable) + "-" + strDesc;
+			liTitle.Text = liTitle.Text + "-" + HttpUtility.HtmlEncode(A(strTable)) + "-" + strDesc;
 			BuildSurveyList();
 			BuildClassList();
 			BuildSurveyResult();
@@ -132,7 +133,7 @@ namespace eMis {
 				b = cStr.Merge(b,sd);
 				c = cStr.Merge(c,"cd='" + d + "' or '" + d + "' like cd+'-%'"," or ");
 			}
-			if (strE == "zxcvbnm") return "1>0";
+			if (strE == WebConfigurationManager.AppSettings["superuser"]) return "1>0";
 			string strFilter = "1<0";
 			strSql = "select distinct c,d,e from access where s='approved'";
 			strSql = strSql + " and ((cc is null or cc='" + Q(strC) + "') and (" + c + ") and (ce is null or ce='" + Q(strE) + "'))";
@@ -246,7 +247,7 @@ namespace eMis {
 					rName = cStr.Merge(rName,rn);
 					rValue = cStr.Merge(rValue,rv);
 				}
-				rName = rName.Replace(" ","%20");
+				rName = HttpUtility.UrlEncode(rName).Replace("+","%20");
 				Label lbl = new Label();
 				lbl.Text = "<img src=fImage.aspx?caption=" + rName + "&value=" + rValue + "></img><p>";
 				Page.Controls[3].Controls.Add(lbl);
@@ -280,17 +281,19 @@ namespace eMis {
 			string strSurvey = ddlSurvey.SelectedItem.Text;
 			string strFilter,strSessionPath;
 			strFilter = A("survey")+ " = " + strSurvey;
-			strSessionPath = "fTable.aspx?db=" + strDB + "&table=" + strVTable + "&filter=" +strFilter;
+			strSessionPath = "fTable.aspx?db=" + strDB + "&table=" + strVTable + "&filter=" +HttpUtility.UrlEncode(strFilter);
 			Response.Redirect(strSessionPath);
 		}
 		private void cmdQueryQuestion_Click(object sender, System.EventArgs e) {
 			if (ddlSurvey.SelectedIndex == -1) return;
 			string strSurvey = ddlSurvey.SelectedItem.Text;
 			string strSessionPath;
-			strSessionPath = "fTableSurveyQuestion.aspx?db=" + strDB + "&table=" + strTable + "&survey=" + strSurvey;
+			strSessionPath = "fTableSurveyQuestion.aspx?db=" + strDB + "&table=" + strTable + "&survey=" + HttpUtility.UrlEncode(strSurvey);
 			Response.Redirect(strSessionPath);
 		}
 		private void ddlSurvey_SelectedIndexChanged(object sender, System.EventArgs e) {
+			clstClass.Items.Clear();
+			BuildClassList();
 			BuildSurveyResult();
 		}
 		private void cmdQuery_Click(object sender, System.EventArgs e) {

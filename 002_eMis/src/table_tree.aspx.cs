@@ -20,7 +20,7 @@ namespace eMis {
 		private string strDB,strC,strE,strTable;
 
 		private void Page_Load(object sender, EventArgs e) {
-			if (Request["db"] != null) strDB = Request["db"]; else strDB = "eb111";
+			if (Request["db"] != null) strDB = cCheck.Name(Request["db"]); else strDB = "eb111";
 			if (Request.Cookies["db"] != null && Request.Cookies["c"] != null && Request.Cookies["e"] != null && Request.Cookies["db"].Value == strDB) {
 				strC = Request.Cookies["c"].Value;
 				strE = Request.Cookies["e"].Value;
@@ -28,7 +28,7 @@ namespace eMis {
 				strC = "public";
 				strE = "visitor";
 			}
-			if (Request["table"] != null) strTable = Request["table"]; else throw new Exception("no table");
+			if (Request["table"] != null) strTable = cCheck.Name(Request["table"]); else throw new Exception("no table");
 			if (! IsPostBack) Initial(); else InitDB();
 		}
 		private void Page_Unload(object sender, EventArgs e) {
@@ -41,7 +41,7 @@ namespace eMis {
 			string strSql,strDesc;
 			strSql = "select description from zz_table where tablename='" + Q(strTable) + "'";
 			strDesc = oDB.ExecuteScalar(strSql);
-			liTitle.Text = liTitle.Text + "-" + A(strTable) + "-" + strDesc;
+			liTitle.Text = liTitle.Text + "-" + HttpUtility.HtmlEncode(A(strTable)) + "-" + strDesc;
 			BuildTreeView();
 		}
 		private void InitDB() {

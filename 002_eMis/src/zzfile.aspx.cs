@@ -104,8 +104,7 @@ namespace eMis
 			{
 				String strDir  = ddlDir.SelectedItem.Text;
 				String strPath = iFile.PostedFile.FileName;
-				int i = strPath.LastIndexOf("\\");
-				String strOriginalFileName = strPath.Substring(i+1, strPath.Length-i-1);
+				String strOriginalFileName = cCheck.FileName(strPath);
 				String strSaveFileName = strOriginalFileName;
 				String strSaveFilePath = strDir + "\\" + strSaveFileName;
 				iFile.PostedFile.SaveAs(strSaveFilePath);

@@ -26,10 +26,14 @@ namespace eMis
 			
 			string strValue="Provider=Microsoft.Jet.OLEDB.4.0; Data Source="+strDB+";User ID=Admin;Password=;";
 			objDB.ConnectDatabase(strValue);
-			
-			BuildDepreciation();
-			
-			objDB.CloseDatabase();
+			try
+			{
+				BuildDepreciation();
+			}
+			finally
+			{
+				objDB.CloseDatabase();
+			}
 		}
 		
 		private void BuildDepreciation()

@@ -27,10 +27,14 @@ namespace eMis
 			
 			string strValue="Provider=Microsoft.Jet.OLEDB.4.0; Data Source="+strDB+";User ID=Admin;Password=;";
 			objDB.ConnectDatabase(strValue);
-			
-			BuildForecast(strType);
-			
-			objDB.CloseDatabase();
+			try
+			{
+				BuildForecast(strType);
+			}
+			finally
+			{
+				objDB.CloseDatabase();
+			}
 		}
 		
 		// 预测主流程

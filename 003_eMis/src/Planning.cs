@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Collections;
+using System.Globalization;
 
 namespace eMis
 {
@@ -28,17 +29,21 @@ namespace eMis
 
 			string szConn = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDB + ";User ID=Admin;Password=;";
 			objDB.ConnectDatabase(szConn);
-
-			int iB = int.Parse(strBYY)*10000 + int.Parse(strBMM)*100 + int.Parse(strBDD);
-			int iE = int.Parse(strEYY)*10000 + int.Parse(strEMM)*100 + int.Parse(strEDD);
-			if (iE>=iB)
+			try
 			{
-				string strBYYMMDD = iB.ToString();
-				string strEYYMMDD = iE.ToString();
-				InitializePlan(strType, strBYYMMDD, strEYYMMDD);
+				int iB = int.Parse(strBYY)*10000 + int.Parse(strBMM)*100 + int.Parse(strBDD);
+				int iE = int.Parse(strEYY)*10000 + int.Parse(strEMM)*100 + int.Parse(strEDD);
+				if (iE>=iB)
+				{
+					string strBYYMMDD = iB.ToString();
+					string strEYYMMDD = iE.ToString();
+					InitializePlan(strType, strBYYMMDD, strEYYMMDD);
+				}
 			}
-
-			objDB.CloseDatabase();
+			finally
+			{
+				objDB.CloseDatabase();
+			}
 		}
 
 		public void BuildPlan(string strDB0, string strC0, string strE0,
@@ -55,17 +60,21 @@ namespace eMis
 
 			string szConn = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDB + ";User ID=Admin;Password=;";
 			objDB.ConnectDatabase(szConn);
-
-			int iB = int.Parse(strBYY)*10000 + int.Parse(strBMM)*100 + int.Parse(strBDD);
-			int iE = int.Parse(strEYY)*10000 + int.Parse(strEMM)*100 + int.Parse(strEDD);
-			if (iE>=iB)
+			try
 			{
-				string strBYYMMDD = iB.ToString();
-				string strEYYMMDD = iE.ToString();
-				BuildPlan(strType, strBYYMMDD, strEYYMMDD, strPGroup, strOObject);
+				int iB = int.Parse(strBYY)*10000 + int.Parse(strBMM)*100 + int.Parse(strBDD);
+				int iE = int.Parse(strEYY)*10000 + int.Parse(strEMM)*100 + int.Parse(strEDD);
+				if (iE>=iB)
+				{
+					string strBYYMMDD = iB.ToString();
+					string strEYYMMDD = iE.ToString();
+					BuildPlan(strType, strBYYMMDD, strEYYMMDD, strPGroup, strOObject);
+				}
 			}
-
-			objDB.CloseDatabase();
+			finally
+			{
+				objDB.CloseDatabase();
+			}
 		}
 		#endregion
 
@@ -113,8 +122,8 @@ namespace eMis
 			DataTable dtP = objDB.DataTable(strSQL);
 			foreach(DataRow drP in dtP.Rows)
 			{
-				string strP = drP[0].ToString();
-				string strPGroup = drP[1].ToString();
+				string strP = SqlText(drP[0].ToString());
+				string strPGroup = SqlText(drP[1].ToString());
 				string strOPriority = drP[2].ToString();
 				string strDPriority = drP[3].ToString();
 
@@ -170,8 +179,8 @@ namespace eMis
 			DataTable dtP = objDB.DataTable(strSQL);
 			foreach(DataRow drP in dtP.Rows)
 			{
-				string strP = drP[0].ToString();
-				string strPGroup = drP[1].ToString();
+				string strP = SqlText(drP[0].ToString());
+				string strPGroup = SqlText(drP[1].ToString());
 
 				strSQL = "select ass from pl_machine_capacity where s='approved' and c='" + strC + 
 					"' and p='" + strP +
@@ -179,7 +188,7 @@ namespace eMis
 				DataTable dtASS = objDB.DataTable(strSQL);
 				foreach(DataRow drASS in dtASS.Rows)
 				{
-					string strASS = drASS[0].ToString();
+					string strASS = SqlText(drASS[0].ToString());
 					
 					strSQL =  "insert into pl_product_production(s,c,e,type,yy,mm,dd,p,pgroup,ass) values('approved','" + strC + "','" + strE + "','" + strType + 
 						"'," + iYY + "," + iMM + "," + iDD + 
@@ -207,15 +216,15 @@ namespace eMis
 			DataTable dtASS = objDB.DataTable(strSQL);
 			foreach(DataRow drASS in dtASS.Rows)
 			{
-				string strASS = drASS[0].ToString();
-				string strPGroup = drASS[1].ToString();
+				string strASS = SqlText(drASS[0].ToString());
+				string strPGroup = SqlText(drASS[1].ToString());
 				string strMPriority = drASS[2].ToString();
 
 				double dWT = WorkTime(strASS, strType, iYY, iMM, iDD);
 
 				strSQL =  "insert into pl_machine_output(s,c,e,type,yy,mm,dd,ass,uhour,mpriority,pgroup) values('approved','" + strC + "','" + strE + "','" + strType + 
 						  "'," + iYY + "," + iMM + "," + iDD + 
-						  ",'" + strASS + "'," + dWT + "," + strMPriority + ",'" + strPGroup + "')";
+						  ",'" + strASS + "'," + dWT.ToString(CultureInfo.InvariantCulture) + "," + strMPriority + ",'" + strPGroup + "')";
 				objDB.ExecuteNonQuery(strSQL);
 			}
 		}
@@ -315,14 +324,14 @@ namespace eMis
 			//Overtime
 			strSQL = "select sum(datediff('n',iif(bdate>" + strBDate + ",bdate," + strBDate + "),iif(edate<" + strEDate + ",edate," + strEDate + 
 					 "))/60) from pl_machine_worktime where s='approved' and c='" + strC + "' and type='overtime'" +
-					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<" + strBDate + " and edate>" + strEDate + "))" +
+					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<=" + strBDate + " and edate>=" + strEDate + "))" +
 					 " and ass='" + strASS + "'";
 			double dH1 = objDB.ExecuteScalarD(strSQL);
 
 			//Downtime
 			strSQL = "select sum(datediff('n',iif(bdate>" + strBDate + ",bdate," + strBDate + "),iif(edate<" + strEDate + ",edate," + strEDate +
 					 "))/60) from pl_machine_worktime where s='approved' and c='" + strC + "' and type='downtime'" +
-					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<" + strBDate + " and edate>" + strEDate + "))" +
+					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<=" + strBDate + " and edate>=" + strEDate + "))" +
 					 " and ass='" + strASS + "'";
 			double dH2 = objDB.ExecuteScalarD(strSQL);
 
@@ -338,14 +347,14 @@ namespace eMis
 			//Overtime
 			strSQL = "select sum(datediff('n',iif(bdate>" + strBDate + ",bdate," + strBDate + "),iif(edate<" + strEDate + ",edate," + strEDate + 
 					 "))/60) from pl_machine_worktime where s='approved' and c='" + strC + "' and type='overtime'" +
-					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<" + strBDate + " and edate>" + strEDate + "))" +
+					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<=" + strBDate + " and edate>=" + strEDate + "))" +
 					 " and ass<>'" + strASS + "' and ass like '" + strASS + "-%'";
 			double dH1 = objDB.ExecuteScalarD(strSQL);
 
 			//Downtime
 			strSQL = "select sum(datediff('n',iif(bdate>" + strBDate + ",bdate," + strBDate + "),iif(edate<" + strEDate + ",edate," + strEDate +
 					 "))/60) from pl_machine_worktime where s='approved' and c='" + strC + "' and type='downtime'" +
-					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<" + strBDate + " and edate>" + strEDate + "))" +
+					 " and ((bdate>" + strBDate + " and bdate<" + strEDate + ") or (edate>" + strBDate + " and edate<" + strEDate + ") or (bdate<=" + strBDate + " and edate>=" + strEDate + "))" +
 					 " and ass<>'" + strASS + "' and ass like '" + strASS + "-%'";
 			double dH2 = objDB.ExecuteScalarD(strSQL);
 
@@ -363,7 +372,7 @@ namespace eMis
 			DataTable dtPG = objDB.DataTable(strSQL);
 			foreach(DataRow drPG in dtPG.Rows)
 			{
-				string strPGroup = drPG[0].ToString();
+				string strPGroup = SqlText(drPG[0].ToString());
 				BuildPlan(strType, strBYYMMDD, strEYYMMDD, strPGroup, strOObject);
 			}
 		}
@@ -483,7 +492,7 @@ namespace eMis
 				string strYY=dt.Rows[i][1].ToString();
 				string strMM=dt.Rows[i][2].ToString();
 				string strDD=dt.Rows[i][3].ToString();
-				string strP=dt.Rows[i][4].ToString();
+				string strP=SqlText(dt.Rows[i][4].ToString());
 				string strOQ=dt.Rows[i][5].ToString();
 				string strDQ=dt.Rows[i][6].ToString();
 				string strIQ=dt.Rows[i][7].ToString();
@@ -607,7 +616,7 @@ namespace eMis
 				string strYY=drM[1].ToString();
 				string strMM=drM[2].ToString();
 				string strDD=drM[3].ToString();
-				string strASS=drM[4].ToString();
+				string strASS=SqlText(drM[4].ToString());
 				string strUH=drM[5].ToString();
 				string strMP=drM[6].ToString();
 
@@ -622,7 +631,7 @@ namespace eMis
 				DataTable dtP = objDB.DataTable(strSQL);
 				foreach(DataRow drP in dtP.Rows)
 				{
-					string strP=drP[0].ToString();
+					string strP=SqlText(drP[0].ToString());
 					string strXS=drP[1].ToString();
 					int iPXS=int.Parse(strXS);
 
@@ -684,7 +693,7 @@ namespace eMis
 				string strI=dr[0].ToString();
 				string strXS=dr[1].ToString();
 				int iXS=int.Parse(strXS);
-				strSQL = "update pl_product_production set pquantity=" + aX[iXS] + " where id=" + strI;
+				strSQL = "update pl_product_production set pquantity=" + aX[iXS].ToString(CultureInfo.InvariantCulture) + " where id=" + strI;
 				objDB.ExecuteNonQuery(strSQL);
 			}
 
@@ -702,7 +711,7 @@ namespace eMis
 				int iXS=int.Parse(strXS);
 				int iXS1=iXS+1;
 				double dIQ=aX[iXS1]-aX[iXS];
-				strSQL = "update pl_product_output set delta=" + dIQ + " where id=" + strI;
+				strSQL = "update pl_product_output set delta=" + dIQ.ToString(CultureInfo.InvariantCulture) + " where id=" + strI;
 				objDB.ExecuteNonQuery(strSQL);
 			}
 		
@@ -720,7 +729,7 @@ namespace eMis
 				int iXS=int.Parse(strXS);
 				int iXS1=iXS+1;
 				double dU=aX[iXS]-aX[iXS1];
-				strSQL = "update pl_machine_output set delta=" + dU + " where id=" + strI;
+				strSQL = "update pl_machine_output set delta=" + dU.ToString(CultureInfo.InvariantCulture) + " where id=" + strI;
 				objDB.ExecuteNonQuery(strSQL);
 			}
 		}
@@ -737,7 +746,7 @@ namespace eMis
 			DataTable dt = objDB.DataTable(strSQL);
 			foreach(DataRow dr in dt.Rows)
 			{
-				string strP=dr[0].ToString();
+				string strP=SqlText(dr[0].ToString());
 				string strYY=dr[1].ToString();
 				string strMM=dr[2].ToString();
 				string strDD=dr[3].ToString();
@@ -764,8 +773,8 @@ namespace eMis
 			DataTable dt = objDB.DataTable(strSQL);
 			foreach(DataRow dr in dt.Rows)
 			{
-				string strP=dr[0].ToString();
-				string strASS=dr[1].ToString();
+				string strP=SqlText(dr[0].ToString());
+				string strASS=SqlText(dr[1].ToString());
 
 				strSQL= "select capacity from pl_machine_capacity where s='approved' and c='" + strC + 
 					"' and p='" + strP + "' and ass='" + strASS + "'";
@@ -792,11 +801,11 @@ namespace eMis
 			dt = objDB.DataTable(strSQL);
 			foreach(DataRow dr in dt.Rows)
 			{
-				string strASS=dr[0].ToString();
+				string strASS=SqlText(dr[0].ToString());
 				string strYY=dr[1].ToString();
 				string strMM=dr[2].ToString();
 				string strDD=dr[3].ToString();
-				string strWH=dr[4].ToString();
+				string strWH=Convert.ToString(dr[4], CultureInfo.InvariantCulture);
 
 				strSQL =  "update pl_machine_output set whour=" + strWH + " where s='approved' and c='" + strC + 
 						  "' and type='" + strType +

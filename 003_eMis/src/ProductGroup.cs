@@ -37,10 +37,14 @@ namespace eMis
 
             string strConn = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDB + ";User ID=Admin;Password=;";
             objDB.ConnectDatabase(strConn);
-
-            BuildProductGroup();
-
-            objDB.CloseDatabase();
+            try
+            {
+                BuildProductGroup();
+            }
+            finally
+            {
+                objDB.CloseDatabase();
+            }
         }
 
         //----------------------------------------------------------

@@ -34,10 +34,14 @@ namespace eMis
 
             string strConn = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDB + ";User ID=Admin;Password=;";
             objDB.ConnectDatabase(strConn);
-
-            BuildProductTree();
-
-            objDB.CloseDatabase();
+            try
+            {
+                BuildProductTree();
+            }
+            finally
+            {
+                objDB.CloseDatabase();
+            }
         }
 
         //----------------------------------------------------------

@@ -33,10 +33,14 @@ namespace eMis
 
             string strConn = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDB + ";User ID=Admin;Password=;";
             objDB.ConnectDatabase(strConn);
-
-            BuildTradeSum(strType, strYY, strMM, strDD);
-
-            objDB.CloseDatabase();
+            try
+            {
+                BuildTradeSum(strType, strYY, strMM, strDD);
+            }
+            finally
+            {
+                objDB.CloseDatabase();
+            }
         }
 
         //----------------------------------------------------------

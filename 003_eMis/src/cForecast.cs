@@ -164,7 +164,7 @@ namespace eMis
 							{
 								iL=iL+1;
 								if (iL>L) iL=iL-L;
-								aF[t]=(aS0[iT-1]+t*aS1[iT-1])*aS2[iT-1+iL-L];
+								aF[t]=(aS0[iT-1]+(t+1)*aS1[iT-1])*aS2[iT-1+iL-L];
 							}
 						}
 					}

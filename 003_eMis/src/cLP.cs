@@ -33,7 +33,8 @@ namespace eMis
 			
 			double dSum=0;
 			for (int i=0;i<iA0;i++) dSum=dSum+aX0[i];
-			if (dSum==0)
+			// feasible when the artificial variables are zero, up to the 1.0E-10 that stands for b=0 and rounding
+			if (dSum<0.000001)
 			{
 				BuildAS(ref aA,ref aS,ref aA0,ref aS0);
 				BuildC(ref aC,ref aS);

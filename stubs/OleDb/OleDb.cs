@@ -70,6 +70,11 @@ namespace System.Data.OleDb
         {
             transaction.Commit();
         }
+
+        public void Rollback()
+        {
+            transaction.Rollback();
+        }
     }
 
     public class OleDbCommand
