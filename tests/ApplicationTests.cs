@@ -90,13 +90,13 @@ public class ApplicationTests
     [Fact]
     public void PlanningInitialisesAndBuildsThePlan()
     {
-        site.Sql("insert into pl_product(s,c,p,pgroup,opriority,dpriority,yield) values('approved','PLN','P1','1',1,2,1)");
+        site.Sql("insert into pl_product(s,c,p,pgroup,opriority,dpriority,yield) values('approved','PLN','O''P1','1',1,2,1)");
         site.Sql("insert into pl_machine(s,c,ass,pgroup,mpriority) values('approved','PLN','M1','1',1)");
-        site.Sql("insert into pl_machine_capacity(s,c,p,ass,capacity) values('approved','PLN','P1','M1',2)");
+        site.Sql("insert into pl_machine_capacity(s,c,p,ass,capacity) values('approved','PLN','O''P1','M1',2)");
         site.Sql("insert into pl_machine_workday(s,c,workday,hours) values('approved','PLN',1,8),('approved','PLN',2,8),('approved','PLN',3,8),('approved','PLN',4,8),('approved','PLN',5,8)");
         site.Sql("insert into pl_machine_inventory(s,c,ass,ddate,quantity) values('approved','PLN','M1','2023-12-01 00:00:00',1)");
         site.Sql("insert into pl_machine_worktime(s,c,type,ass,bdate,edate) values('approved','PLN','overtime','M1','2024-02-03 08:00:00','2024-02-03 12:30:00')");
-        site.Sql("insert into pl_product_demand(s,c,type,yy,mm,dd,p,oquantity,fquantity) values('approved','PLN','mm',2024,1,0,'P1',10,10),('approved','PLN','mm',2024,2,0,'P1',0,20)");
+        site.Sql("insert into pl_product_demand(s,c,type,yy,mm,dd,p,oquantity,fquantity) values('approved','PLN','mm',2024,1,0,'O''P1',10,10),('approved','PLN','mm',2024,2,0,'O''P1',0,20)");
         string[] period = { "ddl0", "mm", "txt1", "2024", "txt2", "1", "txt3", "0", "txt4", "2024", "txt5", "2", "txt6", "0" };
         Run("PLN", "initialise plan", period);
         Assert.Equal("1|10|10;2|0|20", site.Rows("select mm,oquantity,dquantity from pl_product_output where c='PLN' order by mm"));

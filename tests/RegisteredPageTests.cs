@@ -21,7 +21,7 @@ public class RegisteredPageTests
     [Fact]
     public void BookingBooksAFreeSlot()
     {
-        site.Sql("insert into room(s,c,e,room) values('approved','ACME','bob','green')");
+        site.Sql("insert into room(s,c,e,room) values('approved','ACME','bob','green'),('approved','ACME','bob','o''hara')");
         site.Sql("insert into user_pwd(s,c,e,pwd) values('approved','ACME','carl','pw')");
         site.Sql("insert into user_group(s,c,e,d) values('approved','ACME','carl','administrators')");
         string id = site.Sql("select id from room where room='green'");
@@ -57,6 +57,8 @@ public class RegisteredPageTests
         Assert.DoesNotContain("bookable.gif", carl.Html);
         carl.Post("cmdAddUpdate", "add/update");
         Assert.Contains("fTable.aspx?db=eb111&table=room", Uri.UnescapeDataString(carl.Location));
+        carl.Get("fTableBook.aspx?table=room&filter=room = o'hara");
+        Assert.Equal(10, Regex.Matches(carl.Html, "bookable.gif").Count);
     }
 
     [Fact]

@@ -113,6 +113,9 @@ public class SiteTests
         b.Login("ACME", "bob", "pw");
         b.Get("fRole.aspx");
         Assert.Contains("<a href='fTable.aspx?db=eb111&table=store_stock' target='center' title='store stock'>store_stock</a>", b.Html);
+        site.Sql("update zz_table set description='bob''s stores' where tablename='store_in'");
+        b.Get("fRole.aspx");
+        Assert.Contains("title='bob&#39;s stores'>store_in</a>", b.Html);
         Browser visitor = new Browser(site);
         visitor.Get("fRole.aspx");
         Assert.Contains("table=product_trade'", visitor.Html);
