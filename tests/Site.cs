@@ -23,7 +23,7 @@ public class Site : IDisposable
         foreach (string file in Directory.GetFiles(web))
             if (Regex.IsMatch(file, @"\.(aspx|asmx|asax|config)$")) File.Copy(file, Path.Combine(Root, Path.GetFileName(file)));
         // the operator's setting that names the superuser (tests/data.sql makes MAKER's root)
-        File.WriteAllText(Path.Combine(Root, "Web.config"), File.ReadAllText(Path.Combine(Root, "Web.config")).Replace("<configuration>", "<configuration><appSettings><add key=\"superuser\" value=\"root\" /></appSettings>"));
+        File.WriteAllText(Path.Combine(Root, "Web.config"), File.ReadAllText(Path.Combine(Root, "Web.config")).Replace("<configuration>", "<configuration><appSettings><add key=\"superuser\" value=\"MAKER;root\" /></appSettings>"));
         foreach (string dir in new[] { "bin", "images", "App_Browsers" })
         {
             Directory.CreateDirectory(Path.Combine(Root, dir));

@@ -70,6 +70,9 @@ public class SiteTests
         named.Login("MAGICCO", "zxcvbnm", "pw", "register");
         named.Get("fTable.aspx?table=store_stock");
         Assert.DoesNotContain(">apple<", named.Html);
+        named.Login("ROOTCO", "root", "pw", "register");
+        named.Get("fTable.aspx?table=store_stock&filter=code in a1,z9");
+        Assert.DoesNotContain(">apple<", named.Html);
         Browser root = new Browser(site);
         root.Login("MAKER", "root", "pw");
         root.Get("fTable.aspx?table=store_stock&filter=code in a1,z9");

@@ -3,12 +3,13 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Web.Configuration;
 
 namespace eMis
 {
     // What the pages take from a request and put into SQL, a path or a link: database, table and column names,
-    // a sort order, a filter's formula and value, an uploaded file's name; and the signature of what the site
-    // itself handed out (the login cookies, a booking link), so that a request cannot change it.
+    // a sort order, a filter's formula and value, an uploaded file's name; the signature of what the site itself
+    // handed out (the login cookies, a booking link), so that a request cannot change it; and who the superuser is.
     public class cCheck
     {
         private static readonly byte[] bKey = new byte[32];
@@ -23,6 +24,12 @@ namespace eMis
         {
             using (HMACSHA256 oHMAC = new HMACSHA256(bKey))
                 return BitConverter.ToString(oHMAC.ComputeHash(Encoding.UTF8.GetBytes(strValue))).Replace("-", "");
+        }
+
+        // The superuser whom the settings name as "company;user", whose filters admit every row; none where no setting is.
+        public static bool Superuser(string strC, string strE)
+        {
+            return strC + ";" + strE == WebConfigurationManager.AppSettings["superuser"];
         }
 
         public static string Name(string strName)

@@ -5,7 +5,6 @@ namespace eMis
     using System.Drawing;
     using System.IO;
     using System.Web;
-    using System.Web.Configuration;
     using System.Web.UI;
     using System.Web.UI.HtmlControls;
     using System.Web.UI.WebControls;
@@ -297,7 +296,7 @@ namespace eMis
                 str2 = cStr.Merge(str2, str7);
                 str3 = cStr.Merge(str3, "cd='" + str6 + "' or '" + str6 + "' like cd+'-%'", " or ");
             }
-            if (this.strE == WebConfigurationManager.AppSettings["superuser"])
+            if (cCheck.Superuser(this.strC, this.strE))
             {
                 return "1>0";
             }

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -238,7 +237,7 @@ namespace eMis
 			}
 
 			//super user
-			if (strE == WebConfigurationManager.AppSettings["superuser"])
+			if (strE == "SUPERUSER_PLACEHOLDER" && cCheck.Superuser(strC, strE))
 				return "1>0";
 
 			//group permission filter

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Drawing;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 namespace eMis
@@ -282,7 +281,7 @@ namespace eMis
       }
 
       // 檢查使用者是否為設定中的超級使用者
-      if(strE==WebConfigurationManager.AppSettings["superuser"])  return "1>0" ;
+      if(cCheck.Superuser(strC,strE))  return "1>0" ;
 
       string strUFilter = "1<0" ;
       
@@ -538,7 +537,7 @@ namespace eMis
 			  for(int i=0 ; i<drdReader.Rows.Count ; i++) {
 				  string strTemp = drdReader.Rows[i][0].ToString() ;
 				  LinkButton lnkbtn = (LinkButton) dgClass.Items[i/cellCount].Cells[i-(i/cellCount)*cellCount].Controls[1] ;
-				  lnkbtn.Text = strTemp ;
+				  lnkbtn.Text = HttpUtility.HtmlEncode(strTemp) ;
 				  lnkbtn.CommandName = strTemp ;
 				  lnkbtn.CommandArgument = strColumn ;
 			  }

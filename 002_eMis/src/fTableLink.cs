@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data;
@@ -223,7 +222,7 @@ namespace eMis
                 strCD = cStr.Merge(strCD, "cd='" + strDEach + "' or '" + strDEach + "' like cd+'-%'", " or ");
             }
             //系統管理者可存取此資料表
-            if (strE == WebConfigurationManager.AppSettings["superuser"]) return "1>0";
+            if (cCheck.Superuser(strC, strE)) return "1>0";
 
             string strMeta = "1<0";
             strSQL = "select distinct c,d,e from access where s='approved'";

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -250,7 +249,7 @@ namespace eMis
 				strD1=cStr.Merge(strD1, strSD);
 				strD2=cStr.Merge(strD2, "cd='"+strD+"' or '"+strD+"' like cd+'-%'", " or ");
 			}
-			if(strE==WebConfigurationManager.AppSettings["superuser"])
+			if(cCheck.Superuser(strC,strE))
 				return "1>0";
 			string strF="1<0";
 			strCommand="select distinct c,d,e from access where s='approved'";

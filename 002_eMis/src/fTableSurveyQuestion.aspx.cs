@@ -1,6 +1,5 @@
 using System;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Data.OleDb;
@@ -216,7 +215,7 @@ namespace eMis
 				sCD=cStr.Merge(sCD,"cd='"+d+"' or '"+d+"' like cd+'-%'"," or ");
 			}
 
-			if(strE==WebConfigurationManager.AppSettings["superuser"])return "1>0";
+			if(cCheck.Superuser(strC,strE))return "1>0";
 
 			string strFilter="1<0";
 			strSql="select distinct c,d,e from access where s='approved'";

@@ -7,7 +7,6 @@ using System.Drawing.Imaging;
 using System.Data.SqlClient;
 using System.Security.Cryptography;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -133,7 +132,7 @@ namespace eMis {
 				b = cStr.Merge(b,sd);
 				c = cStr.Merge(c,"cd='" + d + "' or '" + d + "' like cd+'-%'"," or ");
 			}
-			if (strE == WebConfigurationManager.AppSettings["superuser"]) return "1>0";
+			if (cCheck.Superuser(strC, strE)) return "1>0";
 			string strFilter = "1<0";
 			strSql = "select distinct c,d,e from access where s='approved'";
 			strSql = strSql + " and ((cc is null or cc='" + Q(strC) + "') and (" + c + ") and (ce is null or ce='" + Q(strE) + "'))";

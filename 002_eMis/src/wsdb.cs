@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.ComponentModel;
 using System.Web;
-using System.Web.Configuration;
 using System.Web.Services;
 
 
@@ -65,7 +64,7 @@ namespace eMis
 			String strProvider = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strPath + ";User ID=" + "Admin" + ";Password=;";
 			// statements come only from the superuser of the settings, logged in to torlezo (cookies as Global.asax let them through)
 			HttpCookie oDB = Context.Request.Cookies["db"], oC = Context.Request.Cookies["c"], oE = Context.Request.Cookies["e"];
-			if (oDB == null || oC == null || oE == null || oDB.Value != "torlezo" || oE.Value != WebConfigurationManager.AppSettings["superuser"])
+			if (oDB == null || oC == null || oE == null || oDB.Value != "torlezo" || !cCheck.Superuser(oC.Value, oE.Value))
 				throw new Exception("superuser only");
 
 			return strProvider;
