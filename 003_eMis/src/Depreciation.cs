@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 
 namespace eMis
 {
@@ -68,7 +69,7 @@ namespace eMis
 				int iD=0;
 				for (int m=0;m<aF.Length;m++)
 				{
-					strSQL="insert into fn_asset_depreciation(s,c,e,d,ass,ccurrency,yy,mm,fund,ir) select 'approved',c,e,d,ass,ccurrency,"+yyyy.ToString()+","+mm.ToString()+","+aF[m].ToString()+",'fn_asset;'+cstr(id) from fn_asset where id="+id;
+					strSQL="insert into fn_asset_depreciation(s,c,e,d,ass,ccurrency,yy,mm,fund,ir) select 'approved',c,e,d,ass,ccurrency,"+yyyy.ToString()+","+mm.ToString()+","+aF[m].ToString(CultureInfo.InvariantCulture)+",'fn_asset;'+cstr(id) from fn_asset where id="+id;
 					objDB.ExecuteNonQuery(strSQL);
 					
 					cCalendar.NextTime(ref yyyy,ref mm,ref iD,"mm");

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 
 namespace eMis
 {
@@ -95,7 +96,7 @@ namespace eMis
 				// 看该期间是否已输入需求，若有则更新，若没有则输入
 				for (int t=0;t<iL;t++)
 				{
-					string strN=aF0[t].ToString();
+					string strN=aF0[t].ToString(CultureInfo.InvariantCulture);
 					strSQL="select id from pl_product_demand where s='approved' and c='"+strC+"' and type='"+strType+"' and yy="+yy.ToString()+" and mm="+mm.ToString()+" and dd="+dd.ToString()+" and p='"+strP+"'";
 					string strSS=objDB.ExecuteScalar(strSQL);
 					if (strSS=="")

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 
 namespace eMis
 {
@@ -78,6 +79,7 @@ namespace eMis
 			strSQL="select avg(column00) from payroll_record where s='approved' and c='"+strC0+"' and e='"+strE0+"' and yy='"+strYY+"'";
 			strS0=oDB.ExecuteScalar(strSQL);
 			if (strS0=="") strS0="0";
+			strS0=double.Parse(strS0).ToString(CultureInfo.InvariantCulture);
 			return strS0;
 		}
 		
