@@ -17,7 +17,7 @@ namespace eMis {
 		protected void Application_BeginRequest(Object sender, EventArgs e) {
 			// the login cookies count only as fLogin signed them
 			HttpCookie oDB = Request.Cookies["db"], oC = Request.Cookies["c"], oE = Request.Cookies["e"], oSign = Request.Cookies["sign"];
-			if (oDB != null && oC != null && oE != null && (oSign == null || oSign.Value != cCheck.Sign(oDB.Value + "\n" + oC.Value + "\n" + oE.Value)))
+			if (oDB != null && oC != null && oE != null && (oSign == null || oSign.Value != cCheck.Sign(oDB.Value, oC.Value, oE.Value)))
 				Request.Cookies.Remove("c");
 		}
 		protected void Application_EndRequest(Object sender, EventArgs e) {

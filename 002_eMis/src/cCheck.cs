@@ -20,10 +20,11 @@ namespace eMis
             new RNGCryptoServiceProvider().GetBytes(bKey);
         }
 
-        public static string Sign(string strValue)
+        // The values one per line, so that none can take another's place.
+        public static string Sign(params string[] strValues)
         {
             using (HMACSHA256 oHMAC = new HMACSHA256(bKey))
-                return BitConverter.ToString(oHMAC.ComputeHash(Encoding.UTF8.GetBytes(strValue))).Replace("-", "");
+                return BitConverter.ToString(oHMAC.ComputeHash(Encoding.UTF8.GetBytes(string.Join("\n", strValues)))).Replace("-", "");
         }
 
         // The superuser whom the settings name as "company;user", whose filters admit every row; none where no setting is.
@@ -64,11 +65,12 @@ namespace eMis
             int iFirst = strFilter.Length;
             foreach (string strFormula in strFormulas)
             {
-                int i = strFilter.IndexOf(" " + oLG.Alias(strFormula) + " ");
+                string strAlias = " " + oLG.Alias(strFormula) + " ";
+                int i = strFilter.IndexOf(strAlias);
                 if (i != -1 && i < iFirst)
                 {
                     iFirst = i;
-                    iSpaces = new int[] { i, i + oLG.Alias(strFormula).Length + 1 };
+                    iSpaces = new int[] { i, i + strAlias.Length - 1 };
                 }
             }
             return iSpaces;

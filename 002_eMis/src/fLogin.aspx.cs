@@ -210,7 +210,7 @@ namespace eMis
             HttpCookie oE  = new HttpCookie("e", strE);
             oE.Expires = DateTime.Now.AddDays(90);
             Response.Cookies.Add(oE);
-            HttpCookie oSign = new HttpCookie("sign", cCheck.Sign(strDB + "\n" + strC + "\n" + strE));
+            HttpCookie oSign = new HttpCookie("sign", cCheck.Sign(strDB, strC, strE));
             oSign.Expires = DateTime.Now.AddDays(90);
             Response.Cookies.Add(oSign);
             

@@ -113,7 +113,7 @@ namespace eMis
 			BuildDDList();
 
 			string strInsertSQL = Request["insertsql"];
-			if (strInsertSQL != null && strInsertSQL != "" && Request["sign"] == cCheck.Sign(strDB + "\n" + strC + "\n" + strE + "\n" + strInsertSQL))
+			if (strInsertSQL != null && strInsertSQL != "" && Request["sign"] == cCheck.Sign(strDB, strC, strE, strInsertSQL))
 				oDB.ExecuteNonQuery(strInsertSQL);
 
 			if (Request["Sort"] != null)
@@ -737,7 +737,7 @@ namespace eMis
 					string strValue = strBodyValue + ",cdate('" + value + "'),dateadd('n'," + strInterval + ",cdate('" + value + "')),'" + strTable + ";" + strId + "'";
 					strSQL = "insert into " + strRTableName + "(" + strField + ") select " + strValue + " from " + strTable + " where id=" + strId;
 
-					string strLink = "fTableBook.aspx?db=" + strDB + "&table=" + strTable + "&page=" + dgData.CurrentPageIndex.ToString() + "&filter=" + HttpUtility.UrlEncode(Filter()) + "&insertsql=" + HttpUtility.UrlEncode(strSQL) + "&sign=" + cCheck.Sign(strDB + "\n" + strC + "\n" + strE + "\n" + strSQL);
+					string strLink = "fTableBook.aspx?db=" + strDB + "&table=" + strTable + "&page=" + dgData.CurrentPageIndex.ToString() + "&filter=" + HttpUtility.UrlEncode(Filter()) + "&insertsql=" + HttpUtility.UrlEncode(strSQL) + "&sign=" + cCheck.Sign(strDB, strC, strE, strSQL);
 					newRow[j + arrColumnName.Length] = "<a href=\"" + strLink + "\"><img src=images/bookable.gif border=0 height=14 width=14></a>";
 				}
 
