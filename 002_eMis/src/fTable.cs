@@ -117,9 +117,9 @@ namespace eMis
             this.InitDB();
             this.InitPage();
             this.InitFilter();
-            string str = "select description from zz_table where tablename='" + this.strTable + "'";
-            string str2 = this.oDB.ExecuteScalar(str);
-            this.liTitle.Text = this.A(this.strDB) + "-" + this.A(this.strTable) + "-" + str2;
+            string strSQL = "select description from zz_table where tablename='" + this.strTable + "'";
+            string strDescription = this.oDB.ExecuteScalar(strSQL);
+            this.liTitle.Text = this.A(this.strDB) + "-" + this.A(this.strTable) + "-" + strDescription;
             if ((this.strC == "public") && (this.strE == "visitor"))
             {
                 this.lblWelcome.Text = this.A("Welcome1");
@@ -136,8 +136,8 @@ namespace eMis
             column.EditText = this.A(column.EditText);
             column.UpdateText = this.A(column.UpdateText);
             column.CancelText = this.A(column.CancelText);
-            ButtonColumn column2 = (ButtonColumn) this.dgData.Columns[2];
-            column2.Text = this.A(column2.Text);
+            ButtonColumn buttonColumn = (ButtonColumn) this.dgData.Columns[2];
+            buttonColumn.Text = this.A(buttonColumn.Text);
             this.BuildColumnList();
             this.BuildFilterMode();
             this.BuildUpdateMode();
@@ -150,10 +150,10 @@ namespace eMis
             this.BuildSummaryButton();
             this.BuildFunctionButton();
             this.BuildApplyList();
-            string strExpr = base.Request["filter"];
-            if ((strExpr != null) && (strExpr != ""))
+            string strFilter = base.Request["filter"];
+            if ((strFilter != null) && (strFilter != ""))
             {
-                string[] strArray = cStr.Split(strExpr, " and ");
+                string[] strArray = cStr.Split(strFilter, " and ");
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     this.lstFilter.Items.Add(strArray[i]);
@@ -178,8 +178,8 @@ namespace eMis
 
         private void InitDB()
         {
-            string str = this.Page.MapPath("") + @"\database\" + this.strDB + ".mdb";
-            string strConnection = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + str + @";User ID=Admin;Password=;";
+            string strDBPath = this.Page.MapPath("") + @"\database\" + this.strDB + ".mdb";
+            string strConnection = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDBPath + @";User ID=Admin;Password=;";
             this.oDB.ConnectDatabase(strConnection);
             this.oLG.Dictionary = this.oDB.BuildDictionary(this.oDB.Parameter("language"));
         }
@@ -188,11 +188,11 @@ namespace eMis
         {
             for (int i = 0; i < this.Controls.Count; i++)
             {
-                string str = this.Controls[i].ToString();
-                int index = str.LastIndexOf(".") + 1;
-                int num4 = str.Length;
-                str = str.Substring(index, num4 - index);
-                if (str == "Literal")
+                string strControl = this.Controls[i].ToString();
+                int nTemp = strControl.LastIndexOf(".") + 1;
+                int nLen = strControl.Length;
+                strControl = strControl.Substring(nTemp, nLen - nTemp);
+                if (strControl == "Literal")
                 {
                     Literal literal = (Literal) this.Controls[i];
                     literal.Text = this.A(literal.Text);
@@ -201,46 +201,46 @@ namespace eMis
                 {
                     for (int j = 0; j < this.Controls[i].Controls.Count; j++)
                     {
-                        str = this.Controls[i].Controls[j].ToString();
-                        index = str.LastIndexOf(".") + 1;
-                        num4 = str.Length;
-                        str = str.Substring(index, num4 - index);
+                        strControl = this.Controls[i].Controls[j].ToString();
+                        nTemp = strControl.LastIndexOf(".") + 1;
+                        nLen = strControl.Length;
+                        strControl = strControl.Substring(nTemp, nLen - nTemp);
                         string[] array = new string[] { "Label", "Button", "LinkButton", "RadioButton", "CheckBox", "TextBox", "HyperLink", "ListBox", "DropDownList", "CheckBoxList", "RadioButtonList", "DataGrid" };
-                        if (Array.IndexOf(array, str) != -1)
+                        if (Array.IndexOf(array, strControl) != -1)
                         {
                             WebControl control = (WebControl) this.Controls[i].Controls[j];
                             control.Font.Size = FontUnit.XSmall;
-                            if (str == "Label")
+                            if (strControl == "Label")
                             {
                                 Label label = (Label) this.Controls[i].Controls[j];
                                 label.Text = this.A(label.Text);
                             }
-                            else if (str == "Button")
+                            else if (strControl == "Button")
                             {
                                 Button button = (Button) this.Controls[i].Controls[j];
                                 button.Text = this.A(button.Text);
                             }
-                            else if (str == "LinkButton")
+                            else if (strControl == "LinkButton")
                             {
-                                LinkButton button2 = (LinkButton) this.Controls[i].Controls[j];
-                                button2.Text = this.A(button2.Text);
+                                LinkButton linkButton = (LinkButton) this.Controls[i].Controls[j];
+                                linkButton.Text = this.A(linkButton.Text);
                             }
-                            else if (str == "RadioButton")
+                            else if (strControl == "RadioButton")
                             {
-                                RadioButton button3 = (RadioButton) this.Controls[i].Controls[j];
-                                button3.Text = this.A(button3.Text);
+                                RadioButton radioButton = (RadioButton) this.Controls[i].Controls[j];
+                                radioButton.Text = this.A(radioButton.Text);
                             }
-                            else if (str == "CheckBox")
+                            else if (strControl == "CheckBox")
                             {
-                                CheckBox box = (CheckBox) this.Controls[i].Controls[j];
-                                box.Text = this.A(box.Text);
+                                CheckBox checkBox = (CheckBox) this.Controls[i].Controls[j];
+                                checkBox.Text = this.A(checkBox.Text);
                             }
-                            else if (str == "TextBox")
+                            else if (strControl == "TextBox")
                             {
-                                TextBox box2 = (TextBox) this.Controls[i].Controls[j];
-                                box2.Text = this.A(box2.Text);
+                                TextBox textBox = (TextBox) this.Controls[i].Controls[j];
+                                textBox.Text = this.A(textBox.Text);
                             }
-                            else if (str == "HyperLink")
+                            else if (strControl == "HyperLink")
                             {
                                 HyperLink link = (HyperLink) this.Controls[i].Controls[j];
                                 link.Text = this.A(link.Text);
@@ -255,15 +255,15 @@ namespace eMis
         {
             if (this.dgData.EditItemIndex != -1)
             {
-                string expression = this.ColumnList0(false);
-                string[] strArray = cStr.Split(expression);
-                for (int i = 0; i < strArray.Length; i++)
+                string strColumns = this.ColumnList0(false);
+                string[] arrColumn = cStr.Split(strColumns);
+                for (int i = 0; i < arrColumn.Length; i++)
                 {
-                    DropDownList child = new DropDownList {
+                    DropDownList ddlValue = new DropDownList {
                         ID = "ddl" + i.ToString()
                     };
-                    this.Page.Controls[3].Controls.Add(child);
-                    this.dgData.Items[this.dgData.EditItemIndex].Cells[iIDX + 1 + i].Controls.Add(child);
+                    this.Page.Controls[3].Controls.Add(ddlValue);
+                    this.dgData.Items[this.dgData.EditItemIndex].Cells[iIDX + 1 + i].Controls.Add(ddlValue);
                 }
             }
         }
@@ -273,145 +273,145 @@ namespace eMis
             this.strRFilter = this.Filter("read", "a,c,d,e,cc,cd,ce,uc,ud,ue");
             this.strUFilter = this.Filter("update", "a,c,d,e,cc,cd,ce,uc,ud,ue");
             this.strDFilter = this.Filter("delete", "a,c,d,e,cc,cd,ce,uc,ud,ue");
-            string str = "select filter from zz_table_update where tablename='" + this.strTable + "'";
-            string expr = this.oDB.ExecuteScalar(str);
-            if ((expr != "") && this.oDB.IsExist(this.strTable, "s"))
+            string strSQL = "select filter from zz_table_update where tablename='" + this.strTable + "'";
+            string strFilter = this.oDB.ExecuteScalar(strSQL);
+            if ((strFilter != "") && this.oDB.IsExist(this.strTable, "s"))
             {
-                this.strUFilter = "((s<>'approved' and " + this.strUFilter + ") or (s='approved' and " + this.Filter("update", expr) + "))";
-                this.strDFilter = "((s<>'approved' and " + this.strDFilter + ") or (s='approved' and " + this.Filter("delete", expr) + "))";
+                this.strUFilter = "((s<>'approved' and " + this.strUFilter + ") or (s='approved' and " + this.Filter("update", strFilter) + "))";
+                this.strDFilter = "((s<>'approved' and " + this.strDFilter + ") or (s='approved' and " + this.Filter("delete", strFilter) + "))";
             }
         }
 
         private string Filter(string strPermission, string strType)
         {
-            string str = "";
-            string str2 = "";
-            string str3 = "cd is null";
-            string str4 = "select d,sd from user_group where s='approved' and c='" + this.strC + "' and e='" + this.strE + "'";
-            foreach (DataRow row in this.oDB.DataTable(str4).Rows)
+            string strD = "";
+            string strSD = "";
+            string strCD = "cd is null";
+            string strSQL = "select d,sd from user_group where s='approved' and c='" + this.strC + "' and e='" + this.strE + "'";
+            foreach (DataRow row in this.oDB.DataTable(strSQL).Rows)
             {
-                string str6 = row[0].ToString();
-                string str7 = row[1].ToString();
-                str = cStr.Merge(str, str6);
-                str2 = cStr.Merge(str2, str7);
-                str3 = cStr.Merge(str3, "cd='" + str6 + "' or '" + str6 + "' like cd+'-%'", " or ");
+                string strDEach = row[0].ToString();
+                string strSDEach = row[1].ToString();
+                strD = cStr.Merge(strD, strDEach);
+                strSD = cStr.Merge(strSD, strSDEach);
+                strCD = cStr.Merge(strCD, "cd='" + strDEach + "' or '" + strDEach + "' like cd+'-%'", " or ");
             }
             if (cCheck.Superuser(this.strC, this.strE))
             {
                 return "1>0";
             }
-            string str8 = "1<0";
-            str4 = "select distinct c,d,e from access where s='approved'";
-            str4 = str4 + " and ((cc is null or cc='" + this.strC + "') and (" + str3 + ") and (ce is null or ce='" + this.strE + "'))";
-            str4 = str4 + " and tablename='" + this.strTable + "'";
-            str4 = str4 + " and permission like '%" + strPermission + "%'";
-            foreach (DataRow row2 in this.oDB.DataTable(str4).Rows)
+            string strMeta = "1<0";
+            strSQL = "select distinct c,d,e from access where s='approved'";
+            strSQL = strSQL + " and ((cc is null or cc='" + this.strC + "') and (" + strCD + ") and (ce is null or ce='" + this.strE + "'))";
+            strSQL = strSQL + " and tablename='" + this.strTable + "'";
+            strSQL = strSQL + " and permission like '%" + strPermission + "%'";
+            foreach (DataRow row in this.oDB.DataTable(strSQL).Rows)
             {
-                string str9 = row2[0].ToString();
-                string str10 = row2[1].ToString();
-                string str11 = row2[2].ToString();
-                if (str9 == "%c%")
+                string strFC = row[0].ToString();
+                string strFD = row[1].ToString();
+                string strFE = row[2].ToString();
+                if (strFC == "%c%")
                 {
-                    str9 = this.strC;
+                    strFC = this.strC;
                 }
-                if (str10 == "%d%")
+                if (strFD == "%d%")
                 {
-                    if (str == "")
+                    if (strD == "")
                     {
                         continue;
                     }
-                    str10 = str;
+                    strFD = strD;
                 }
-                if (str10 == "%sd%")
+                if (strFD == "%sd%")
                 {
-                    if (str2 == "")
+                    if (strSD == "")
                     {
                         continue;
                     }
-                    str10 = str2;
+                    strFD = strSD;
                 }
-                if (str11 == "%e%")
+                if (strFE == "%e%")
                 {
-                    str11 = this.strE;
+                    strFE = this.strE;
                 }
-                string str12 = "";
-                string str13 = "";
-                string str14 = "";
-                string str15 = "";
+                string strThis = "";
+                string strThisC = "";
+                string strThisCC = "";
+                string strThisUC = "";
                 string[] strArray = cStr.Split(strType);
-                if (((str9 == "") && (str10 == "")) && (str11 == ""))
+                if (((strFC == "") && (strFD == "")) && (strFE == ""))
                 {
-                    str12 = "1>0";
+                    strThis = "1>0";
                 }
-                else if (((str9 != "") && (str10 == "")) && (str11 == ""))
+                else if (((strFC != "") && (strFD == "")) && (strFE == ""))
                 {
                     if ((Array.IndexOf(strArray, "c") != -1) && this.oDB.IsExist(this.strTable, "c"))
                     {
-                        str13 = "  c='" + str9 + "'";
+                        strThisC = "  c='" + strFC + "'";
                     }
                     if ((Array.IndexOf(strArray, "cc") != -1) && this.oDB.IsExist(this.strTable, "cc"))
                     {
-                        str14 = " cc='" + str9 + "'";
+                        strThisCC = " cc='" + strFC + "'";
                     }
                     if ((Array.IndexOf(strArray, "uc") != -1) && this.oDB.IsExist(this.strTable, "uc"))
                     {
-                        str15 = " uc='" + str9 + "'";
+                        strThisUC = " uc='" + strFC + "'";
                     }
                 }
-                else if ((str9 != "") && (str10 != ""))
+                else if ((strFC != "") && (strFD != ""))
                 {
-                    string str16 = "";
-                    string[] strArray2 = cStr.Split(str10);
-                    for (int i = 0; i < strArray2.Length; i++)
+                    string strDWhere = "";
+                    string[] arrD = cStr.Split(strFD);
+                    for (int i = 0; i < arrD.Length; i++)
                     {
-                        str16 = cStr.Merge(str16, "d='" + strArray2[i] + "' or d like '" + strArray2[i] + "-%'", " or ");
+                        strDWhere = cStr.Merge(strDWhere, "d='" + arrD[i] + "' or d like '" + arrD[i] + "-%'", " or ");
                     }
                     if ((Array.IndexOf(strArray, "d") != -1) && this.oDB.IsExist(this.strTable, "e"))
                     {
-                        str13 = "  c='" + str9 + "' and  e in (select e from user_group where s='approved' and (" + str16 + "))";
+                        strThisC = "  c='" + strFC + "' and  e in (select e from user_group where s='approved' and (" + strDWhere + "))";
                     }
                     if ((Array.IndexOf(strArray, "cd") != -1) && this.oDB.IsExist(this.strTable, "ce"))
                     {
-                        str14 = " cc='" + str9 + "' and ce in (select e from user_group where s='approved' and (" + str16 + "))";
+                        strThisCC = " cc='" + strFC + "' and ce in (select e from user_group where s='approved' and (" + strDWhere + "))";
                     }
                     if ((Array.IndexOf(strArray, "ud") != -1) && this.oDB.IsExist(this.strTable, "ue"))
                     {
-                        str15 = " uc='" + str9 + "' and ue in (select e from user_group where s='approved' and (" + str16 + "))";
+                        strThisUC = " uc='" + strFC + "' and ue in (select e from user_group where s='approved' and (" + strDWhere + "))";
                     }
                 }
-                else if ((str9 != "") && (str11 != ""))
+                else if ((strFC != "") && (strFE != ""))
                 {
                     if ((Array.IndexOf(strArray, "e") != -1) && this.oDB.IsExist(this.strTable, "e"))
                     {
-                        str13 = "  c='" + str9 + "' and  e='" + str11 + "'";
+                        strThisC = "  c='" + strFC + "' and  e='" + strFE + "'";
                     }
                     if ((Array.IndexOf(strArray, "ce") != -1) && this.oDB.IsExist(this.strTable, "ce"))
                     {
-                        str14 = " cc='" + str9 + "' and ce='" + str11 + "'";
+                        strThisCC = " cc='" + strFC + "' and ce='" + strFE + "'";
                     }
                     if ((Array.IndexOf(strArray, "ue") != -1) && this.oDB.IsExist(this.strTable, "ue"))
                     {
-                        str15 = " uc='" + str9 + "' and ue='" + str11 + "'";
+                        strThisUC = " uc='" + strFC + "' and ue='" + strFE + "'";
                     }
                 }
-                if (str12 != "")
+                if (strThis != "")
                 {
-                    str8 = cStr.Merge(str8, "(" + str12 + ")", " or ");
+                    strMeta = cStr.Merge(strMeta, "(" + strThis + ")", " or ");
                 }
-                if (str13 != "")
+                if (strThisC != "")
                 {
-                    str8 = cStr.Merge(str8, "(" + str13 + ")", " or ");
+                    strMeta = cStr.Merge(strMeta, "(" + strThisC + ")", " or ");
                 }
-                if (str14 != "")
+                if (strThisCC != "")
                 {
-                    str8 = cStr.Merge(str8, "(" + str14 + ")", " or ");
+                    strMeta = cStr.Merge(strMeta, "(" + strThisCC + ")", " or ");
                 }
-                if (str15 != "")
+                if (strThisUC != "")
                 {
-                    str8 = cStr.Merge(str8, "(" + str15 + ")", " or ");
+                    strMeta = cStr.Merge(strMeta, "(" + strThisUC + ")", " or ");
                 }
             }
-            return ("(" + str8 + ")");
+            return ("(" + strMeta + ")");
         }
 
         private void BuildColumnList()
@@ -423,28 +423,28 @@ namespace eMis
             DataTable table = this.oDB.DataTable(cmdText);
             foreach (DataColumn column in table.Columns)
             {
-                string str4 = column.ColumnName.ToString();
-                string str5 = this.A(str4);
-                string[] strArray = new string[] { "id", "file", "ir" };
-                if (Array.IndexOf(strArray, str4) == -1)
+                string strName = column.ColumnName.ToString();
+                string strAlias = this.A(strName);
+                string[] arrExclude = new string[] { "id", "file", "ir" };
+                if (Array.IndexOf(arrExclude, strName) == -1)
                 {
-                    this.clstVColumn.Items.Add(str5);
+                    this.clstVColumn.Items.Add(strAlias);
                 }
-                strArray = new string[] { "id", "ir" };
-                if (Array.IndexOf(strArray, str4) == -1)
+                arrExclude = new string[] { "id", "ir" };
+                if (Array.IndexOf(arrExclude, strName) == -1)
                 {
-                    this.ddlFColumn.Items.Add(str5);
+                    this.ddlFColumn.Items.Add(strAlias);
                 }
-                strArray = new string[] { "id", "file", "ir" };
-                if (Array.IndexOf(strArray, str4) == -1)
+                arrExclude = new string[] { "id", "file", "ir" };
+                if (Array.IndexOf(arrExclude, strName) == -1)
                 {
-                    this.ddlUColumn.Items.Add(str5);
+                    this.ddlUColumn.Items.Add(strAlias);
                 }
             }
-            string[] strArray2 = new string[] { this.A("cc"), this.A("ce"), this.A("uc"), this.A("ue") };
+            string[] arrHidden = new string[] { this.A("cc"), this.A("ce"), this.A("uc"), this.A("ue") };
             for (int i = 0; i < this.clstVColumn.Items.Count; i++)
             {
-                if (Array.IndexOf(strArray2, this.clstVColumn.Items[i].Text) == -1)
+                if (Array.IndexOf(arrHidden, this.clstVColumn.Items[i].Text) == -1)
                 {
                     this.clstVColumn.Items[i].Selected = true;
                 }
@@ -524,8 +524,8 @@ namespace eMis
             this.ddlMaxRecords.Items.Add("5000");
             if (base.Request["MaxRecords"] != null)
             {
-                string str = base.Request["MaxRecords"];
-                ListItem item = this.ddlMaxRecords.Items.FindByValue(str);
+                string strMaxRecords = base.Request["MaxRecords"];
+                ListItem item = this.ddlMaxRecords.Items.FindByValue(strMaxRecords);
                 if (item != null)
                 {
                     item.Selected = true;
@@ -536,19 +536,19 @@ namespace eMis
         private void BuildPageSizeList()
         {
             this.ddlPageSize.Items.Clear();
-            int[] numArray = new int[] { 10, 20, 50, 100 };
-            for (int i = 0; i < numArray.Length; i++)
+            int[] arrPageSize = new int[] { 10, 20, 50, 100 };
+            for (int i = 0; i < arrPageSize.Length; i++)
             {
-                numArray[i] /= this.iC;
-                string str = numArray[i].ToString();
-                this.ddlPageSize.Items.Add(str);
+                arrPageSize[i] /= this.iC;
+                string strPS = arrPageSize[i].ToString();
+                this.ddlPageSize.Items.Add(strPS);
             }
             if (base.Request["PageSize"] != null)
             {
-                string str2 = base.Request["PageSize"];
-                int num3 = int.Parse(str2) / this.iC;
-                string str3 = num3.ToString();
-                ListItem item = this.ddlPageSize.Items.FindByValue(str3);
+                string strPageSize = base.Request["PageSize"];
+                int iPS = int.Parse(strPageSize) / this.iC;
+                string strPS = iPS.ToString();
+                ListItem item = this.ddlPageSize.Items.FindByValue(strPS);
                 if (item != null)
                 {
                     item.Selected = true;
@@ -562,36 +562,36 @@ namespace eMis
 
         private void BuildDataGridClass()
         {
-            string str = this.ddlMaxRecords.SelectedItem.Text;
-            string str2 = this.ddlPageSize.SelectedItem.Text;
-            int num = int.Parse(str2) * this.iC;
-            string str3 = num.ToString();
+            string strMaxRecords = this.ddlMaxRecords.SelectedItem.Text;
+            string strPageSize = this.ddlPageSize.SelectedItem.Text;
+            int iPageSize = int.Parse(strPageSize) * this.iC;
+            string strPS = iPageSize.ToString();
             string cmdText = "select columnname from zz_table_class where tablename='" + this.strTable + "'";
-            string str5 = this.oDB.ExecuteScalar(cmdText);
-            if (str5 != "")
+            string strColumn = this.oDB.ExecuteScalar(cmdText);
+            if (strColumn != "")
             {
-                cmdText = string.Concat(new object[] { "select distinct ", str5, " from ", this.strTable, " where ", str5, " is not null and ", str5, "<>''" });
+                cmdText = "select distinct " + strColumn + " from " + this.strTable + " where " + strColumn + " is not null and " + strColumn + "<>''";
                 DataTable table = this.oDB.DataTable(cmdText);
                 if (table.Rows.Count > 0)
                 {
-                    int num2 = 10;
-                    DataTable table2 = new DataTable();
-                    for (int i = 0; i < num2; i++)
+                    int nResult = 10;
+                    DataTable dtResult = new DataTable();
+                    for (int i = 0; i < nResult; i++)
                     {
-                        table2.Columns.Add("", Type.GetType("System.String"));
+                        dtResult.Columns.Add("", Type.GetType("System.String"));
                     }
-                    for (int j = 0; j <= (table.Rows.Count / num2); j++)
+                    for (int j = 0; j <= (table.Rows.Count / nResult); j++)
                     {
-                        table2.Rows.Add(table2.NewRow());
+                        dtResult.Rows.Add(dtResult.NewRow());
                     }
                     for (int k = 0; k < table.Rows.Count; k++)
                     {
-                        string str7 = table.Rows[k][0].ToString();
-                        string str8 = this.A(str5) + " " + this.A("=") + " " + str7;
-                        string str9 = string.Concat(new object[] { "<a href='fTable.aspx?db=", this.strDB, "&table=", this.strTable, "&filter=", str8, "&MaxRecords=", str, "&PageSize=", str3, "' target='center'>", str7, "</a>" });
-                        table2.Rows[k / num2][k - ((k / num2) * num2)] = str9;
+                        string strValue = table.Rows[k][0].ToString();
+                        string strFilter = this.A(strColumn) + " " + this.A("=") + " " + strValue;
+                        string strLink = "<a href='fTable.aspx?db=" + this.strDB + "&table=" + this.strTable + "&filter=" + strFilter + "&MaxRecords=" + strMaxRecords + "&PageSize=" + strPS + "' target='center'>" + strValue + "</a>";
+                        dtResult.Rows[k / nResult][k - ((k / nResult) * nResult)] = strLink;
                     }
-                    this.dgClass.DataSource = table2;
+                    this.dgClass.DataSource = dtResult;
                     this.dgClass.DataBind();
                 }
             }
@@ -600,8 +600,8 @@ namespace eMis
         private void BuildSummaryButton()
         {
             this.cmdSummary.Visible = false;
-            string str = "select id from zz_table_sum where tablename='" + this.strTable + "' and columnsum is not null and columngroup is not null";
-            if (this.oDB.ExecuteScalar(str) != "")
+            string strSQL = "select id from zz_table_sum where tablename='" + this.strTable + "' and columnsum is not null and columngroup is not null";
+            if (this.oDB.ExecuteScalar(strSQL) != "")
             {
                 this.cmdSummary.Visible = true;
             }
@@ -610,16 +610,16 @@ namespace eMis
         private void BuildFunctionButton()
         {
             this.cmdFunction.Visible = false;
-            string[] strArray = new string[] { "zz_table_file", "zz_table_book", "zz_table_survey", "zz_table_link", "zz_table_tree" };
-            string[] strArray2 = new string[] { "fTableFile.aspx", "fTableBook.aspx", "fTableSurveyQuestion.aspx", "fTableLink.aspx", "fTableTree.aspx" };
-            for (int i = 0; i < strArray.Length; i++)
+            string[] strArrayTable = new string[] { "zz_table_file", "zz_table_book", "zz_table_survey", "zz_table_link", "zz_table_tree" };
+            string[] strArrayURL = new string[] { "fTableFile.aspx", "fTableBook.aspx", "fTableSurveyQuestion.aspx", "fTableLink.aspx", "fTableTree.aspx" };
+            for (int i = 0; i < strArrayTable.Length; i++)
             {
-                string cmdText = "select id from " + strArray[i] + " where tablename='" + this.strTable + "'";
-                string str2 = this.oDB.ExecuteScalar(cmdText);
-                if (str2 != "")
+                string cmdText = "select id from " + strArrayTable[i] + " where tablename='" + this.strTable + "'";
+                string strId = this.oDB.ExecuteScalar(cmdText);
+                if (strId != "")
                 {
                     this.cmdFunction.Text = this.A(this.strTable);
-                    this.cmdFunction.CommandName = strArray2[i];
+                    this.cmdFunction.CommandName = strArrayURL[i];
                     this.cmdFunction.Visible = true;
                     break;
                 }
@@ -632,10 +632,10 @@ namespace eMis
             string cmdText = "select distinct rtablename from zz_table_apply where tablename='" + this.strTable + "' or tablename is null";
             foreach (DataRow row in this.oDB.DataTable(cmdText).Rows)
             {
-                string str2 = row[0].ToString();
-                if (str2 != "")
+                string strRTable = row[0].ToString();
+                if (strRTable != "")
                 {
-                    this.ddlRTable.Items.Add(this.A(str2));
+                    this.ddlRTable.Items.Add(this.A(strRTable));
                 }
             }
         }
@@ -644,20 +644,20 @@ namespace eMis
         {
             ddlValue.Items.Clear();
             string cmdText = "select values from zz_table_value where (tablename is null or tablename='" + this.strTable + "') and columnname='" + strColumn + "'";
-            string expr = this.oDB.ExecuteScalar(cmdText);
-            if (expr != "")
+            string strValues = this.oDB.ExecuteScalar(cmdText);
+            if (strValues != "")
             {
-                if (expr.IndexOf("select") != -1)
+                if (strValues.IndexOf("select") != -1)
                 {
-                    foreach (DataRow row in this.oDB.DataTable(expr).Rows)
+                    foreach (DataRow row in this.oDB.DataTable(strValues).Rows)
                     {
-                        string str3 = row[0].ToString();
-                        ddlValue.Items.Add(this.A(str3));
+                        string strValue = row[0].ToString();
+                        ddlValue.Items.Add(this.A(strValue));
                     }
                 }
                 else
                 {
-                    string[] strArray = cStr.Split(expr);
+                    string[] strArray = cStr.Split(strValues);
                     for (int i = 0; i < strArray.Length; i++)
                     {
                         ddlValue.Items.Add(this.A(strArray[i]));
@@ -683,15 +683,15 @@ namespace eMis
             if (ddlColumn.SelectedIndex != -1)
             {
                 string strColumn = this.N(ddlColumn.SelectedItem.Text);
-                string str2 = this.N(ddlMode.SelectedItem.Text);
-                if (str2 == "select")
+                string strMode = this.N(ddlMode.SelectedItem.Text);
+                if (strMode == "select")
                 {
                     ddlValue.Items.Clear();
                     string cmdText = "select distinct top 1000 " + strColumn + " from " + this.strTable + this.Where();
                     foreach (DataRow row in this.oDB.DataTable(cmdText).Rows)
                     {
-                        string str4 = row[0].ToString();
-                        ddlValue.Items.Add(this.A(str4));
+                        string strValue = row[0].ToString();
+                        ddlValue.Items.Add(this.A(strValue));
                     }
                     ddlValue.Visible = true;
                     txtValue.Visible = false;
@@ -760,21 +760,21 @@ namespace eMis
 
         private void cmdAddFilter_Click(object sender, EventArgs e)
         {
-            string str = this.ddlFColumn.SelectedItem.Text;
-            string str2 = this.ddlFormula.SelectedItem.Text;
-            string str3 = "";
+            string strColumn = this.ddlFColumn.SelectedItem.Text;
+            string strFormula = this.ddlFormula.SelectedItem.Text;
+            string strValue = "";
             if (this.txtFValue.Visible && (this.txtFValue.Text != ""))
             {
-                str3 = this.txtFValue.Text;
+                strValue = this.txtFValue.Text;
             }
             if (this.ddlFValue.Visible && (this.ddlFValue.SelectedIndex != -1))
             {
-                str3 = this.ddlFValue.SelectedItem.Text;
+                strValue = this.ddlFValue.SelectedItem.Text;
             }
-            if (str3 != "")
+            if (strValue != "")
             {
-                string str4 = str + " " + str2 + " " + str3;
-                this.lstFilter.Items.Add(str4);
+                string strFilter = strColumn + " " + strFormula + " " + strValue;
+                this.lstFilter.Items.Add(strFilter);
             }
         }
 
@@ -804,30 +804,30 @@ namespace eMis
 
         private void cmdSummary_Click(object sender, EventArgs e)
         {
-            string str = this.ddlMaxRecords.SelectedItem.Text;
-            string str2 = this.ddlPageSize.SelectedItem.Text;
-            int num = int.Parse(str2) * this.iC;
-            string str3 = num.ToString();
-            string str4 = "fTableSum.aspx?db=" + this.strDB + "&table=" + this.strTable;
-            str4 = str4 + "&filter=" + this.Filter();
-            str4 = str4 + "&Sort=" + this.strSort;
-            str4 = str4 + "&MaxRecords=" + str + "&PageSize=" + str3;
-            base.Response.Redirect(str4);
+            string strMaxRecords = this.ddlMaxRecords.SelectedItem.Text;
+            string strPageSize = this.ddlPageSize.SelectedItem.Text;
+            int iPageSize = int.Parse(strPageSize) * this.iC;
+            string strPS = iPageSize.ToString();
+            string strURL = "fTableSum.aspx?db=" + this.strDB + "&table=" + this.strTable;
+            strURL = strURL + "&filter=" + this.Filter();
+            strURL = strURL + "&Sort=" + this.strSort;
+            strURL = strURL + "&MaxRecords=" + strMaxRecords + "&PageSize=" + strPS;
+            base.Response.Redirect(strURL);
         }
 
         private void cmdFunction_Click(object sender, EventArgs e)
         {
-            string str = this.ddlMaxRecords.SelectedItem.Text;
-            string str2 = this.dgData.CurrentPageIndex.ToString();
-            string str3 = this.ddlPageSize.SelectedItem.Text;
-            int num = int.Parse(str3) * this.iC;
-            string str4 = num.ToString();
-            string str5 = this.cmdFunction.CommandName + "?db=" + this.strDB + "&table=" + this.strTable;
-            str5 = str5 + "&filter=" + this.Filter();
-            str5 = str5 + "&Sort=" + this.strSort;
-            str5 = str5 + "&MaxRecords=" + str + "&PageSize=" + str4;
-            str5 = str5 + "&page=" + str2;
-            base.Response.Redirect(str5);
+            string strMaxRecords = this.ddlMaxRecords.SelectedItem.Text;
+            string strPage = this.dgData.CurrentPageIndex.ToString();
+            string strPageSize = this.ddlPageSize.SelectedItem.Text;
+            int iPageSize = int.Parse(strPageSize) * this.iC;
+            string strPS = iPageSize.ToString();
+            string strURL = this.cmdFunction.CommandName + "?db=" + this.strDB + "&table=" + this.strTable;
+            strURL = strURL + "&filter=" + this.Filter();
+            strURL = strURL + "&Sort=" + this.strSort;
+            strURL = strURL + "&MaxRecords=" + strMaxRecords + "&PageSize=" + strPS;
+            strURL = strURL + "&page=" + strPage;
+            base.Response.Redirect(strURL);
         }
 
         private void cmdQuery_Click(object sender, EventArgs e)
@@ -847,26 +847,26 @@ namespace eMis
 
         private void BuildDataGridData()
         {
-            string str = "100";
+            string strMaxRecords = "100";
             if (this.ddlMaxRecords.SelectedIndex != -1)
             {
-                str = this.ddlMaxRecords.SelectedItem.Text;
+                strMaxRecords = this.ddlMaxRecords.SelectedItem.Text;
             }
-            string expression = this.ColumnList0(true);
-            string str3 = cStr.Merge("id as " + this.A("id"), expression, ",");
-            string cmdText = "select top " + str + " " + str3 + " from " + this.strTable + " " + this.Where() + " " + this.strSort;
+            string strColumns = this.ColumnList0(true);
+            string strFields = cStr.Merge("id as " + this.A("id"), strColumns, ",");
+            string cmdText = "select top " + strMaxRecords + " " + strFields + " from " + this.strTable + " " + this.Where() + " " + this.strSort;
             DataTable table = this.oDB.DataTable(cmdText);
             int currentPageIndex = this.dgData.CurrentPageIndex;
             int pageSize = this.dgData.PageSize;
-            int num3 = currentPageIndex * pageSize;
-            int num4 = (currentPageIndex + 1) * pageSize;
+            int iStart = currentPageIndex * pageSize;
+            int iEnd = (currentPageIndex + 1) * pageSize;
             if (this.strTable != "zz_language")
             {
                 for (int i = 0; i < table.Columns.Count; i++)
                 {
                     if (table.Columns[i].DataType.ToString() == "System.String")
                     {
-                        for (int j = num3; (j < num4) && (j < table.Rows.Count); j++)
+                        for (int j = iStart; (j < iEnd) && (j < table.Rows.Count); j++)
                         {
                             if (table.Rows[j][i].ToString() != "")
                             {
@@ -898,13 +898,13 @@ namespace eMis
 
         private string ColumnList0(bool bAlias)
         {
-            string str = "";
+            string strColumns = "";
             foreach (ListItem item in this.clstVColumn.Items)
             {
                 if (item.Selected)
                 {
-                    string str2 = item.Text;
-                    string strName = this.N(str2);
+                    string strAlias = item.Text;
+                    string strName = this.N(strAlias);
                     if (this.dgData.EditItemIndex != -1)
                     {
                         string[] strArray = new string[] { "file", "ir" };
@@ -913,131 +913,120 @@ namespace eMis
                             continue;
                         }
                     }
-                    if (bAlias && (str2 != strName))
+                    if (bAlias && (strAlias != strName))
                     {
-                        strName = strName + " as " + str2.Replace(" ", "_");
+                        strName = strName + " as " + strAlias.Replace(" ", "_");
                     }
-                    str = cStr.Merge(str, strName, ",");
+                    strColumns = cStr.Merge(strColumns, strName, ",");
                 }
             }
-            return str;
+            return strColumns;
         }
 
         private string Where()
         {
-            string str = "";
-            string str2 = "";
+            string strWhere = "";
+            string strFilter = "";
             foreach (ListItem item in this.lstFilter.Items)
             {
-                str2 = item.Text;
-                int[] numArray = cCheck.Spaces(str2, this.oLG);
-                int index = numArray[0];
-                int num2 = numArray[1];
-                int length = str2.Length;
-                string strColumn = str2.Substring(0, index);
-                string str4 = str2.Substring(index + 1, num2 - index - 1);
-                string str5 = str2.Substring(num2 + 1, (length - num2) - 1);
+                strFilter = item.Text;
+                int[] iSpaces = cCheck.Spaces(strFilter, this.oLG);
+                int p1 = iSpaces[0];
+                int p2 = iSpaces[1];
+                int length = strFilter.Length;
+                string strColumn = strFilter.Substring(0, p1);
+                string strFormula = strFilter.Substring(p1 + 1, p2 - p1 - 1);
+                string strValue = strFilter.Substring(p2 + 1, (length - p2) - 1);
                 strColumn = this.N(strColumn);
-                str4 = this.N(str4);
-                string[] strArray = cStr.Split(str5);
-                str5 = "";
+                strFormula = this.N(strFormula);
+                string[] strArray = cStr.Split(strValue);
+                strValue = "";
                 for (int i = 0; i < strArray.Length; i++)
                 {
-                    str5 = cStr.Merge(str5, this.N(strArray[i]));
+                    strValue = cStr.Merge(strValue, this.N(strArray[i]));
                 }
-                str5 = str5.Replace("'", "''");
-                string str6 = "System.String";
+                strValue = strValue.Replace("'", "''");
+                string strType = "System.String";
                 if (this.oDB.IsExist(this.strTable, strColumn))
                 {
-                    str6 = this.oDB.Type(this.strTable, strColumn);
+                    strType = this.oDB.Type(this.strTable, strColumn);
                 }
-                if (!this.oDB.IsExist(this.strTable, strColumn) || !cCheck.Value(str4, str5, str6))
+                if (!this.oDB.IsExist(this.strTable, strColumn) || !cCheck.Value(strFormula, strValue, strType))
                 {
                     throw new Exception("invalid filter");
                 }
-                if (str4 == "like")
+                if (strFormula == "like")
                 {
-                    str5 = "'%" + str5 + "%'";
-                    str5 = str5.Replace(" ", "%");
+                    strValue = "'%" + strValue + "%'";
+                    strValue = strValue.Replace(" ", "%");
                 }
-                else if (str4 == "prefix like")
+                else if (strFormula == "prefix like")
                 {
-                    str5 = "'" + str5 + "%'";
-                    str4 = "like";
+                    strValue = "'" + strValue + "%'";
+                    strFormula = "like";
                 }
-                else if (str6 == "System.String")
+                else if (strType == "System.String")
                 {
-                    str5 = "'" + str5 + "'";
+                    strValue = "'" + strValue + "'";
                 }
-                else if (str6 == "System.DateTime")
+                else if (strType == "System.DateTime")
                 {
-                    str5 = "#" + str5 + "#";
+                    strValue = "#" + strValue + "#";
                 }
-                if (str4 == "in")
+                if (strFormula == "in")
                 {
-                    if (str6 == "System.String")
+                    if (strType == "System.String")
                     {
-                        str5 = str5.Replace(",", "','");
+                        strValue = strValue.Replace(",", "','");
                     }
-                    else if (str6 == "System.DateTime")
+                    else if (strType == "System.DateTime")
                     {
-                        str5 = str5.Replace(",", "#,#");
+                        strValue = strValue.Replace(",", "#,#");
                     }
-                    str5 = "(" + str5 + ")";
+                    strValue = "(" + strValue + ")";
                 }
-                str2 = " " + strColumn + " " + str4 + " " + str5;
-                str = cStr.Merge(str, str2, " and ");
+                strFilter = " " + strColumn + " " + strFormula + " " + strValue;
+                strWhere = cStr.Merge(strWhere, strFilter, " and ");
             }
-            str = cStr.Merge(str, this.strRFilter, " and ");
-            if (str != "")
+            strWhere = cStr.Merge(strWhere, this.strRFilter, " and ");
+            if (strWhere != "")
             {
-                str = " where " + str;
+                strWhere = " where " + strWhere;
             }
-            return str;
+            return strWhere;
         }
 
         private string Filter()
         {
-            string str = "";
+            string strFilter = "";
             foreach (ListItem item in this.lstFilter.Items)
             {
-                str = cStr.Merge(str, item.Text, " and ");
+                strFilter = cStr.Merge(strFilter, item.Text, " and ");
             }
-            return str;
+            return strFilter;
         }
 
         protected void dgData_ItemDataBound(object sender, DataGridItemEventArgs e)
         {
-            string str4;
-            LinkButton button;
-            LinkButton button2;
-            string str5;
-            string str6;
-            string[] strArray2;
-            Label label;
-            string str7;
-            string str8;
-            HyperLink link;
-            HyperLink link2;
             if (((e.Item.ItemType == ListItemType.Header) || (e.Item.ItemType == ListItemType.Item)) || ((e.Item.ItemType == ListItemType.AlternatingItem) || (e.Item.ItemType == ListItemType.EditItem)))
             {
                 e.Item.Cells[iIDX].Visible = false;
             }
             if (e.Item.ItemType == ListItemType.EditItem)
             {
-                string str = this.Server.MapPath("images\\graphics.bmp");
-                System.Drawing.Image image = System.Drawing.Image.FromFile(str);
+                string strPath = this.Server.MapPath("images\\graphics.bmp");
+                System.Drawing.Image image = System.Drawing.Image.FromFile(strPath);
                 Graphics graphics = Graphics.FromImage(image);
                 Font font = new Font("Arial", 10f);
                 for (int i = iIDX; i < e.Item.Cells.Count; i++)
                 {
                     TextBox box = (TextBox) e.Item.Cells[i].Controls[0];
-                    int num2 = (int) graphics.MeasureString(box.Text, font).Width;
-                    if (num2 < 50)
+                    int iWidth = (int) graphics.MeasureString(box.Text, font).Width;
+                    if (iWidth < 50)
                     {
-                        num2 = 50;
+                        iWidth = 50;
                     }
-                    box.Width = Unit.Pixel(num2);
+                    box.Width = Unit.Pixel(iWidth);
                 }
                 string[] strArray = cStr.Split(this.ColumnList0(false));
                 for (int j = 0; j < strArray.Length; j++)
@@ -1053,10 +1042,10 @@ namespace eMis
                     if (strColumn == "description")
                     {
                         string text = txtValue.Text;
-                        string[] strArray3 = cStr.Split(text, "<br>");
+                        string[] arrLine = cStr.Split(text, "<br>");
                         txtValue.TextMode = TextBoxMode.MultiLine;
                         txtValue.Text = text.Replace("<br>", "\r\n");
-                        txtValue.Rows = Math.Max(strArray3.Length, 6);
+                        txtValue.Rows = Math.Max(arrLine.Length, 6);
                         txtValue.Width = Unit.Pixel(600);
                     }
                 }
@@ -1084,165 +1073,165 @@ namespace eMis
                 }
                 if (this.oDB.IsExist(this.strTable, "file"))
                 {
-                    DropDownList list3 = (DropDownList) e.Item.Cells[iFileX].Controls[1];
-                    button = (LinkButton) e.Item.Cells[iFileX].Controls[3];
-                    button2 = (LinkButton) e.Item.Cells[iFileX].Controls[5];
-                    button.Text = this.A(button.Text);
-                    button2.Text = this.A(button2.Text);
-                    list3.Items.Clear();
-                    str5 = "select file from " + this.strTable + " where id=" + strID;
-                    str6 = this.oDB.ExecuteScalar(str5);
-                    if (str6 != "")
+                    DropDownList ddlFile = (DropDownList) e.Item.Cells[iFileX].Controls[1];
+                    LinkButton lbOpen = (LinkButton) e.Item.Cells[iFileX].Controls[3];
+                    LinkButton lbDelete = (LinkButton) e.Item.Cells[iFileX].Controls[5];
+                    lbOpen.Text = this.A(lbOpen.Text);
+                    lbDelete.Text = this.A(lbDelete.Text);
+                    ddlFile.Items.Clear();
+                    string strSQL = "select file from " + this.strTable + " where id=" + strID;
+                    string strValue = this.oDB.ExecuteScalar(strSQL);
+                    if (strValue != "")
                     {
-                        strArray2 = cStr.Split(str6);
-                        for (int k = 0; (k < strArray2.Length) && (k < 10); k++)
+                        string[] arrValue = cStr.Split(strValue);
+                        for (int k = 0; (k < arrValue.Length) && (k < 10); k++)
                         {
-                            list3.Items.Add(strArray2[k]);
+                            ddlFile.Items.Add(arrValue[k]);
                         }
                     }
-                    if (list3.Items.Count == 0)
+                    if (ddlFile.Items.Count == 0)
                     {
-                        list3.Visible = false;
-                        button.Visible = false;
-                        button2.Visible = false;
+                        ddlFile.Visible = false;
+                        lbOpen.Visible = false;
+                        lbDelete.Visible = false;
                     }
                 }
                 if (this.strTable == "application")
                 {
-                    link = (HyperLink) e.Item.Cells[iExecuteX].Controls[1];
-                    link.Text = this.A(link.Text);
-                    string str9 = "fTableExecution.aspx?c=" + this.strC + "&e=" + this.strE + "&db=" + this.strDB + "&table=" + this.strTable + "&id=" + strID;
-                    link.NavigateUrl = str9;
+                    HyperLink hlExecute = (HyperLink) e.Item.Cells[iExecuteX].Controls[1];
+                    hlExecute.Text = this.A(hlExecute.Text);
+                    string strURL = "fTableExecution.aspx?c=" + this.strC + "&e=" + this.strE + "&db=" + this.strDB + "&table=" + this.strTable + "&id=" + strID;
+                    hlExecute.NavigateUrl = strURL;
                 }
-                label = (Label) e.Item.Cells[iApplyX].Controls[1];
+                Label label = (Label) e.Item.Cells[iApplyX].Controls[1];
                 for (int m = 0; m < this.ddlRTable.Items.Count; m++)
                 {
-                    string str10 = this.N(this.ddlRTable.Items[m].Text);
-                    string str11 = this.strTable + ";" + strID;
-                    str5 = "select id from " + str10 + " where ir='" + str11 + "'";
-                    str6 = this.oDB.ExecuteScalar(str5);
-                    if (str6 != "")
+                    string strRTable = this.N(this.ddlRTable.Items[m].Text);
+                    string strIR = this.strTable + ";" + strID;
+                    string strSQL = "select id from " + strRTable + " where ir='" + strIR + "'";
+                    string strValue = this.oDB.ExecuteScalar(strSQL);
+                    if (strValue != "")
                     {
-                        str7 = "ir " + this.A("=") + " " + str11;
-                        str8 = string.Concat(new object[] { "<a href='fTable.aspx?c=", this.strC, "&e=", this.strE, "&db=", this.strDB, "&table=", str10, "&filter=", str7, "'>", this.A(str10), "</a>" });
-                        label.Text = cStr.Merge(label.Text, str8, "<br>");
+                        string strFilter = "ir " + this.A("=") + " " + strIR;
+                        string strLink = "<a href='fTable.aspx?c=" + this.strC + "&e=" + this.strE + "&db=" + this.strDB + "&table=" + strRTable + "&filter=" + strFilter + "'>" + this.A(strRTable) + "</a>";
+                        label.Text = cStr.Merge(label.Text, strLink, "<br>");
                     }
                 }
                 if (this.oDB.IsExist(this.strTable, "ir"))
                 {
-                    link2 = (HyperLink) e.Item.Cells[iReferX].Controls[1];
-                    link2.Text = this.A(link2.Text);
-                    str5 = "select ir from " + this.strTable + " where id=" + strID;
-                    str6 = this.oDB.ExecuteScalar(str5);
-                    if (str6 != "")
+                    HyperLink hlRefer = (HyperLink) e.Item.Cells[iReferX].Controls[1];
+                    hlRefer.Text = this.A(hlRefer.Text);
+                    string strSQL = "select ir from " + this.strTable + " where id=" + strID;
+                    string strValue = this.oDB.ExecuteScalar(strSQL);
+                    if (strValue != "")
                     {
-                        strArray2 = cStr.Split(str6, ';');
-                        str7 = strArray2[0];
-                        string str12 = strArray2[1];
-                        str8 = this.A("id") + " " + this.A("=") + " " + str12;
-                        string str13 = "fTable.aspx?db=" + this.strDB + "&table=" + str7 + "&filter=" + str8;
-                        link2.NavigateUrl = str13;
+                        string[] arrValue = cStr.Split(strValue, ';');
+                        string strIRTable = arrValue[0];
+                        string strIRID = arrValue[1];
+                        string strIRFilter = this.A("id") + " " + this.A("=") + " " + strIRID;
+                        string strIRURL = "fTable.aspx?db=" + this.strDB + "&table=" + strIRTable + "&filter=" + strIRFilter;
+                        hlRefer.NavigateUrl = strIRURL;
                     }
-                    if (link2.NavigateUrl == "")
+                    if (hlRefer.NavigateUrl == "")
                     {
-                        link2.Visible = false;
+                        hlRefer.Visible = false;
                     }
                 }
                 if ((((this.oDB.IsExist(this.strTable, "c") || this.oDB.IsExist(this.strTable, "e")) || (this.oDB.IsExist(this.strTable, "cc") || this.oDB.IsExist(this.strTable, "ce"))) || (this.oDB.IsExist(this.strTable, "uc") || this.oDB.IsExist(this.strTable, "ue"))))
                 {
-                    HyperLink link3 = (HyperLink) e.Item.Cells[iContactX].Controls[1];
-                    link3.Text = this.A(link3.Text);
-                    string str14 = "";
-                    string str15 = "";
+                    HyperLink hlContact = (HyperLink) e.Item.Cells[iContactX].Controls[1];
+                    hlContact.Text = this.A(hlContact.Text);
+                    string strCs = "";
+                    string strEs = "";
                     if (this.oDB.IsExist(this.strTable, "c"))
                     {
-                        string str16 = "select  c from " + this.strTable + " where id=" + strID;
-                        string str17 = this.oDB.ExecuteScalar(str16);
-                        if ((str17 != "") && (str17 != "public"))
+                        string strSQL = "select  c from " + this.strTable + " where id=" + strID;
+                        string strValue = this.oDB.ExecuteScalar(strSQL);
+                        if ((strValue != "") && (strValue != "public"))
                         {
-                            str14 = cStr.Merge(str14, str17);
+                            strCs = cStr.Merge(strCs, strValue);
                         }
                     }
                     if (this.oDB.IsExist(this.strTable, "cc"))
                     {
-                        string str18 = "select cc from " + this.strTable + " where id=" + strID;
-                        string str19 = this.oDB.ExecuteScalar(str18);
-                        if ((str19 != "") && (str19 != "public"))
+                        string strSQL = "select cc from " + this.strTable + " where id=" + strID;
+                        string strValue = this.oDB.ExecuteScalar(strSQL);
+                        if ((strValue != "") && (strValue != "public"))
                         {
-                            str14 = cStr.Merge(str14, str19);
+                            strCs = cStr.Merge(strCs, strValue);
                         }
                     }
                     if (this.oDB.IsExist(this.strTable, "uc"))
                     {
-                        string str20 = "select uc from " + this.strTable + " where id=" + strID;
-                        string str21 = this.oDB.ExecuteScalar(str20);
-                        if ((str21 != "") && (str21 != "public"))
+                        string strSQL = "select uc from " + this.strTable + " where id=" + strID;
+                        string strValue = this.oDB.ExecuteScalar(strSQL);
+                        if ((strValue != "") && (strValue != "public"))
                         {
-                            str14 = cStr.Merge(str14, str21);
+                            strCs = cStr.Merge(strCs, strValue);
                         }
                     }
                     if (this.oDB.IsExist(this.strTable, "e"))
                     {
-                        string str22 = "select  e from " + this.strTable + " where id=" + strID;
-                        string str23 = this.oDB.ExecuteScalar(str22);
-                        if ((str23 != "") && (str23 != "visitor"))
+                        string strSQL = "select  e from " + this.strTable + " where id=" + strID;
+                        string strValue = this.oDB.ExecuteScalar(strSQL);
+                        if ((strValue != "") && (strValue != "visitor"))
                         {
-                            str15 = cStr.Merge(str15, str23);
+                            strEs = cStr.Merge(strEs, strValue);
                         }
                     }
                     if (this.oDB.IsExist(this.strTable, "ce"))
                     {
-                        string str24 = "select ce from " + this.strTable + " where id=" + strID;
-                        string str25 = this.oDB.ExecuteScalar(str24);
-                        if ((str25 != "") && (str25 != "visitor"))
+                        string strSQL = "select ce from " + this.strTable + " where id=" + strID;
+                        string strValue = this.oDB.ExecuteScalar(strSQL);
+                        if ((strValue != "") && (strValue != "visitor"))
                         {
-                            str15 = cStr.Merge(str15, str25);
+                            strEs = cStr.Merge(strEs, strValue);
                         }
                     }
                     if (this.oDB.IsExist(this.strTable, "ue"))
                     {
-                        string str26 = "select ue from " + this.strTable + " where id=" + strID;
-                        string str27 = this.oDB.ExecuteScalar(str26);
-                        if ((str27 != "") && (str27 != "visitor"))
+                        string strSQL = "select ue from " + this.strTable + " where id=" + strID;
+                        string strValue = this.oDB.ExecuteScalar(strSQL);
+                        if ((strValue != "") && (strValue != "visitor"))
                         {
-                            str15 = cStr.Merge(str15, str27);
+                            strEs = cStr.Merge(strEs, strValue);
                         }
                     }
-                    string str28 = "";
-                    str4 = str14.Replace(",", "','");
-                    str4 = "'" + str4 + "'";
-                    string str29 = str15.Replace(",", "','");
-                    str29 = "'" + str29 + "'";
-                    if (str4 != "")
+                    string strWhere = "";
+                    string strCList = strCs.Replace(",", "','");
+                    strCList = "'" + strCList + "'";
+                    string strEList = strEs.Replace(",", "','");
+                    strEList = "'" + strEList + "'";
+                    if (strCList != "")
                     {
-                        str28 = cStr.Merge(str28, "c in (" + str4 + ")", " and ");
+                        strWhere = cStr.Merge(strWhere, "c in (" + strCList + ")", " and ");
                     }
-                    if (str29 != "")
+                    if (strEList != "")
                     {
-                        str28 = cStr.Merge(str28, "e in (" + str29 + ")", " and ");
+                        strWhere = cStr.Merge(strWhere, "e in (" + strEList + ")", " and ");
                     }
-                    if (str28 != "")
+                    if (strWhere != "")
                     {
-                        string cmdText = "select id from user_address where " + str28;
-                        string str31 = this.oDB.ExecuteScalar(cmdText);
-                        if (str31 != "")
+                        string cmdText = "select id from user_address where " + strWhere;
+                        string strId = this.oDB.ExecuteScalar(cmdText);
+                        if (strId != "")
                         {
-                            string str32 = "";
-                            if (str14 != "")
+                            string strContactFilter = "";
+                            if (strCs != "")
                             {
-                                str32 = cStr.Merge(str32, "c in " + str14, " and ");
+                                strContactFilter = cStr.Merge(strContactFilter, "c in " + strCs, " and ");
                             }
-                            if (str15 != "")
+                            if (strEs != "")
                             {
-                                str32 = cStr.Merge(str32, "e in " + str15, " and ");
+                                strContactFilter = cStr.Merge(strContactFilter, "e in " + strEs, " and ");
                             }
-                            string str33 = "fTable.aspx?db=" + this.strDB + "&table=user_address&filter=" + str32;
-                            link3.NavigateUrl = str33;
+                            string strContactURL = "fTable.aspx?db=" + this.strDB + "&table=user_address&filter=" + strContactFilter;
+                            hlContact.NavigateUrl = strContactURL;
                         }
                     }
-                    if (link3.NavigateUrl == "")
+                    if (hlContact.NavigateUrl == "")
                     {
-                        link3.Visible = false;
+                        hlContact.Visible = false;
                     }
                 }
             }
@@ -1255,39 +1244,39 @@ namespace eMis
                 DropDownList list = (DropDownList) e.Item.Cells[iFileX].Controls[1];
                 if (list.SelectedIndex != -1)
                 {
-                    string str = list.SelectedItem.Text;
-                    string str2 = "file/" + this.strTable + "/" + str;
-                    base.Response.Redirect(str2);
+                    string strFile = list.SelectedItem.Text;
+                    string strURL = "file/" + this.strTable + "/" + strFile;
+                    base.Response.Redirect(strURL);
                 }
             }
             else if (e.CommandName == "Delete File")
             {
-                string str3 = e.Item.Cells[iIDX].Text;
-                DropDownList list2 = (DropDownList) e.Item.Cells[iFileX].Controls[1];
-                LinkButton button = (LinkButton) e.Item.Cells[iFileX].Controls[3];
-                LinkButton button2 = (LinkButton) e.Item.Cells[iFileX].Controls[5];
-                if (list2.SelectedIndex != -1)
+                string strID = e.Item.Cells[iIDX].Text;
+                DropDownList list = (DropDownList) e.Item.Cells[iFileX].Controls[1];
+                LinkButton lbOpen = (LinkButton) e.Item.Cells[iFileX].Controls[3];
+                LinkButton lbDelete = (LinkButton) e.Item.Cells[iFileX].Controls[5];
+                if (list.SelectedIndex != -1)
                 {
-                    string str4 = list2.SelectedItem.Text;
-                    string path = this.Page.MapPath(@"file\" + this.strTable + @"\" + str4);
+                    string strFile = list.SelectedItem.Text;
+                    string path = this.Page.MapPath(@"file\" + this.strTable + @"\" + strFile);
                     if (File.Exists(path))
                     {
                         File.Delete(path);
                     }
-                    list2.Items.RemoveAt(list2.SelectedIndex);
-                    string str6 = "";
-                    for (int i = 0; i < list2.Items.Count; i++)
+                    list.Items.RemoveAt(list.SelectedIndex);
+                    string strFiles = "";
+                    for (int i = 0; i < list.Items.Count; i++)
                     {
-                        str6 = cStr.Merge(str6, list2.Items[i].Text, ",");
+                        strFiles = cStr.Merge(strFiles, list.Items[i].Text, ",");
                     }
-                    string str7 = "update " + this.strTable + " set file='" + str6 + "' where id=" + str3;
-                    this.oDB.ExecuteNonQuery(str7);
+                    string strSQL = "update " + this.strTable + " set file='" + strFiles + "' where id=" + strID;
+                    this.oDB.ExecuteNonQuery(strSQL);
                 }
-                if (list2.Items.Count == 0)
+                if (list.Items.Count == 0)
                 {
-                    list2.Visible = false;
-                    button.Visible = false;
-                    button2.Visible = false;
+                    list.Visible = false;
+                    lbOpen.Visible = false;
+                    lbDelete.Visible = false;
                 }
             }
         }
@@ -1302,51 +1291,51 @@ namespace eMis
 
         protected void dgData_Update(object sender, DataGridCommandEventArgs e)
         {
-            string str = "";
-            string expression = this.ColumnList0(false);
-            if (expression != "")
+            string strSet = "";
+            string strColumns = this.ColumnList0(false);
+            if (strColumns != "")
             {
-                string[] strArray = cStr.Split(expression);
+                string[] strArray = cStr.Split(strColumns);
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     string name = strArray[i];
                     TextBox box = (TextBox) e.Item.Cells[iIDX + 1 + i].Controls[0];
                     DropDownList list = (DropDownList) e.Item.Cells[iIDX + 1 + i].Controls[1];
-                    string str3 = "null";
+                    string strValue = "null";
                     if (box.Visible && (box.Text != ""))
                     {
-                        str3 = box.Text;
-                        str3 = str3.Replace("'", "");
-                        str3 = str3.Replace("\r\n", "<br>");
+                        strValue = box.Text;
+                        strValue = strValue.Replace("'", "");
+                        strValue = strValue.Replace("\r\n", "<br>");
                     }
                     if (list.Visible && (list.SelectedIndex != -1))
                     {
-                        str3 = list.SelectedItem.Text;
+                        strValue = list.SelectedItem.Text;
                     }
                     string typeName = this.oDB.Type(this.strTable, name);
                     if ((typeName == "System.String") || (typeName == "System.DateTime"))
                     {
-                        if (str3 != "null")
+                        if (strValue != "null")
                         {
-                            str3 = "'" + this.N(str3) + "'";
+                            strValue = "'" + this.N(strValue) + "'";
                         }
                     }
-                    else if (!cCheck.Value("=", str3, typeName))
+                    else if (!cCheck.Value("=", strValue, typeName))
                     {
                         throw new Exception("invalid value");
                     }
-                    str = cStr.Merge(str, name + "=" + str3, ",");
+                    strSet = cStr.Merge(strSet, name + "=" + strValue, ",");
                 }
-                TextBox box2 = (TextBox) e.Item.Cells[iIDX].Controls[0];
-                string str5 = box2.Text;
-                long num;
-                if (!long.TryParse(str5, out num))
+                TextBox txtID = (TextBox) e.Item.Cells[iIDX].Controls[0];
+                string strID = txtID.Text;
+                long lID;
+                if (!long.TryParse(strID, out lID))
                 {
                     throw new Exception("invalid id");
                 }
-                string cmdText = "update " + this.strTable + " set " + str + " where id=" + str5;
+                string cmdText = "update " + this.strTable + " set " + strSet + " where id=" + strID;
                 this.oDB.ExecuteNonQuery(cmdText);
-                string strItem = "where id=" + str5;
+                string strItem = "where id=" + strID;
                 this.UpdateTrigger(strItem);
             }
             this.dgData.EditItemIndex = -1;
@@ -1365,10 +1354,10 @@ namespace eMis
 
         protected void dgData_Delete(object sender, DataGridCommandEventArgs e)
         {
-            string str = e.Item.Cells[iIDX].Text;
-            string str2 = "where id=" + str;
-            this.DeleteTrigger(str2);
-            string cmdText = "delete from " + this.strTable + " " + str2;
+            string strID = e.Item.Cells[iIDX].Text;
+            string strWhere = "where id=" + strID;
+            this.DeleteTrigger(strWhere);
+            string cmdText = "delete from " + this.strTable + " " + strWhere;
             this.oDB.ExecuteNonQuery(cmdText);
             this.BuildDataGridData0();
         }
@@ -1385,9 +1374,9 @@ namespace eMis
         protected void dgData_Sort(object sender, DataGridSortCommandEventArgs e)
         {
             string strName = this.N(e.SortExpression);
-            string str2 = this.strSort;
+            string strPreSort = this.strSort;
             this.strSort = " order by " + strName + " asc";
-            if (this.strSort == str2)
+            if (this.strSort == strPreSort)
             {
                 this.strSort = " order by " + strName + " desc";
             }
@@ -1405,11 +1394,11 @@ namespace eMis
             this.dgData.Columns[0].Visible = false;
             this.dgData.Columns[1].Visible = false;
             this.dgData.Columns[2].Visible = false;
-            this.dgData.Columns[3].Visible = false;
-            this.dgData.Columns[4].Visible = false;
-            this.dgData.Columns[5].Visible = false;
-            this.dgData.Columns[6].Visible = false;
-            this.dgData.Columns[7].Visible = false;
+            this.dgData.Columns[iFileX].Visible = false;
+            this.dgData.Columns[iExecuteX].Visible = false;
+            this.dgData.Columns[iApplyX].Visible = false;
+            this.dgData.Columns[iReferX].Visible = false;
+            this.dgData.Columns[iContactX].Visible = false;
             this.ddlRTable.Visible = false;
             this.cmdApply.Visible = false;
             this.cmdInsert.Visible = false;
@@ -1495,40 +1484,40 @@ namespace eMis
 
         private bool InsertEnable(string strTable)
         {
-            string str = "cd is null";
-            string str2 = "select d from user_group where s='approved' and c='" + this.strC + "' and e='" + this.strE + "'";
-            foreach (DataRow row in this.oDB.DataTable(str2).Rows)
+            string strCD = "cd is null";
+            string strSQL = "select d from user_group where s='approved' and c='" + this.strC + "' and e='" + this.strE + "'";
+            foreach (DataRow row in this.oDB.DataTable(strSQL).Rows)
             {
-                string str4 = row[0].ToString();
-                str = cStr.Merge(str, "cd='" + str4 + "' or '" + str4 + "' like cd+'-%'", " or ");
+                string strD = row[0].ToString();
+                strCD = cStr.Merge(strCD, "cd='" + strD + "' or '" + strD + "' like cd+'-%'", " or ");
             }
-            string str5 = "select id from access where s='approved' and ((cc is null or cc='" + this.strC + "') and (" + str + ") and (ce is null or ce='" + this.strE + "')) and tablename='" + strTable + "' and permission like '%insert%'";
-            str2 = this.oDB.ExecuteScalar(str5);
-            return (str2 != "");
+            string strAccessSQL = "select id from access where s='approved' and ((cc is null or cc='" + this.strC + "') and (" + strCD + ") and (ce is null or ce='" + this.strE + "')) and tablename='" + strTable + "' and permission like '%insert%'";
+            strSQL = this.oDB.ExecuteScalar(strAccessSQL);
+            return (strSQL != "");
         }
 
         private bool UpdateEnable(string strID)
         {
-            bool flag = true;
+            bool bEnable = true;
             string cmdText = "select id from " + this.strTable + " where id=" + strID + " and " + this.strUFilter;
-            string str2 = this.oDB.ExecuteScalar(cmdText);
-            if (str2 == "")
+            string strId = this.oDB.ExecuteScalar(cmdText);
+            if (strId == "")
             {
-                flag = false;
+                bEnable = false;
             }
-            return flag;
+            return bEnable;
         }
 
         private bool DeleteEnable(string strID)
         {
-            bool flag = true;
+            bool bEnable = true;
             string cmdText = "select id from " + this.strTable + " where id=" + strID + " and " + this.strDFilter;
-            string str2 = this.oDB.ExecuteScalar(cmdText);
-            if (str2 == "")
+            string strId = this.oDB.ExecuteScalar(cmdText);
+            if (strId == "")
             {
-                flag = false;
+                bEnable = false;
             }
-            return flag;
+            return bEnable;
         }
 
         private void cmdApply_Click(object sender, EventArgs e)
@@ -1537,11 +1526,11 @@ namespace eMis
             if (strID != "")
             {
                 string strItem = "where id in (" + strID + ")";
-                string str2 = this.N(this.ddlRTable.SelectedItem.Text);
-                if (this.InsertEnable(str2))
+                string strRTable = this.N(this.ddlRTable.SelectedItem.Text);
+                if (this.InsertEnable(strRTable))
                 {
-                    this.Apply(str2, strItem);
-                    this.Open(str2);
+                    this.Apply(strRTable, strItem);
+                    this.Open(strRTable);
                 }
             }
         }
@@ -1549,22 +1538,22 @@ namespace eMis
         private void cmdInsert_Click(object sender, EventArgs e)
         {
             string cmdText = "select max(ID) from " + this.strTable;
-            int num = this.oDB.ExecuteScalarI(cmdText);
-            num++;
-            string str2 = num.ToString();
-            string expression = "id";
-            string str4 = str2;
+            int iID = this.oDB.ExecuteScalarI(cmdText);
+            iID++;
+            string strID = iID.ToString();
+            string strColumns = "id";
+            string strValues = strID;
             if (this.IsInclude(this.oDB.ColumnList(this.strTable), "c,e"))
             {
-                expression = expression + ",c,e";
-                str4 = str4 + ",'" + this.strC + "','" + this.strE + "'";
+                strColumns = strColumns + ",c,e";
+                strValues = strValues + ",'" + this.strC + "','" + this.strE + "'";
             }
-            cmdText = string.Concat(new object[] { "insert into ", this.strTable, "(", expression, ") values(", str4, ")" });
+            cmdText = "insert into " + this.strTable + "(" + strColumns + ") values(" + strValues + ")";
             this.oDB.ExecuteNonQuery(cmdText);
-            this.InsertTriggerID(str2);
+            this.InsertTriggerID(strID);
             this.lstFilter.Items.Clear();
-            string str5 = this.A("id") + " " + this.A("=") + " " + str2;
-            this.lstFilter.Items.Add(str5);
+            string strFilter = this.A("id") + " " + this.A("=") + " " + strID;
+            this.lstFilter.Items.Add(strFilter);
             this.dgData.CurrentPageIndex = 0;
             this.dgData.EditItemIndex = 0;
             this.BuildDataGridData();
@@ -1577,36 +1566,36 @@ namespace eMis
             if (this.ddlUColumn.SelectedIndex != -1)
             {
                 string columnName = this.N(this.ddlUColumn.SelectedItem.Text);
-                string str2 = this.SelectedItemIDList("update");
-                if (str2 != "")
+                string strID = this.SelectedItemIDList("update");
+                if (strID != "")
                 {
-                    string str3 = "where id in (" + str2 + ")";
-                    string str4 = "null";
+                    string strWhere = "where id in (" + strID + ")";
+                    string strValue = "null";
                     if (this.txtUValue.Visible && (this.txtUValue.Text != ""))
                     {
-                        str4 = this.txtUValue.Text;
-                        str4 = str4.Replace("'", "");
-                        str4 = str4.Replace("\r\n", "<br>");
+                        strValue = this.txtUValue.Text;
+                        strValue = strValue.Replace("'", "");
+                        strValue = strValue.Replace("\r\n", "<br>");
                     }
                     if (this.ddlUValue.Visible && (this.ddlUValue.SelectedIndex != -1))
                     {
-                        str4 = this.ddlUValue.SelectedItem.Text;
+                        strValue = this.ddlUValue.SelectedItem.Text;
                     }
                     string typeName = this.oDB.Type(this.strTable, columnName);
                     if ((typeName == "System.String") || (typeName == "System.DateTime"))
                     {
-                        if (str4 != "null")
+                        if (strValue != "null")
                         {
-                            str4 = "'" + this.N(str4) + "'";
+                            strValue = "'" + this.N(strValue) + "'";
                         }
                     }
-                    else if (!cCheck.Value("=", str4, typeName))
+                    else if (!cCheck.Value("=", strValue, typeName))
                     {
                         throw new Exception("invalid value");
                     }
-                    string cmdText = "update " + this.strTable + " set " + columnName + "=" + str4 + " " + str3;
+                    string cmdText = "update " + this.strTable + " set " + columnName + "=" + strValue + " " + strWhere;
                     this.oDB.ExecuteNonQuery(cmdText);
-                    this.UpdateTrigger(str3);
+                    this.UpdateTrigger(strWhere);
                     this.BuildDataGridData();
                 }
             }
@@ -1630,8 +1619,8 @@ namespace eMis
             string ids = this.SelectedItemIDList();
             if (ids != "")
             {
-                string str2 = this.ColumnList0(false);
-                string cmdText = string.Concat(new object[] { "insert into ", this.strTable, "(", str2, ") select ", str2, " from ", this.strTable, " where id in (", ids, ")" });
+                string strColumns = this.ColumnList0(false);
+                string cmdText = "insert into " + this.strTable + "(" + strColumns + ") select " + strColumns + " from " + this.strTable + " where id in (" + ids + ")";
                 this.oDB.ExecuteNonQuery(cmdText);
                 this.BuildDataGridData();
             }
@@ -1639,8 +1628,8 @@ namespace eMis
 
         private void cmdUpload_Click(object sender, EventArgs e)
         {
-            string str = this.SelectedItemIDList("update");
-            if (str != "")
+            string strIDs = this.SelectedItemIDList("update");
+            if (strIDs != "")
             {
                 string path = this.Page.MapPath(@"file\" + this.strTable);
                 if (!Directory.Exists(path))
@@ -1650,20 +1639,20 @@ namespace eMis
                 string postedFile = this.iFile.PostedFile.FileName;
                 if (postedFile != "")
                 {
-                    string str3 = cCheck.FileName(postedFile);
-                    string str4 = str3.Replace("'", "");
-                    string str5 = path + @"\" + str4;
-                    if (!File.Exists(str5))
+                    string strFileName = cCheck.FileName(postedFile);
+                    string strFile = strFileName.Replace("'", "");
+                    string strFilePath = path + @"\" + strFile;
+                    if (!File.Exists(strFilePath))
                     {
-                        this.iFile.PostedFile.SaveAs(str5);
+                        this.iFile.PostedFile.SaveAs(strFilePath);
                     }
-                    string cmdText = "select id,file from " + this.strTable + " where id in (" + str + ") and (file is null or not (file='" + str4 + "' or file like '" + str4 + ",%' or file like '%," + str4 + ",%' or file like '%," + str4 + "'))";
+                    string cmdText = "select id,file from " + this.strTable + " where id in (" + strIDs + ") and (file is null or not (file='" + strFile + "' or file like '" + strFile + ",%' or file like '%," + strFile + ",%' or file like '%," + strFile + "'))";
                     foreach (DataRow row in this.oDB.DataTable(cmdText).Rows)
                     {
-                        string str7 = row[0].ToString();
-                        string str8 = row[1].ToString();
-                        str8 = cStr.Merge(str8, str4, ",");
-                        cmdText = "update " + this.strTable + " set file='" + str8 + "' where id=" + str7;
+                        string strID = row[0].ToString();
+                        string strFiles = row[1].ToString();
+                        strFiles = cStr.Merge(strFiles, strFile, ",");
+                        cmdText = "update " + this.strTable + " set file='" + strFiles + "' where id=" + strID;
                         this.oDB.ExecuteNonQuery(cmdText);
                     }
                     this.BuildDataGridData();
@@ -1694,16 +1683,16 @@ namespace eMis
             foreach (DataRow row in this.oDB.DataTable("select columnlist,valuelist,filter from zz_table_apply where (tablename='" + this.strTable + "' or tablename is null) and rtablename='" + strRTable + "'").Rows)
             {
                 string columnlist = row[0].ToString();
-                string str2 = row[1].ToString();
-                string str3 = row[2].ToString();
-                str2 = str2.Replace("%c%", this.strC);
-                str2 = str2.Replace("%e%", this.strE);
+                string strValueList = row[1].ToString();
+                string strFilter = row[2].ToString();
+                strValueList = strValueList.Replace("%c%", this.strC);
+                strValueList = strValueList.Replace("%e%", this.strE);
                 columnlist = columnlist + ",ir";
-                str2 = str2 + ",'" + this.strTable + ";'+cstr(id)";
-                string cmdText = "insert into " + strRTable + "(" + columnlist + ") select " + str2 + " from " + this.strTable + " " + strWhere;
-                if (str3 != "")
+                strValueList = strValueList + ",'" + this.strTable + ";'+cstr(id)";
+                string cmdText = "insert into " + strRTable + "(" + columnlist + ") select " + strValueList + " from " + this.strTable + " " + strWhere;
+                if (strFilter != "")
                 {
-                    cmdText = string.Concat(new object[] { cmdText, " and ", str3 });
+                    cmdText = cmdText + " and " + strFilter;
                 }
                 this.oDB.ExecuteNonQuery(cmdText);
             }
@@ -1712,18 +1701,18 @@ namespace eMis
 
         private void Open(string strRTable)
         {
-            string str = this.SelectedItemIDList();
-            if (str != "")
+            string strIDs = this.SelectedItemIDList();
+            if (strIDs != "")
             {
-                string str2 = "";
-                string[] strArray = cStr.Split(str);
+                string strIRs = "";
+                string[] strArray = cStr.Split(strIDs);
                 for (int i = 0; i < strArray.Length; i++)
                 {
-                    str2 = cStr.Merge(str2, this.strTable + ";" + strArray[i]);
+                    strIRs = cStr.Merge(strIRs, this.strTable + ";" + strArray[i]);
                 }
-                string str3 = this.A("ir") + " " + this.A("in") + " " + str2 + "";
-                string str4 = "fTable.aspx?db=" + this.strDB + "&table=" + strRTable + "&filter=" + str3;
-                base.Response.Redirect(str4);
+                string strFilter = this.A("ir") + " " + this.A("in") + " " + strIRs + "";
+                string strURL = "fTable.aspx?db=" + this.strDB + "&table=" + strRTable + "&filter=" + strFilter;
+                base.Response.Redirect(strURL);
             }
         }
 
@@ -1734,40 +1723,40 @@ namespace eMis
 
         private string SelectedItemIDList(string strType)
         {
-            string str = "";
+            string strIDs = "";
             foreach (DataGridItem item in this.dgData.Items)
             {
                 CheckBox box = (CheckBox) item.Cells[0].Controls[1];
-                LinkButton button = (LinkButton) item.Cells[1].Controls[0];
-                LinkButton button2 = (LinkButton) item.Cells[2].Controls[0];
-                if ((strType == "update") && !button.Visible)
+                LinkButton lbEdit = (LinkButton) item.Cells[1].Controls[0];
+                LinkButton lbDelete = (LinkButton) item.Cells[2].Controls[0];
+                if ((strType == "update") && !lbEdit.Visible)
                 {
                     continue;
                 }
-                if ((strType == "delete") && !button2.Visible)
+                if ((strType == "delete") && !lbDelete.Visible)
                 {
                     continue;
                 }
                 if (box.Checked)
                 {
-                    string str2 = item.Cells[iIDX].Text;
-                    if (str == "")
+                    string strID = item.Cells[iIDX].Text;
+                    if (strIDs == "")
                     {
-                        str = str + str2;
+                        strIDs = strIDs + strID;
                     }
                     else
                     {
-                        str = str + "," + str2;
+                        strIDs = strIDs + "," + strID;
                     }
                 }
             }
-            return str;
+            return strIDs;
         }
 
         private void lbLoginRegister_Click(object sender, EventArgs e)
         {
-            string str = "fLogin.aspx?db=" + this.strDB + "&table=" + this.strTable + "&filter=" + this.Filter();
-            base.Response.Redirect(str);
+            string strURL = "fLogin.aspx?db=" + this.strDB + "&table=" + this.strTable + "&filter=" + this.Filter();
+            base.Response.Redirect(strURL);
         }
 
         private void lbExit_Click(object sender, EventArgs e)
@@ -1775,8 +1764,8 @@ namespace eMis
             base.Response.Cookies["db"].Expires = DateTime.Now.AddDays(-1.0);
             base.Response.Cookies["c"].Expires = DateTime.Now.AddDays(-1.0);
             base.Response.Cookies["e"].Expires = DateTime.Now.AddDays(-1.0);
-            string str = "fTable.aspx?db=" + this.strDB + "&table=" + this.strTable + "&filter=" + this.Filter();
-            base.Response.Redirect(str);
+            string strURL = "fTable.aspx?db=" + this.strDB + "&table=" + this.strTable + "&filter=" + this.Filter();
+            base.Response.Redirect(strURL);
         }
 
         private void InsertTrigger(string strWhere)
@@ -1847,20 +1836,20 @@ namespace eMis
             string cmdText = "select columnkey,columnvalue,rtablename,rcolumnkey,rcolumnvalue from zz_table_name where tablename='" + strTable + "'";
             foreach (DataRow row in this.oDB.DataTable(cmdText).Rows)
             {
-                string str2 = row[0].ToString();
-                string str3 = row[1].ToString();
-                string str4 = row[2].ToString();
-                string str5 = row[3].ToString();
-                string str6 = row[4].ToString();
-                cmdText = "select distinct " + str2 + " from " + strTable + " where " + str3 + " is null";
-                string expr = this.oDB.ExecuteScalar(cmdText);
-                if (expr != "")
+                string strColumnKey = row[0].ToString();
+                string strColumnValue = row[1].ToString();
+                string strRTable = row[2].ToString();
+                string strRColumnKey = row[3].ToString();
+                string strRColumnValue = row[4].ToString();
+                cmdText = "select distinct " + strColumnKey + " from " + strTable + " where " + strColumnValue + " is null";
+                string strKey = this.oDB.ExecuteScalar(cmdText);
+                if (strKey != "")
                 {
-                    cmdText = string.Concat(new object[] { "select ", str6, " from ", str4, " where ", str5, "='", expr, "'" });
-                    string str7 = this.oDB.ExecuteScalar(cmdText);
-                    if (str7 != "")
+                    cmdText = "select " + strRColumnValue + " from " + strRTable + " where " + strRColumnKey + "='" + strKey + "'";
+                    string strValue = this.oDB.ExecuteScalar(cmdText);
+                    if (strValue != "")
                     {
-                        cmdText = string.Concat(new object[] { "update ", strTable, " set ", str3, "='", str7, "' where ", str2, "='", expr, "'" });
+                        cmdText = "update " + strTable + " set " + strColumnValue + "='" + strValue + "' where " + strColumnKey + "='" + strKey + "'";
                         this.oDB.ExecuteNonQuery(cmdText);
                     }
                 }
@@ -1873,30 +1862,27 @@ namespace eMis
             DataTable table = this.oDB.DataTable(cmdText);
             if (table.Rows.Count > 0)
             {
-                string expression = table.Rows[0][0].ToString();
-                string str3 = table.Rows[0][1].ToString();
-                string str4 = table.Rows[0][2].ToString();
-                string str5 = "";
-                string[] strArray = cStr.Split(expression);
+                string strColumns = table.Rows[0][0].ToString();
+                string strBColumn = table.Rows[0][1].ToString();
+                string strEColumn = table.Rows[0][2].ToString();
+                string strCode = "";
+                string[] strArray = cStr.Split(strColumns);
                 for (int i = 0; i < strArray.Length; i++)
                 {
-                    str5 = cStr.Merge(str5, "iif(" + strArray[i] + " is null,''," + strArray[i] + ")", "+','+");
+                    strCode = cStr.Merge(strCode, "iif(" + strArray[i] + " is null,''," + strArray[i] + ")", "+','+");
                 }
-                cmdText = string.Concat(new object[] { "select ", str5, ",", str3, ",", str4, " from ", this.strTable, " where id=", strID });
+                cmdText = "select " + strCode + "," + strBColumn + "," + strEColumn + " from " + this.strTable + " where id=" + strID;
                 table = this.oDB.DataTable(cmdText);
                 if (table.Rows.Count > 0)
                 {
                     string newCode = table.Rows[0][0].ToString();
-                    string str8 = table.Rows[0][1].ToString();
-                    string str9 = table.Rows[0][2].ToString();
-                    str8 = "cdate('" + str8 + "')";
-                    str9 = "cdate('" + str9 + "')";
-                    cmdText = string.Concat(new object[] { 
-                        "select id from ", this.strTable, " where id<>", strID, " and ", str5, "='", newCode, "' and ((datediff('n',", str3, ",", str8, ")<0 and datediff('n',", str3, ",", str9, ")>0) or (datediff('n',", str4, ",", str8, ")<0 and datediff('n',", str4, 
-                        ",", str9, ")>0) or (datediff('n',", str3, ",", str8, ")>=0 and datediff('n',", str4, ",", str9, ")<=0)) and s<>'unapproved'"
-                     });
-                    string str10 = this.oDB.ExecuteScalar(cmdText);
-                    if (str10 != "")
+                    string strBDate = table.Rows[0][1].ToString();
+                    string strEDate = table.Rows[0][2].ToString();
+                    strBDate = "cdate('" + strBDate + "')";
+                    strEDate = "cdate('" + strEDate + "')";
+                    cmdText = "select id from " + this.strTable + " where id<>" + strID + " and " + strCode + "='" + newCode + "' and ((datediff('n'," + strBColumn + "," + strBDate + ")<0 and datediff('n'," + strBColumn + "," + strEDate + ")>0) or (datediff('n'," + strEColumn + "," + strBDate + ")<0 and datediff('n'," + strEColumn + "," + strEDate + ")>0) or (datediff('n'," + strBColumn + "," + strBDate + ")>=0 and datediff('n'," + strEColumn + "," + strEDate + ")<=0)) and s<>'unapproved'";
+                    string strId = this.oDB.ExecuteScalar(cmdText);
+                    if (strId != "")
                     {
                         cmdText = "update " + this.strTable + " set s='unapproved',description='conflict' where id=" + strID;
                         this.oDB.ExecuteNonQuery(cmdText);
@@ -1913,70 +1899,70 @@ namespace eMis
                 DataTable table = this.oDB.DataTable(cmdText);
                 if (table.Rows.Count != 0)
                 {
-                    string str2 = table.Rows[0][0].ToString();
-                    string str3 = table.Rows[0][1].ToString();
-                    string str4 = table.Rows[0][2].ToString();
-                    string str5 = table.Rows[0][3].ToString();
-                    string str6 = table.Rows[0][4].ToString();
-                    cmdText = "select hours,annual,either from leave_specification where s='approved' and c='" + str2 + "' and leave='" + str4 + "'";
+                    string strLC = table.Rows[0][0].ToString();
+                    string strLE = table.Rows[0][1].ToString();
+                    string strLeave = table.Rows[0][2].ToString();
+                    string strYear = table.Rows[0][3].ToString();
+                    string strHours = table.Rows[0][4].ToString();
+                    cmdText = "select hours,annual,either from leave_specification where s='approved' and c='" + strLC + "' and leave='" + strLeave + "'";
                     table = this.oDB.DataTable(cmdText);
                     if (table.Rows.Count != 0)
                     {
-                        bool flag;
-                        string str7 = table.Rows[0][0].ToString();
-                        string str8 = table.Rows[0][1].ToString();
-                        string str9 = table.Rows[0][2].ToString();
-                        if (str8 == "y")
+                        bool bAllow;
+                        string strHoursFormula = table.Rows[0][0].ToString();
+                        string strAnnual = table.Rows[0][1].ToString();
+                        string strEither = table.Rows[0][2].ToString();
+                        if (strAnnual == "y")
                         {
-                            string str10 = "select id from leave_record where id<>" + strID + " and c='" + str2 + "' and e='" + str3 + "' and leave='" + str4 + "' and year(bdate)=" + str5 + " and s<>'unapproved'";
-                            string expression = this.oDB.ExecuteScalar(str10);
-                            if (expression != "")
+                            string strSQLAnnual = "select id from leave_record where id<>" + strID + " and c='" + strLC + "' and e='" + strLE + "' and leave='" + strLeave + "' and year(bdate)=" + strYear + " and s<>'unapproved'";
+                            string strAnnualId = this.oDB.ExecuteScalar(strSQLAnnual);
+                            if (strAnnualId != "")
                             {
-                                flag = false;
+                                bAllow = false;
                             }
                             else
                             {
-                                flag = true;
+                                bAllow = true;
                             }
                         }
                         else
                         {
-                            flag = true;
+                            bAllow = true;
                         }
-                        if (flag && (str9 != ""))
+                        if (bAllow && (strEither != ""))
                         {
-                            string str12 = "select id from leave_record where id<>" + strID + " and c='" + str2 + "' and e='" + str3 + "' and leave='" + str9 + "' and year(bdate)=" + str5 + " and s<>'unapproved'";
-                            string str13 = this.oDB.ExecuteScalar(str12);
-                            if (str13 != "")
+                            string strSQLEither = "select id from leave_record where id<>" + strID + " and c='" + strLC + "' and e='" + strLE + "' and leave='" + strEither + "' and year(bdate)=" + strYear + " and s<>'unapproved'";
+                            string strEitherId = this.oDB.ExecuteScalar(strSQLEither);
+                            if (strEitherId != "")
                             {
-                                flag = false;
+                                bAllow = false;
                             }
                             else
                             {
-                                flag = true;
+                                bAllow = true;
                             }
                         }
-                        if (flag)
+                        if (bAllow)
                         {
-                            string str15 = "select datediff('m',bdate,date())/12 from user_profession where s='approved' and c='" + str2 + "' and e='" + str3 + "'";
-                            string expr = this.oDB.ExecuteScalar(str15);
-                            if (expr == "")
+                            string strSQLHours = "select datediff('m',bdate,date())/12 from user_profession where s='approved' and c='" + strLC + "' and e='" + strLE + "'";
+                            string strYears = this.oDB.ExecuteScalar(strSQLHours);
+                            if (strYears == "")
                             {
-                                expr = "0";
+                                strYears = "0";
                             }
-                            str15 = "select " + str7.Replace("%years%", expr);
-                            double num = this.oDB.ExecuteScalarD(str15);
-                            str15 = "select sum(hours) from leave_adjustment where s='approved' and c='" + str2 + "' and e='" + str3 + "' and leave='" + str4 + "' and year(ddate)=" + str5;
-                            double num2 = this.oDB.ExecuteScalarD(str15);
-                            str15 = "select sum((datediff('d',bdate,edate)+1)*hours) from leave where s='approved' and c='" + str2 + "' and e='" + str3 + "' and leave='" + str4 + "' and year(bdate)=" + str5;
-                            double num3 = this.oDB.ExecuteScalarD(str15);
-                            double num4 = double.Parse(str6);
-                            if (num4 > ((num + num2) - num3))
+                            strSQLHours = "select " + strHoursFormula.Replace("%years%", strYears);
+                            double dEntitled = this.oDB.ExecuteScalarD(strSQLHours);
+                            strSQLHours = "select sum(hours) from leave_adjustment where s='approved' and c='" + strLC + "' and e='" + strLE + "' and leave='" + strLeave + "' and year(ddate)=" + strYear;
+                            double dAdjusted = this.oDB.ExecuteScalarD(strSQLHours);
+                            strSQLHours = "select sum((datediff('d',bdate,edate)+1)*hours) from leave where s='approved' and c='" + strLC + "' and e='" + strLE + "' and leave='" + strLeave + "' and year(bdate)=" + strYear;
+                            double dUsed = this.oDB.ExecuteScalarD(strSQLHours);
+                            double dRequested = double.Parse(strHours);
+                            if (dRequested > ((dEntitled + dAdjusted) - dUsed))
                             {
-                                flag = false;
+                                bAllow = false;
                             }
                         }
-                        if (!flag)
+                        if (!bAllow)
                         {
                             cmdText = "update leave_record set s='unapproved',description='overflow' where id=" + strID;
                             this.oDB.ExecuteNonQuery(cmdText);
@@ -1992,47 +1978,45 @@ namespace eMis
             DataTable table = this.oDB.DataTable(cmdText);
             if (table.Rows.Count > 0)
             {
-                string str2 = table.Rows[0][0].ToString();
-                string str3 = table.Rows[0][1].ToString();
-                string str4 = table.Rows[0][2].ToString();
-                string str5 = table.Rows[0][3].ToString();
-                string str6 = table.Rows[0][4].ToString();
-                string str7 = table.Rows[0][5].ToString();
-                cmdText = "select id from store_stock where s='approved' and store='" + str2 + "' and code='" + str3 + "'";
-                string str8 = this.oDB.ExecuteScalar(cmdText);
-                if (str8 == "")
+                string strStore = table.Rows[0][0].ToString();
+                string strCode = table.Rows[0][1].ToString();
+                string strProduct = table.Rows[0][2].ToString();
+                string strQuantity = table.Rows[0][3].ToString();
+                string strPrice = table.Rows[0][4].ToString();
+                string strDate = table.Rows[0][5].ToString();
+                cmdText = "select id from store_stock where s='approved' and store='" + strStore + "' and code='" + strCode + "'";
+                string strId = this.oDB.ExecuteScalar(cmdText);
+                if (strId == "")
                 {
-                    cmdText = string.Concat(new object[] { 
-                        "insert into store_stock(s,c,e,store,code,product,quantity,price,ddate) values('approved','", this.strC, "','", this.strE, "','", str2, "','", str3, "','", str4, "',", str5, ",", str6, ",'", str7, "')"
-                     });
+                    cmdText = "insert into store_stock(s,c,e,store,code,product,quantity,price,ddate) values('approved','" + this.strC + "','" + this.strE + "','" + strStore + "','" + strCode + "','" + strProduct + "'," + strQuantity + "," + strPrice + ",'" + strDate + "')";
                     this.oDB.ExecuteNonQuery(cmdText);
                 }
                 else
                 {
-                    double y;
-                    string str9;
-                    string str10;
-                    cmdText = "select id,quantity,price from store_stock where s='approved' and store='" + str2 + "' and code='" + str3 + "'";
+                    double dPrice;
+                    string strStockId;
+                    string strStockQuantity;
+                    cmdText = "select id,quantity,price from store_stock where s='approved' and store='" + strStore + "' and code='" + strCode + "'";
                     table = this.oDB.DataTable(cmdText);
                     if (table.Rows.Count > 0)
                     {
-                        str9 = table.Rows[0][0].ToString();
-                        str10 = table.Rows[0][1].ToString();
-                        string s = table.Rows[0][2].ToString();
-                        double num2 = double.Parse(str5);
-                        y = double.Parse(str6);
-                        double num4 = double.Parse(str10);
-                        double num5 = double.Parse(s);
-                        double num6 = num2 + num4;
-                        double num7 = 0.0;
-                        if (num6 != 0.0)
+                        strStockId = table.Rows[0][0].ToString();
+                        strStockQuantity = table.Rows[0][1].ToString();
+                        string strStockPrice = table.Rows[0][2].ToString();
+                        double dQuantity = double.Parse(strQuantity);
+                        dPrice = double.Parse(strPrice);
+                        double dStockQuantity = double.Parse(strStockQuantity);
+                        double dStockPrice = double.Parse(strStockPrice);
+                        double dTotal = dQuantity + dStockQuantity;
+                        double dAverage = 0.0;
+                        if (dTotal != 0.0)
                         {
-                            num7 = ((num2 * y) + (num4 * num5)) / num6;
-                            num7 = Math.Round(num7, 4);
+                            dAverage = ((dQuantity * dPrice) + (dStockQuantity * dStockPrice)) / dTotal;
+                            dAverage = Math.Round(dAverage, 4);
                         }
-                        string str11 = num6.ToString();
-                        string str12 = num7.ToString();
-                        cmdText = string.Concat(new object[] { "update store_stock set quantity=", str11, ",price=", str12, ",ddate='", str7, "' where id=", str9 });
+                        string strTotal = dTotal.ToString();
+                        string strAverage = dAverage.ToString();
+                        cmdText = "update store_stock set quantity=" + strTotal + ",price=" + strAverage + ",ddate='" + strDate + "' where id=" + strStockId;
                         this.oDB.ExecuteNonQuery(cmdText);
                     }
                 }
@@ -2047,11 +2031,11 @@ namespace eMis
             DataTable table = this.oDB.DataTable(cmdText);
             if (table.Rows.Count > 0)
             {
-                string str2 = table.Rows[0][0].ToString();
-                string str3 = table.Rows[0][1].ToString();
-                string str4 = table.Rows[0][2].ToString();
-                string s = table.Rows[0][3].ToString();
-                cmdText = "select id,quantity,price from store_stock where s='approved' and store='" + str2 + "' and code='" + str3 + "'";
+                string strStore = table.Rows[0][0].ToString();
+                string strCode = table.Rows[0][1].ToString();
+                string strProduct = table.Rows[0][2].ToString();
+                string strQuantity = table.Rows[0][3].ToString();
+                cmdText = "select id,quantity,price from store_stock where s='approved' and store='" + strStore + "' and code='" + strCode + "'";
                 table = this.oDB.DataTable(cmdText);
                 if (table.Rows.Count == 0)
                 {
@@ -2060,18 +2044,18 @@ namespace eMis
                 }
                 else
                 {
-                    string str5 = table.Rows[0][0].ToString();
-                    string str6 = table.Rows[0][1].ToString();
-                    string str7 = table.Rows[0][2].ToString();
-                    double num = double.Parse(s);
-                    double num2 = double.Parse(str6);
-                    double num3 = num2 - num;
-                    if (num3 >= 0.0)
+                    string strStockId = table.Rows[0][0].ToString();
+                    string strStockQuantity = table.Rows[0][1].ToString();
+                    string strPrice = table.Rows[0][2].ToString();
+                    double dQuantity = double.Parse(strQuantity);
+                    double dStockQuantity = double.Parse(strStockQuantity);
+                    double dRest = dStockQuantity - dQuantity;
+                    if (dRest >= 0.0)
                     {
-                        string str8 = num3.ToString();
-                        cmdText = "update store_stock set quantity=" + str8 + " where id=" + str5;
+                        string strRest = dRest.ToString();
+                        cmdText = "update store_stock set quantity=" + strRest + " where id=" + strStockId;
                         this.oDB.ExecuteNonQuery(cmdText);
-                        cmdText = "update store_out set cost=" + str7 + " where id=" + strID;
+                        cmdText = "update store_out set cost=" + strPrice + " where id=" + strID;
                         this.oDB.ExecuteNonQuery(cmdText);
                     }
                     else
@@ -2085,25 +2069,25 @@ namespace eMis
 
         private bool IsInclude(string strA, string strB)
         {
-            bool flag = true;
-            string[] strArray = cStr.Split(strA);
-            string[] strArray2 = cStr.Split(strB);
-            for (int i = 0; i < strArray2.Length; i++)
+            bool bInclude = true;
+            string[] arrA = cStr.Split(strA);
+            string[] arrB = cStr.Split(strB);
+            for (int i = 0; i < arrB.Length; i++)
             {
-                if (Array.IndexOf(strArray, strArray2[i]) == -1)
+                if (Array.IndexOf(arrA, arrB[i]) == -1)
                 {
-                    flag = false;
+                    bInclude = false;
                 }
             }
-            return flag;
+            return bInclude;
         }
 
         private void OpenWindow(string strURL)
         {
             if (this.Page.Request.Browser.JavaScript)
             {
-                string str = "<script language='JavaScript'>wpointer=window.open('" + strURL + "','','toolbar=1,location=0,directories=0,status=1,menubar=1,scrollbars=1,resizable=1');wpointer.focus();</script>";
-                this.Page.Response.Write(str);
+                string strJS = "<script language='JavaScript'>wpointer=window.open('" + strURL + "','','toolbar=1,location=0,directories=0,status=1,menubar=1,scrollbars=1,resizable=1');wpointer.focus();</script>";
+                this.Page.Response.Write(strJS);
             }
         }
 
