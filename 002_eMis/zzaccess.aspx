@@ -5,5 +5,5 @@
 <asp:Label id="Label2" runat="server">permission</asp:Label> <asp:DropDownList id="ddlPermission" runat="server" AutoPostBack="True" /><br>
 <asp:Label id="Label3" runat="server">table</asp:Label>
 <asp:CheckBoxList id="clstTable" runat="server" RepeatDirection="Horizontal" RepeatColumns="6" />
-<asp:Button id="cmdApyly" runat="server" Text="apply" /> <asp:Button id="cmdSelectAll" runat="server" Text="select all" /> <asp:Button id="cmdUnselectAll" runat="server" Text="unselect all" />
+<asp:Button id="cmdApply" runat="server" Text="apply" /> <asp:Button id="cmdSelectAll" runat="server" Text="select all" /> <asp:Button id="cmdUnselectAll" runat="server" Text="unselect all" />
 </form></body></html>

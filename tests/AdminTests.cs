@@ -38,7 +38,7 @@ public class AdminTests
         Assert.Contains("application", Ticked(b, "clstTable"));
         string box = Regex.Match(b.Html, @"name=""(clstTable\$\d+)"" checked=""checked"" value=""store_stock""").Groups[1].Value;
         b.Post("cmdUnselectAll", "unselect all");
-        b.Post(box, "store_stock", "cmdApyly", "apply");
+        b.Post(box, "store_stock", "cmdApply", "apply");
         cDB oDB = TestDb.Open(site.Db.Replace("eb111", "torlezo"));
         Assert.Equal("1", oDB.ExecuteScalar("select count(*) from access where c='%c%' and cd='administrators' and permission='read;insert;update;delete'"));
         Assert.Equal("store_stock", oDB.ExecuteScalar("select tablename from access where c='%c%' and cd='administrators'"));

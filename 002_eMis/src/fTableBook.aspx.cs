@@ -272,26 +272,26 @@ namespace eMis
 				if (e == "%e%")
 					e = strE.Replace("'", "''");
 
-				string filterA = "";
-				string filterB = "";
-				string filterC = "";
-				string filterD = "";
+				string strThis = "";
+				string strThisC = "";
+				string strThisCC = "";
+				string strThisUC = "";
 				string[] arrType = cStr.Split(strType);
 
 				//all
 				if (c == "" && d == "" && e == "")
-					filterA = "1>0";
+					strThis = "1>0";
 				//c
 				else if (c != "" && d == "" && e == "")
 				{
 					if (Array.IndexOf(arrType, "c") != -1 && oDB.IsExist(strTable, "c"))
-						filterA = "  c='" + c + "'";
+						strThisC = "  c='" + c + "'";
 
 					if (Array.IndexOf(arrType, "cc") != -1 && oDB.IsExist(strTable, "cc"))
-						filterB = " cc='" + c + "'";
+						strThisCC = " cc='" + c + "'";
 
 					if (Array.IndexOf(arrType, "uc") != -1 && oDB.IsExist(strTable, "uc"))
-						filterD = " uc='" + c + "'";
+						strThisUC = " uc='" + c + "'";
 				}
 				//c+d
 				else if (c != "" && d != "")
@@ -302,35 +302,35 @@ namespace eMis
 						strdd = cStr.Merge(strdd, "d='" + arrd[i] + "' or d like '" + arrd[i] + "-%'", " or ");
 
 					if (Array.IndexOf(arrType, "d") != -1 && oDB.IsExist(strTable, "e"))
-						filterA = "  c='" + c + "' and  e in (select e from user_group where s='approved' and (" + strdd + "))";
+						strThisC = "  c='" + c + "' and  e in (select e from user_group where s='approved' and (" + strdd + "))";
 
 					if (Array.IndexOf(arrType, "cd") != -1 && oDB.IsExist(strTable, "ce"))
-						filterB = " cc='" + c + "' and ce in (select e from user_group where s='approved' and (" + strdd + "))";
+						strThisCC = " cc='" + c + "' and ce in (select e from user_group where s='approved' and (" + strdd + "))";
 
 					if (Array.IndexOf(arrType, "ud") != -1 && oDB.IsExist(strTable, "ue"))
-						filterD = " uc='" + c + "' and ue in (select e from user_group where s='approved' and (" + strdd + "))";
+						strThisUC = " uc='" + c + "' and ue in (select e from user_group where s='approved' and (" + strdd + "))";
 				}
 				//c+e
 				else if (c != "" && e != "")
 				{
 					if (Array.IndexOf(arrType, "e") != -1 && oDB.IsExist(strTable, "e"))
-						filterA = "  c='" + c + "' and  e='" + e + "'";
+						strThisC = "  c='" + c + "' and  e='" + e + "'";
 
 					if (Array.IndexOf(arrType, "ce") != -1 && oDB.IsExist(strTable, "ce"))
-						filterB = " cc='" + c + "' and ce='" + e + "'";
+						strThisCC = " cc='" + c + "' and ce='" + e + "'";
 
 					if (Array.IndexOf(arrType, "ue") != -1 && oDB.IsExist(strTable, "ue"))
-						filterD = " uc='" + c + "' and ue='" + e + "'";
+						strThisUC = " uc='" + c + "' and ue='" + e + "'";
 				}
 
-				if (filterA != "")
-					strFilter = cStr.Merge(strFilter, "(" + filterA + ")", " or ");
-				if (filterB != "")
-					strFilter = cStr.Merge(strFilter, "(" + filterB + ")", " or ");
-				if (filterC != "")
-					strFilter = cStr.Merge(strFilter, "(" + filterC + ")", " or ");
-				if (filterD != "")
-					strFilter = cStr.Merge(strFilter, "(" + filterD + ")", " or ");
+				if (strThisC != "")
+					strFilter = cStr.Merge(strFilter, "(" + strThisC + ")", " or ");
+				if (strThisCC != "")
+					strFilter = cStr.Merge(strFilter, "(" + strThisCC + ")", " or ");
+				if (strThis != "")
+					strFilter = cStr.Merge(strFilter, "(" + strThis + ")", " or ");
+				if (strThisUC != "")
+					strFilter = cStr.Merge(strFilter, "(" + strThisUC + ")", " or ");
 			}
 
 			strFilter = "(" + strFilter + ")";

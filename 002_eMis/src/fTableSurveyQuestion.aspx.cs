@@ -108,8 +108,8 @@ namespace eMis
 		private void InitDB()
 		{
 			string path=this.Page.MapPath("")+"\\database\\"+strDB+".mdb";
-			string strC="Provider=Microsoft.Jet.OLEDB.4.0; Data Source="+path+";User ID=Admin;Password=;"; 
-			oDB.ConnectDatabase(strC);
+			string strConnection="Provider=Microsoft.Jet.OLEDB.4.0; Data Source="+path+";User ID=Admin;Password=;"; 
+			oDB.ConnectDatabase(strConnection);
 			oLG.Dictionary=oDB.BuildDictionary(oDB.Parameter("language"));
 		}
 
@@ -204,8 +204,8 @@ namespace eMis
 			string sCD="cd is null";
 			string strSql="select d,sd from user_group where s='approved' and c='"+strC+"' and e='"+strE+"'";
 
-			System.Data.DataTable t1line=oDB.DataTable(strSql);
-			foreach(System.Data.DataRow row in t1line.Rows)
+			System.Data.DataTable dtDE=oDB.DataTable(strSql);
+			foreach(System.Data.DataRow row in dtDE.Rows)
 			{
 				string d=row[0].ToString();
 				string sd=row[1].ToString();
@@ -223,30 +223,30 @@ namespace eMis
 			strSql=strSql+" and tablename='"+SqlText(strTable)+"'";
 			strSql=strSql+" and permission like '%"+strPermission+"%'";
 
-			System.Data.DataTable t2line=oDB.DataTable(strSql);
-			foreach(System.Data.DataRow row2 in t2line.Rows)
+			System.Data.DataTable dt=oDB.DataTable(strSql);
+			foreach(System.Data.DataRow row in dt.Rows)
 			{
-				string c=row2[0].ToString();
-				string d=row2[1].ToString();
-				string e=row2[2].ToString();
+				string c=row[0].ToString();
+				string d=row[1].ToString();
+				string e=row[2].ToString();
 
 				if(c=="%c%")c=strC;
 				if(d=="%d%")if(strDs!="")d=strDs;else continue;
 				if(d=="%sd%")if(strSDs!="")d=strSDs;else continue;
 				if(e=="%e%")e=strE;
 
-				string iow="",ioc="",ioid="",iouc="";
+				string strThis="",strThisC="",strThisCC="",strThisUC="";
 				string[] type=cStr.Split(strType);
 				
 				if(c=="" && d=="" && e=="")
 				{
-					iow="1>0";
+					strThis="1>0";
 				}
 				else if(c!="" && d=="" && e=="")
 				{
-					if(Array.IndexOf(type,"c")!=-1 && oDB.IsExist(strTable,"c"))ioc="  c='"+c+"'";
-					if(Array.IndexOf(type,"cc")!=-1 && oDB.IsExist(strTable,"cc"))ioid=" cc='"+c+"'";
-					if(Array.IndexOf(type,"uc")!=-1 && oDB.IsExist(strTable,"uc"))iouc=" uc='"+c+"'";
+					if(Array.IndexOf(type,"c")!=-1 && oDB.IsExist(strTable,"c"))strThisC="  c='"+c+"'";
+					if(Array.IndexOf(type,"cc")!=-1 && oDB.IsExist(strTable,"cc"))strThisCC=" cc='"+c+"'";
+					if(Array.IndexOf(type,"uc")!=-1 && oDB.IsExist(strTable,"uc"))strThisUC=" uc='"+c+"'";
 				}
 				else if(c!="" && d!="")
 				{
@@ -255,21 +255,21 @@ namespace eMis
 					for(int i=0;i<ds.Length;i++)
 						wild=cStr.Merge(wild,"d='"+ds[i]+"' or d like '"+ds[i]+"-%'"," or ");
 				
-					if(Array.IndexOf(type,"d")!=-1 && oDB.IsExist(strTable,"e"))ioc="  c='"+c+"' and  e in (select e from user_group where s='approved' and ("+wild+"))";
-					if(Array.IndexOf(type,"cd")!=-1 && oDB.IsExist(strTable,"ce"))ioid=" cc='"+c+"' and ce in (select e from user_group where s='approved' and ("+wild+"))";
-					if(Array.IndexOf(type,"ud")!=-1 && oDB.IsExist(strTable,"ue"))iouc=" uc='"+c+"' and ue in (select e from user_group where s='approved' and ("+wild+"))";
+					if(Array.IndexOf(type,"d")!=-1 && oDB.IsExist(strTable,"e"))strThisC="  c='"+c+"' and  e in (select e from user_group where s='approved' and ("+wild+"))";
+					if(Array.IndexOf(type,"cd")!=-1 && oDB.IsExist(strTable,"ce"))strThisCC=" cc='"+c+"' and ce in (select e from user_group where s='approved' and ("+wild+"))";
+					if(Array.IndexOf(type,"ud")!=-1 && oDB.IsExist(strTable,"ue"))strThisUC=" uc='"+c+"' and ue in (select e from user_group where s='approved' and ("+wild+"))";
 				}
 				else if(c!="" && e!="")
 				{
-					if(Array.IndexOf(type,"e")!=-1 && oDB.IsExist(strTable,"e"))ioc="  c='"+c+"' and  e='"+e+"'";
-					if(Array.IndexOf(type,"ce")!=-1 && oDB.IsExist(strTable,"ce"))ioid=" cc='"+c+"' and ce='"+e+"'";
-					if(Array.IndexOf(type,"ue")!=-1 && oDB.IsExist(strTable,"ue"))iouc=" uc='"+c+"' and ue='"+e+"'";
+					if(Array.IndexOf(type,"e")!=-1 && oDB.IsExist(strTable,"e"))strThisC="  c='"+c+"' and  e='"+e+"'";
+					if(Array.IndexOf(type,"ce")!=-1 && oDB.IsExist(strTable,"ce"))strThisCC=" cc='"+c+"' and ce='"+e+"'";
+					if(Array.IndexOf(type,"ue")!=-1 && oDB.IsExist(strTable,"ue"))strThisUC=" uc='"+c+"' and ue='"+e+"'";
 				}
 
-				if(iow!="")strFilter=cStr.Merge(strFilter,"("+iow+")"," or ");
-				if(ioc!="")strFilter=cStr.Merge(strFilter,"("+ioc+")"," or ");
-				if(ioid!="")strFilter=cStr.Merge(strFilter,"("+ioid+")"," or ");
-				if(iouc!="")strFilter=cStr.Merge(strFilter,"("+iouc+")"," or ");
+				if(strThis!="")strFilter=cStr.Merge(strFilter,"("+strThis+")"," or ");
+				if(strThisC!="")strFilter=cStr.Merge(strFilter,"("+strThisC+")"," or ");
+				if(strThisCC!="")strFilter=cStr.Merge(strFilter,"("+strThisCC+")"," or ");
+				if(strThisUC!="")strFilter=cStr.Merge(strFilter,"("+strThisUC+")"," or ");
 			}
 			strFilter="("+strFilter+")";
 			return strFilter;
@@ -278,8 +278,8 @@ namespace eMis
 		private void BuildSurveyList()
 		{
 			string strSql="select distinct survey from "+SqlTable(strTable)+" where "+strRFilter;
-			System.Data.DataTable t1line=oDB.DataTable(strSql);
-            foreach(System.Data.DataRow row in t1line.Rows)
+			System.Data.DataTable dt=oDB.DataTable(strSql);
+            foreach(System.Data.DataRow row in dt.Rows)
 			{
 				string strS=row[0].ToString();
 				ddlSurvey.Items.Add(strS);
@@ -300,8 +300,8 @@ namespace eMis
 			if(ddlSurvey.SelectedIndex==-1)return;
 			string strS=ddlSurvey.SelectedItem.Text;
 			string strSql="select id,question,answer,mode,description from "+SqlTable(strTable)+" where survey='"+strS.Replace("'","''")+"' order by question";
-			System.Data.DataTable t1line=oDB.DataTable(strSql);
-            foreach(System.Data.DataRow row in t1line.Rows)
+			System.Data.DataTable dt=oDB.DataTable(strSql);
+            foreach(System.Data.DataRow row in dt.Rows)
 			{
 				string strID=row[0].ToString();
 				string strQuestion=row[1].ToString();
@@ -380,8 +380,8 @@ namespace eMis
 			string strS=ddlSurvey.SelectedItem.Text;
 
 			string strSql="select id,question,answer,mode from "+SqlTable(strTable)+" where survey='"+strS.Replace("'","''")+"' order by question";
-            System.Data.DataTable t1line=oDB.DataTable(strSql);
-            foreach(System.Data.DataRow row in t1line.Rows)
+            System.Data.DataTable dtQuestion=oDB.DataTable(strSql);
+            foreach(System.Data.DataRow row in dtQuestion.Rows)
 			{
 				string strID=row[0].ToString();
 				string strQuestion=row[1].ToString();
@@ -413,8 +413,8 @@ namespace eMis
 			string strV4c="'"+strC+"','"+strE+"',c,e,survey,question";
 
 			strSql="select id,answer,mode from "+SqlTable(strTable)+" where survey='"+strS.Replace("'","''")+"' and classifiable='y' order by question";
-            System.Data.DataTable t2line=oDB.DataTable(strSql);
-            foreach(System.Data.DataRow row in t2line.Rows)
+            System.Data.DataTable dtAnswer=oDB.DataTable(strSql);
+            foreach(System.Data.DataRow row in dtAnswer.Rows)
             {
                 string strID = row[0].ToString();
                 string strAnswer = row[1].ToString();
@@ -454,8 +454,8 @@ namespace eMis
 			if(strRTable=="")return;
 
 			strSql="select id,answer,mode from "+SqlTable(strTable)+" where survey='"+strS.Replace("'","''")+"' order by question";
-			t2line=oDB.DataTable(strSql);
-			foreach(System.Data.DataRow row in t2line.Rows)
+			dtAnswer=oDB.DataTable(strSql);
+			foreach(System.Data.DataRow row in dtAnswer.Rows)
 			{
 				string strID=row[0].ToString();
 				string strAnswer=row[1].ToString();

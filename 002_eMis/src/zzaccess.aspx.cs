@@ -19,7 +19,7 @@ namespace eMis
 		protected System.Web.UI.WebControls.DropDownList ddlScope;
 		protected System.Web.UI.WebControls.DropDownList ddlPermission;
 		protected System.Web.UI.WebControls.CheckBoxList clstTable;
-		protected System.Web.UI.WebControls.Button cmdApyly;
+		protected System.Web.UI.WebControls.Button cmdApply;
 		protected System.Web.UI.WebControls.Button cmdSelectAll;
 		protected System.Web.UI.WebControls.Button cmdUnselectAll;
 
@@ -195,7 +195,7 @@ namespace eMis
 		{
 			this.ddlScope.SelectedIndexChanged += new System.EventHandler(this.ddlCategory_SelectedIndexChanged);
 			this.ddlPermission.SelectedIndexChanged += new System.EventHandler(this.ddlPermission_SelectedIndexChanged);
-			this.cmdApyly.Click += new System.EventHandler(this.cmdApyly_Click);
+			this.cmdApply.Click += new System.EventHandler(this.cmdApply_Click);
 			this.cmdSelectAll.Click += new System.EventHandler(this.cmdSelectAll_Click);
 			this.cmdUnselectAll.Click += new System.EventHandler(this.cmdUnselectAll_Click);
 			this.Unload += new System.EventHandler(this.Page_Unload);
@@ -213,7 +213,7 @@ namespace eMis
 			CheckTable();
 		}
 
-		private void cmdApyly_Click(object sender, System.EventArgs e)
+		private void cmdApply_Click(object sender, System.EventArgs e)
 		{
 			String strScope      = N(ddlScope.SelectedItem.Text);
 			String strPermission = Quote(N(ddlPermission.SelectedItem.Text));
