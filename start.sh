@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
 # Starts eMis on http://127.0.0.1:$PORT/ : nginx in front of fastcgi-mono-server4 (xsp4 is broken on Debian).
-# Settings: PORT (8080), WEBROOT (002_eMis/), RUN (run/: pids, logs, nginx's temp folders), FCGI_PORT (PORT+1).
+# Settings: PORT (8080), WEBROOT (eMis/), RUN (run/: pids, logs, nginx's temp folders), FCGI_PORT (PORT+1).
 # `bash start.sh stop` stops what it started, by pid.
 set -e
 PATH="$PATH:/usr/sbin:/sbin"
 here=$(cd "$(dirname "$0")" && pwd)
 PORT=${PORT:-8080}
 FCGI_PORT=${FCGI_PORT:-$((PORT + 1))}
-WEBROOT=$(cd "${WEBROOT:-$here/002_eMis}" && pwd)
+WEBROOT=$(cd "${WEBROOT:-$here/eMis}" && pwd)
 RUN=${RUN:-$here/run}
 mkdir -p "$RUN/tmp"
 RUN=$(cd "$RUN" && pwd)

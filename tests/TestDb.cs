@@ -10,12 +10,12 @@ public static class TestDb
         get
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(dir, "002_eMis"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+            while (!Directory.Exists(Path.Combine(dir, "eMis"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             return dir;
         }
     }
 
-    public static string WebRoot { get { return Path.Combine(Root, "002_eMis"); } }
+    public static string WebRoot { get { return Path.Combine(Root, "eMis"); } }
 
     public static string TempFolder()
     {

@@ -1,5 +1,5 @@
 // Stand-in for the Jet OLE DB provider (System.Data.OleDb with Microsoft.Jet.OLEDB.4.0), which does not exist off
-// Windows. Only the members that cDB (001_part/src/RalriTor.cs) calls; the work goes to SQLite through Mono.Data.Sqlite,
+// Windows. Only the members that cDB (RalriTor/src/RalriTor.cs) calls; the work goes to SQLite through Mono.Data.Sqlite,
 // after JetSql has rewritten each Jet statement and JetFunctions has registered the Jet functions.
 using System;
 using System.Data;
