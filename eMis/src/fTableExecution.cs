@@ -75,10 +75,10 @@ namespace eMis
 
         private void InitDB()
         {
-            string strDic = DBPath();
+            string strDBPath = DBPath();
 
             string connectionstring
-	            = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDic + ";User ID=Admin;Password=;";
+	            = "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + strDBPath + ";User ID=Admin;Password=;";
 
             oDB.ConnectDatabase(connectionstring);
             oLG.Dictionary = oDB.BuildDictionary(oDB.Parameter("language"));
@@ -162,11 +162,11 @@ namespace eMis
             string sql = "select application,parameterlist,valuelist from " + strTable + " where id="
                 + strID;
             DataTable table = oDB.DataTable(sql);
-            string b_name = table.Rows[0][0].ToString();
-            string s_name = table.Rows[0][1].ToString();
+            string sApplication = table.Rows[0][0].ToString();
+            string sParameters = table.Rows[0][1].ToString();
             string list = table.Rows[0][2].ToString();
 
-            string[] sName = cStr.Split(s_name);
+            string[] sName = cStr.Split(sParameters);
             string[] sList = cStr.Split(list);
 
 
@@ -199,7 +199,7 @@ namespace eMis
 
             Button oButton = new Button();
             oButton.ID = "bn";
-            oButton.Text = b_name;
+            oButton.Text = sApplication;
             oButton.Click += new EventHandler(ButtonClick);
             this.Controls[3].Controls.Add(oButton);
 
@@ -212,7 +212,7 @@ namespace eMis
             DataTable table = oDB.DataTable(sql);
             if (table.Rows.Count == 0) return;
 
-            string s_name = table.Rows[0][0].ToString();
+            string sParameters = table.Rows[0][0].ToString();
             string list = table.Rows[0][1].ToString();
             string library = table.Rows[0][2].ToString();
             string classname = table.Rows[0][3].ToString();
@@ -222,7 +222,7 @@ namespace eMis
 
             library = this.Page.MapPath("bin\\" + library);
 
-            string[] sName = cStr.Split(s_name);
+            string[] sName = cStr.Split(sParameters);
             string[] sList = cStr.Split(list);
 
              
@@ -256,10 +256,10 @@ namespace eMis
         private string DBPath()
         {
             string strBase = Path.GetFullPath(this.Page.MapPath("") + "\\database\\");
-            string strDic = Path.GetFullPath(strBase + strDB + ".mdb");
-            if (!strDic.StartsWith(strBase, StringComparison.OrdinalIgnoreCase))
+            string strDBPath = Path.GetFullPath(strBase + strDB + ".mdb");
+            if (!strDBPath.StartsWith(strBase, StringComparison.OrdinalIgnoreCase))
                 throw new Exception("invalid db");
-            return strDic;
+            return strDBPath;
         }
 
 		#region Web Form Designer generated code

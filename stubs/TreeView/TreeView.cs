@@ -1,5 +1,5 @@
 // Stand-in for the old IE Web Controls TreeView (Microsoft.Web.UI.WebControls), which no registry serves.
-// Only the members that fTree (table_tree.aspx.cs) calls; the tree renders as nested HTML lists of the nodes' Text.
+// Only the members that fTree (fTree.aspx.cs) calls; the tree renders as nested HTML lists of the nodes' Text.
 using System.Collections;
 using System.Web;
 using System.Web.UI;

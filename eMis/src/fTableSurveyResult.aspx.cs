@@ -120,7 +120,7 @@ namespace eMis {
 			}
 		}
 		private string Filter(string strPermission,string strType) {
-			string a="",b="",c="cd is null",strSql;
+			string strD="",strSD="",strCD="cd is null",strSql;
 			DataTable dtbAuthorizationD;
 			strSql = "select d,sd from user_group where s='approved' and c='" + Q(strC) + "' and e='" + Q(strE) + "'";
 			dtbAuthorizationD = oDB.DataTable(strSql);
@@ -128,14 +128,14 @@ namespace eMis {
 				string d,sd;
 				d = dr[0].ToString();
 				sd = dr[1].ToString();
-				a = cStr.Merge(a,d);
-				b = cStr.Merge(b,sd);
-				c = cStr.Merge(c,"cd='" + d + "' or '" + d + "' like cd+'-%'"," or ");
+				strD = cStr.Merge(strD,d);
+				strSD = cStr.Merge(strSD,sd);
+				strCD = cStr.Merge(strCD,"cd='" + d + "' or '" + d + "' like cd+'-%'"," or ");
 			}
 			if (cCheck.Superuser(strC, strE)) return "1>0";
 			string strFilter = "1<0";
 			strSql = "select distinct c,d,e from access where s='approved'";
-			strSql = strSql + " and ((cc is null or cc='" + Q(strC) + "') and (" + c + ") and (ce is null or ce='" + Q(strE) + "'))";
+			strSql = strSql + " and ((cc is null or cc='" + Q(strC) + "') and (" + strCD + ") and (ce is null or ce='" + Q(strE) + "'))";
 			strSql = strSql + " and tablename='" + Q(strTable) + "'";
 			strSql = strSql + " and permission like '%" + strPermission + "%'";
 			DataTable dtbAccess;
@@ -146,34 +146,34 @@ namespace eMis {
 				fd = dr[1].ToString();
 				fe = dr[2].ToString();
 				if (fc == "%c%")  fc = Q(strC);
-				if (fd == "%d%") if (a != "") fd = a; else continue;
-				if (fd == "%sd%") if (b != "") fd = b; else continue;
+				if (fd == "%d%") if (strD != "") fd = strD; else continue;
+				if (fd == "%sd%") if (strSD != "") fd = strSD; else continue;
 				if (fe == "%e%")  fe = Q(strE);
-				string f1="",f2="",f3="",f4="";
+				string strThis="",strThisC="",strThisCC="",strThisUC="";
 				string[] strT = cStr.Split(strType);
-				if (fc == "" && fd == "" && fe == "") f1 = "1>0";
+				if (fc == "" && fd == "" && fe == "") strThis = "1>0";
 				else if (fc != "" && fd == "" && fe == "") {
-					if (Array.IndexOf(strT,"c")!=-1 && oDB.IsExist(strTable,"c")) f2 = "  c='" + fc + "'";
-					if (Array.IndexOf(strT,"cc")!=-1 && oDB.IsExist(strTable,"cc")) f3 = " cc='" + fc + "'";
-					if (Array.IndexOf(strT,"uc")!=-1 && oDB.IsExist(strTable,"uc")) f4 = " uc='" + fc + "'";
+					if (Array.IndexOf(strT,"c")!=-1 && oDB.IsExist(strTable,"c")) strThisC = "  c='" + fc + "'";
+					if (Array.IndexOf(strT,"cc")!=-1 && oDB.IsExist(strTable,"cc")) strThisCC = " cc='" + fc + "'";
+					if (Array.IndexOf(strT,"uc")!=-1 && oDB.IsExist(strTable,"uc")) strThisUC = " uc='" + fc + "'";
 				}
 				else if (fc != "" && fd != "") {
 					string fds = "";
 					string[] ad = cStr.Split(fd);
 					for (int j=0;j<ad.Length;j++) fds = cStr.Merge(fds,"d='" + ad[j] + "' or d like '" + ad[j] + "-%'"," or ");
-					if (Array.IndexOf(strT,"d")!=-1 && oDB.IsExist(strTable,"e")) f2 = "  c='" + fc + "' and  e in (select e from user_group where s='approved' and (" + fds + "))";
-					if (Array.IndexOf(strT,"cd")!=-1 && oDB.IsExist(strTable,"ce")) f3 = " cc='" + fc + "' and ce in (select e from user_group where s='approved' and (" + fds + "))";
-					if (Array.IndexOf(strT,"ud")!=-1 && oDB.IsExist(strTable,"ue")) f4 = " uc='" + fc + "' and ue in (select e from user_group where s='approved' and (" + fds + "))";
+					if (Array.IndexOf(strT,"d")!=-1 && oDB.IsExist(strTable,"e")) strThisC = "  c='" + fc + "' and  e in (select e from user_group where s='approved' and (" + fds + "))";
+					if (Array.IndexOf(strT,"cd")!=-1 && oDB.IsExist(strTable,"ce")) strThisCC = " cc='" + fc + "' and ce in (select e from user_group where s='approved' and (" + fds + "))";
+					if (Array.IndexOf(strT,"ud")!=-1 && oDB.IsExist(strTable,"ue")) strThisUC = " uc='" + fc + "' and ue in (select e from user_group where s='approved' and (" + fds + "))";
 				}
 				else if (fc != "" && fe != "") {
-					if (Array.IndexOf(strT,"e")!=-1 && oDB.IsExist(strTable,"e")) f2 = "  c='" + fc + "' and  e='" + fe + "'";
-					if (Array.IndexOf(strT,"ce")!=-1 && oDB.IsExist(strTable,"ce")) f3 = " cc='" + fc + "' and ce='" + fe + "'";
-					if (Array.IndexOf(strT,"ue")!=-1 && oDB.IsExist(strTable,"ue")) f4 = " uc='" + fc + "' and ue='" + fe + "'";
+					if (Array.IndexOf(strT,"e")!=-1 && oDB.IsExist(strTable,"e")) strThisC = "  c='" + fc + "' and  e='" + fe + "'";
+					if (Array.IndexOf(strT,"ce")!=-1 && oDB.IsExist(strTable,"ce")) strThisCC = " cc='" + fc + "' and ce='" + fe + "'";
+					if (Array.IndexOf(strT,"ue")!=-1 && oDB.IsExist(strTable,"ue")) strThisUC = " uc='" + fc + "' and ue='" + fe + "'";
 				}
-				if (f1 != "") strFilter = cStr.Merge(strFilter,"(" + f1 + ")"," or ");
-				if (f2 != "") strFilter = cStr.Merge(strFilter,"(" + f2 + ")"," or ");
-				if (f3 != "") strFilter = cStr.Merge(strFilter,"(" + f3 + ")"," or ");
-				if (f4 != "") strFilter = cStr.Merge(strFilter,"(" + f4 + ")"," or ");
+				if (strThis != "") strFilter = cStr.Merge(strFilter,"(" + strThis + ")"," or ");
+				if (strThisC != "") strFilter = cStr.Merge(strFilter,"(" + strThisC + ")"," or ");
+				if (strThisCC != "") strFilter = cStr.Merge(strFilter,"(" + strThisCC + ")"," or ");
+				if (strThisUC != "") strFilter = cStr.Merge(strFilter,"(" + strThisUC + ")"," or ");
 			}
 			strFilter = "(" + strFilter;
 			strFilter = strFilter + ")";
