@@ -283,7 +283,7 @@ namespace eMis
       // 檢查使用者是否為設定中的超級使用者
       if(cCheck.Superuser(strC,strE))  return "1>0" ;
 
-      string strUFilter = "1<0" ;
+      string strFilter = "1<0" ;
       
       // 找出其他權限(tCompanyCode,tDepartmentCode,tEmpID,cCompanyCode,cDepartmentCode,cEmpID,uCompanyCode,uDepartmentCode,uEmpID)
       strSql = "select distinct c,d,e from access where s='approved'" 
@@ -302,18 +302,18 @@ namespace eMis
         string strTE = drdControlItem[2].ToString() ;
         if(strTE == "%e%") strTE = Q(strE) ;
 
-        string strControl0 = "" ;
-        string strControl1 = "" ;
-        string strControl2 = "" ;
-        string strControl3 = "" ;
+        string strThis = "" ;
+        string strThisC = "" ;
+        string strThisCC = "" ;
+        string strThisUC = "" ;
         string [] aType = cStr.Split(strType) ;
 
-        if(strTC == "" && strTD == "" && strTE == "") strControl0 = "1>0" ;
+        if(strTC == "" && strTD == "" && strTE == "") strThis = "1>0" ;
         
         else if(strTC != "" && strTD == "" && strTE == "") {
-          if(Array.IndexOf(aType,"c")!=-1 && oDB.IsExist(strTable,"c")) strControl1 = "  c='" + strTC + "'" ;
-          if(Array.IndexOf(aType,"cc")!=-1 && oDB.IsExist(strTable,"cc")) strControl2 = " cc='" + strTC + "'" ;
-          if(Array.IndexOf(aType,"uc")!=-1 && oDB.IsExist(strTable,"uc")) strControl3 = " uc='" + strTC + "'" ;
+          if(Array.IndexOf(aType,"c")!=-1 && oDB.IsExist(strTable,"c")) strThisC = "  c='" + strTC + "'" ;
+          if(Array.IndexOf(aType,"cc")!=-1 && oDB.IsExist(strTable,"cc")) strThisCC = " cc='" + strTC + "'" ;
+          if(Array.IndexOf(aType,"uc")!=-1 && oDB.IsExist(strTable,"uc")) strThisUC = " uc='" + strTC + "'" ;
         }
         
         else if(strTC != "" && strTD != "") {
@@ -321,25 +321,25 @@ namespace eMis
           string [] aD = cStr.Split(strTD) ;
           for(int j=0 ; j<aD.Length ; j++) strUserD = cStr.Merge(strUserD,"d='"+aD[j]+"' or d like '"+aD[j]+"-%'"," or ") ;
 
-          if(Array.IndexOf(aType,"d")!=-1 && oDB.IsExist(strTable,"e")) strControl1 = "  c='" + strTC + "' and  e in (select e from user_group where s='approved' and (" + strUserD + "))" ;
-          if(Array.IndexOf(aType,"cd")!=-1 && oDB.IsExist(strTable,"ce")) strControl2 = " cc='" + strTC + "' and ce in (select e from user_group where s='approved' and (" + strUserD + "))" ;
-          if(Array.IndexOf(aType,"ud")!=-1 && oDB.IsExist(strTable,"ue")) strControl3 = " uc='" + strTC + "' and ue in (select e from user_group where s='approved' and (" + strUserD + "))" ;
+          if(Array.IndexOf(aType,"d")!=-1 && oDB.IsExist(strTable,"e")) strThisC = "  c='" + strTC + "' and  e in (select e from user_group where s='approved' and (" + strUserD + "))" ;
+          if(Array.IndexOf(aType,"cd")!=-1 && oDB.IsExist(strTable,"ce")) strThisCC = " cc='" + strTC + "' and ce in (select e from user_group where s='approved' and (" + strUserD + "))" ;
+          if(Array.IndexOf(aType,"ud")!=-1 && oDB.IsExist(strTable,"ue")) strThisUC = " uc='" + strTC + "' and ue in (select e from user_group where s='approved' and (" + strUserD + "))" ;
         }
         
         else if(strTC != "" && strTE != "") {
-          if(Array.IndexOf(aType,"e")!=-1 && oDB.IsExist(strTable,"e")) strControl1 = "  c='" + strTC + "' and  e='" + strTE + "'" ;
-          if(Array.IndexOf(aType,"ce")!=-1 && oDB.IsExist(strTable,"ce")) strControl2 = " cc='" + strTC + "' and ce='" + strTE + "'" ;
-          if(Array.IndexOf(aType,"ue")!=-1 && oDB.IsExist(strTable,"ue")) strControl3 = " uc='" + strTC + "' and ue='" + strTE + "'" ;
+          if(Array.IndexOf(aType,"e")!=-1 && oDB.IsExist(strTable,"e")) strThisC = "  c='" + strTC + "' and  e='" + strTE + "'" ;
+          if(Array.IndexOf(aType,"ce")!=-1 && oDB.IsExist(strTable,"ce")) strThisCC = " cc='" + strTC + "' and ce='" + strTE + "'" ;
+          if(Array.IndexOf(aType,"ue")!=-1 && oDB.IsExist(strTable,"ue")) strThisUC = " uc='" + strTC + "' and ue='" + strTE + "'" ;
         }
 
-        if(strControl0!="") strUFilter = cStr.Merge(strUFilter,"("+strControl0+")"," or ") ;
-        if(strControl1!="") strUFilter = cStr.Merge(strUFilter,"("+strControl1+")"," or ") ;
-        if(strControl2!="") strUFilter = cStr.Merge(strUFilter,"("+strControl2+")"," or ") ;
-        if(strControl3!="") strUFilter = cStr.Merge(strUFilter,"("+strControl3+")"," or ") ;
+        if(strThis!="") strFilter = cStr.Merge(strFilter,"("+strThis+")"," or ") ;
+        if(strThisC!="") strFilter = cStr.Merge(strFilter,"("+strThisC+")"," or ") ;
+        if(strThisCC!="") strFilter = cStr.Merge(strFilter,"("+strThisCC+")"," or ") ;
+        if(strThisUC!="") strFilter = cStr.Merge(strFilter,"("+strThisUC+")"," or ") ;
       }
 
-			strUFilter = "(" + strUFilter + ")" ;
-			return strUFilter ;
+			strFilter = "(" + strFilter + ")" ;
+			return strFilter ;
 		}
 
     // 建立下拉選單 : 欄位
