@@ -1492,8 +1492,8 @@ namespace eMis
                 strCD = cStr.Merge(strCD, "cd='" + strD + "' or '" + strD + "' like cd+'-%'", " or ");
             }
             string strAccessSQL = "select id from access where s='approved' and ((cc is null or cc='" + this.strC + "') and (" + strCD + ") and (ce is null or ce='" + this.strE + "')) and tablename='" + strTable + "' and permission like '%insert%'";
-            strSQL = this.oDB.ExecuteScalar(strAccessSQL);
-            return (strSQL != "");
+            string strId = this.oDB.ExecuteScalar(strAccessSQL);
+            return (strId != "");
         }
 
         private bool UpdateEnable(string strID)
@@ -1993,18 +1993,15 @@ namespace eMis
                 }
                 else
                 {
-                    double dPrice;
-                    string strStockId;
-                    string strStockQuantity;
                     cmdText = "select id,quantity,price from store_stock where s='approved' and store='" + strStore + "' and code='" + strCode + "'";
                     table = this.oDB.DataTable(cmdText);
                     if (table.Rows.Count > 0)
                     {
-                        strStockId = table.Rows[0][0].ToString();
-                        strStockQuantity = table.Rows[0][1].ToString();
+                        string strStockId = table.Rows[0][0].ToString();
+                        string strStockQuantity = table.Rows[0][1].ToString();
                         string strStockPrice = table.Rows[0][2].ToString();
                         double dQuantity = double.Parse(strQuantity);
-                        dPrice = double.Parse(strPrice);
+                        double dPrice = double.Parse(strPrice);
                         double dStockQuantity = double.Parse(strStockQuantity);
                         double dStockPrice = double.Parse(strStockPrice);
                         double dTotal = dQuantity + dStockQuantity;
